@@ -1,0 +1,19 @@
+using Archive.Configuration.Options;
+using NortaVio.Archive.Configuration.Management;
+using Microsoft.Extensions.Logging;
+
+namespace Archive.Common.Utilities.License.Archive
+{
+    /// <summary>
+    /// Validates against the configuration section named "ApiLicenseManager", which is keyed by the
+    /// class name.
+    /// </summary>
+    public class ApiLicenseManager : LicenseManagerBase <ApiLicenseInfo>
+    {
+        public ApiLicenseManager(IOptionsManagerMarked<LicenseConfigurationOptions, ApiLicenseManager> options,
+                                 ILogger<ApiLicenseManager> logger,
+                                 IInstallDateProvider installDateProvider)
+            : base(options, logger, installDateProvider, nameof(ApiLicenseManager))
+        { }
+    }
+}

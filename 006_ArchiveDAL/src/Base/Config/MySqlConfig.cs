@@ -1,0 +1,10 @@
+using Microsoft.EntityFrameworkCore;
+
+namespace Archive.DAL.Base.Config;
+
+public class MySqlConfig : IEfCoreConfig
+{
+    public void UseDb(DbContextOptionsBuilder options, string connectionString)
+    {
+    }
+}

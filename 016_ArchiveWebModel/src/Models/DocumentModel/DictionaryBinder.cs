@@ -1,0 +1,36 @@
+using Microsoft.AspNetCore.Mvc.ModelBinding;
+
+namespace Archive.Web.Model.Models.DocumentModel;
+
+/// <summary>
+/// Binder for custom dictionary section.
+/// </summary>
+/// <typeparam name="TKey"></typeparam>
+/// <typeparam name="TValue"></typeparam>
+public class DictionaryBinder<TKey, TValue> : IModelBinder where TKey : notnull
+{
+    /// <inheritdoc/>
+    public Task BindModelAsync(ModelBindingContext bindingContext)
+    {
+        ArgumentNullException.ThrowIfNull(bindingContext);
+
+        // Non-form requests leave Result unset, so the binding is not marked successful.
+        if (bindingContext.HttpContext.Request.HasFormContentType)
+        {
+            if (bindingContext.HttpContext.Request.Form.TryGetValue(bindingContext.FieldName, out var dictionaryAsString))
+            {
+                // Throws JsonException on malformed JSON; the literal "null" yields a null
+                // dictionary.
+                var dictionary = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(dictionaryAsString!);
+                bindingContext.Result = ModelBindingResult.Success(dictionary);
+            }
+            else
+            {
+                // A missing field binds successfully as null, so Metadata is optional.
+                bindingContext.Result = ModelBindingResult.Success(null);
+            }
+        }
+
+        return Task.CompletedTask;
+    }
+}

@@ -1,0 +1,28 @@
+namespace Archive.Config.Models;
+
+public class Result<T> : Result
+{
+    public T Value { get; }
+
+    protected internal Result(bool isSuccess, string error, T value) : base(isSuccess, error)
+    {
+        Value = value;
+    }
+
+    /// <summary>
+    /// Reading Value of a failed result yields default(T), so check IsSuccess before converting.
+    /// </summary>
+    public static implicit operator T(Result<T> result) => result.Value;
+
+    /// <summary>
+    /// Lets methods return a plain value where a successful Result is expected.
+    /// </summary>
+    public static implicit operator Result<T>(T value) => Success(value);
+
+    public override string? ToString()
+    {
+        return IsSuccess
+            ? Value?.ToString()
+            : Error;
+    }
+}

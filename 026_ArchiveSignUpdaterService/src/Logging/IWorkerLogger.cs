@@ -1,0 +1,26 @@
+#region
+
+using Archive.Configuration.Options;
+using Archive.Enums.DocumentEnums;
+using Archive.Logger;
+using NortaVio.Archive.Configuration.Management.Logging;
+
+#endregion
+
+namespace Archive.SignUpdaterService.Logging;
+
+/// <summary>
+/// The worker's logging contract: the option-management and base messages, plus the container-reset
+/// and reload events that this service adds.
+/// </summary>
+public interface IWorkerLogger : IOptionsManagerLogger<SignatureEnhancementOptions>, IBaseLogger
+{
+    public void InformationContainerResetBegin(ContainerStatus oldStatus, ContainerStatus newStatus);
+    public void InformationContainerResetEnd(ContainerStatus oldStatus, ContainerStatus newStatus);
+    /// <summary>
+    /// Logged when a loop is cancelled, which covers both a restart after the thread counts change
+    /// and a host shutdown.
+    /// </summary>
+    public void InformationApplicationReloadRequested(string message);
+    public void WarningReachedFunctionEnd(string functionName);
+}

@@ -1,0 +1,7 @@
+namespace NortaVio.DbSchema
+{
+    /// <summary>Представляет уникальный ключ таблицы.</summary>
+    public sealed class UniqueKey : KeyBase
+    {
+    }
+}
