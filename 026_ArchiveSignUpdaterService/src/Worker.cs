@@ -2,7 +2,7 @@
 
 using Archive.BL.DocumentLogic;
 using Archive.Configuration.Options;
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 using Archive.Logger.TimeTracer;
 using Archive.SignUpdaterService.Logging;
 using Microsoft.Extensions.Options;

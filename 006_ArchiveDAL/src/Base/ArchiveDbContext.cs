@@ -1,7 +1,7 @@
 using Archive.Configuration.Options;
 using Archive.DAL.Base.Entitys;
 using Archive.DAL.Common.Models.Configuration;
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 using Archive.Enums.Policys;
 using Archive.Helpers;
 using NortaVio.Archive.Configuration.Management;

@@ -2,7 +2,7 @@ using Archive.BE.Auth;
 using Archive.BE.File;
 using Archive.DAL.Base.Entitys;
 using Archive.DAL.Common.Exceptions;
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 
 namespace Archive.DAL.Extensions;
 

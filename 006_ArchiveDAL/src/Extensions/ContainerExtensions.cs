@@ -1,6 +1,6 @@
 using Archive.BE.File;
 using Archive.DAL.Base.Entitys;
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 
 namespace Archive.DAL.Extensions;
 

@@ -7,7 +7,7 @@
 using System;
 using Archive.DAL.Base;
 using Archive.DAL.Base.Entitys;
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 using Archive.BE.RequestModels;
 using System.Collections.Generic;
 using System.Linq;

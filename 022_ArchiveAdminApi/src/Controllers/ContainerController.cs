@@ -6,7 +6,7 @@ using Archive.Common.Utilities.License;
 using Archive.Common.Utilities.License.Archive;
 using Archive.Common.Utilities.Mime;
 using Archive.Configuration.Options;
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 using Archive.Web.Common.Base;
 using Archive.Web.Model.Models.Container;
 using Archive.DAL.DocumentRepository;

@@ -4,7 +4,7 @@
 namespace Archive.BE.File;
 
 using System.Collections.Generic;
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 
 /// <summary>
 /// Статусы контейнера и подписей для отображения.

@@ -4,7 +4,7 @@
  */
 namespace Archive.BE.File;
 
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 
 /// <summary>
 /// Статус подписи в контейнере для отображения.

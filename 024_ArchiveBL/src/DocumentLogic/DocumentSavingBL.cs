@@ -12,7 +12,7 @@ using Archive.Cryptography.Models;
 using Archive.DAL.DocumentRepository;
 using Archive.DAL.DocumentStore;
 using Archive.Enums;
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 using NortaVio.Archive.Base;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;

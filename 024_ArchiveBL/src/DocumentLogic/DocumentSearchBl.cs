@@ -6,7 +6,7 @@ using Archive.BL.Ca.Documents;
 using Archive.Configuration.Options;
 using Archive.Cryptography.CryptoServives;
 using Archive.DAL.DocumentRepository;
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 

@@ -4,7 +4,7 @@ using Archive.BE.Signature;
 using Archive.Cryptography.Models;
 using Archive.Cryptography.SignatureEnhance;
 using Archive.DAL.Interfaces.Repositories;
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 using Archive.Logger.TimeTracer;
 using Archive.BE.Notifications;
 using Archive.BE.Exceptions;

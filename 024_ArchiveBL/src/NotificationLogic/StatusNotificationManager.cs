@@ -2,7 +2,7 @@ using Archive.BE.Notifications;
 using Archive.BL.NotificationLogic.Logging;
 using Archive.DAL.DocumentRepository;
 using Archive.DAL.UsersRepository;
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 using Archive.Services.MessageBroker.Consumer;
 
 namespace Archive.BL.NotificationLogic;

@@ -1,7 +1,7 @@
 #region
 
 using Archive.Configuration.Options;
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 using Archive.Logger;
 using NortaVio.Archive.Configuration.Management.Logging;
 

@@ -1,4 +1,4 @@
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 using NortaVio.Archive.Configuration.Management.Logging;
 using Microsoft.Extensions.Logging;
 

@@ -1,5 +1,5 @@
 using Archive.Enums.DbStore;
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 using Archive.Enums.Policys;
 using Archive.Helpers;
 using Archive.Web.Model.BaseWebModels;

@@ -12,7 +12,7 @@ using Archive.Common.Utilities.Mime;
 using Archive.Cryptography.Helpers;
 using Archive.Cryptography.Models;
 using Archive.DAL.DocumentRepository;
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 using Archive.Enums.Logs;
 using Archive.Helpers;
 using Archive.Services.RabbitMq;

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 
 namespace Archive.DAL.Base.Entitys
 {

@@ -2,7 +2,7 @@
  * Maps a row of the reports table. A row holds a database-generated key, the Guid handed to
  * clients, type, status, owning source system, parameters and a link to its stored result.
  */
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;

@@ -1,5 +1,5 @@
 using Archive.DAL.Common.Logging;
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 using Microsoft.Extensions.Logging;
 
 namespace Archive.DAL.DocumentRepository.Logging

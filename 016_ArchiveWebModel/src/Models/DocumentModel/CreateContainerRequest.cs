@@ -1,5 +1,5 @@
 using System.ComponentModel.DataAnnotations;
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 using Microsoft.AspNetCore.Mvc;
 
 namespace Archive.Web.Model.Models.DocumentModel;

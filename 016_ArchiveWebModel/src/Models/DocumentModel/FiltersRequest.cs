@@ -1,4 +1,4 @@
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 
 namespace Archive.Web.Model.Models.DocumentModel;
 /// <summary>

@@ -1,4 +1,4 @@
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 using System.ComponentModel.DataAnnotations;
 
 namespace Archive.Web.Model.Models.DocumentModel;

@@ -1,4 +1,4 @@
-using Archive.Enums.DocumentEnums;
+using static Archive.Enums.DocumentEnums;
 using Archive.Cryptography.Logging;
 using Microsoft.Extensions.Logging;
 using Archive.Cryptography.SignatureEnhance;
