@@ -87,7 +87,7 @@ public class NotificationRepository(ArchiveDbContext context, INotificationRepos
                 SuperuserId = x.Id,
                 NotificationId = notificationAddResult.Entity.Id,
                 Read = null,
-                Status = (int)NotificationStatus.Created
+                Status = (int)NotificationStatus.Unread
             })
         );
 

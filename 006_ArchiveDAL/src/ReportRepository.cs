@@ -6,6 +6,7 @@ using Archive.DAL.Base.Entitys;
 using Archive.DAL.Extensions;
 using Microsoft.EntityFrameworkCore;
 using Archive.Helpers;
+using static Archive.Enums.DocumentEnums;
 
 namespace Archive.DAL;
 
@@ -143,7 +144,7 @@ public class ReportRepository : IReportRepository
                                          && container.Created < alignedFinalDate.DateTime
                                          && container.Status == ContainerStatus.Available
                                          && (container.Created > yearThreshold.DateTime
-                                             || container.SaveType == ContainerSaveType.Manual
+                                             || container.SaveType == ContainerSaveType.InformationStorage
                                              || container.ArchiveUntil.HasValue && container.ArchiveUntil.Value > monthThreshold.DateTime),
                 cancellationToken);
 
@@ -156,7 +157,7 @@ public class ReportRepository : IReportRepository
                                          && container.SourceSystemId == userId
                                          && container.Created < alignedFinalDate.DateTime
                                          && container.Status == ContainerStatus.RemovedToArchive
-                                         && container.HistoryRecords.Any(x => x.NewStatus == ContainerStatus.Available)
+                                         && container.HistoryRecords.Any(x => x.NewStatus == (int)ContainerStatus.Available)
                                          && (container.Created > yearThreshold.DateTime
                                              || container.HistoryRecords.First(x => x.Action == "Контейнер удалён").ActionDate > monthThreshold.DateTime),
                 cancellationToken);
@@ -171,7 +172,7 @@ public class ReportRepository : IReportRepository
                                          && container.Created < alignedFinalDate.DateTime
                                          && (container.Status == ContainerStatus.Error
                                              || container.Status == ContainerStatus.LongTermStorageError)
-                                         && container.HistoryRecords.Any(x => x.NewStatus == ContainerStatus.Available)
+                                         && container.HistoryRecords.Any(x => x.NewStatus == (int)ContainerStatus.Available)
                                          && (container.Created > yearThreshold.DateTime
                                              || container.HistoryRecords
                                                  .OrderByDescending(x => x.ActionDate)
@@ -217,10 +218,10 @@ public class ReportRepository : IReportRepository
                                              || container.Status == ContainerStatus.DeletedByTimeExpiry
                                              || container.Status == ContainerStatus.LongTermStorage
                                              || container.Status == ContainerStatus.Available
-                                             && container.SaveType == ContainerSaveType.Automatic
+                                             && container.SaveType == ContainerSaveType.InformationSystem
                                              && container.Created < yearThreshold.DateTime
                                              && container.ArchiveUntil.HasValue
-                                             && container.ArchiveUntil.Value < monthThreshold),
+                                             && container.ArchiveUntil.Value < monthThreshold.DateTime),
                            cancellationToken);
 
         return otherAmount;
@@ -352,9 +353,9 @@ public class ReportRepository : IReportRepository
             }
         }
 
-        // The status becomes Done only after every row has all four amounts. GetReportDataAsync
+        // The status becomes Ready only after every row has all four amounts. GetReportDataAsync
         // relies on this before it reads the amounts with .Value.
-        reportRequest.Status = ReportStatus.Done;
+        reportRequest.Status = (int)ReportStatus.Ready;
         await _context.SaveChangesAsync(cancellationToken);
     }
 
@@ -378,10 +379,10 @@ public class ReportRepository : IReportRepository
 
         // Data is returned only for finished requests, because unfinished rows still hold null
         // amounts.
-        if (status.Status != ReportStatus.Done)
+        if (status.Status != (int)ReportStatus.Ready)
         {
             throw new InvalidOperationException(
-                $"Unable to get data for report. Status is not {ReportStatus.Done}. " +
+                $"Unable to get data for report. Status is not {ReportStatus.Ready}. " +
                 $"Report request ID = {reportRequestId}.");
         }
 

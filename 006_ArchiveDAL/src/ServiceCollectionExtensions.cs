@@ -6,7 +6,6 @@ using Archive.DAL.DocumentRepository;
 using Archive.DAL.Logging;
 using Archive.DAL.UsersRepository;
 using Archive.DAL.UsersRepository.Logging;
-using NortaVio.Archive.Base.X509;
 using NortaVio.Archive.Configuration.Management;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -27,6 +26,7 @@ namespace Archive.DAL
             services.AddAdditionalOcspServiceRepository();
             services.AddNotificationRepository();
             services.AddOptionsManager<GeneralOptions>(config);
+            services.AddSingleton<ReportRepositoryLogger>();
             services.AddScoped<IReportRepository, ReportRepository>();
             // Any other certificate type registers no certificate repository or user repository at
             // all, so resolving them later fails.

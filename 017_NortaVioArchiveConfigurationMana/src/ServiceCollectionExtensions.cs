@@ -42,6 +42,14 @@ public static class ServiceCollectionExtensions
     }
     
     /// <summary>
+    ///     Регистрация менеджера настроек из секции <c>TOptions.SectionName</c> конфигурации.
+    /// </summary>
+    public static IServiceCollection AddOptionsManager<TOptions>(
+        this IServiceCollection services, IConfiguration configuration)
+        where TOptions : ValueObject, IOptionsWithSection, IValidatableOptions, IOptionsWithName
+        => services.AddOptionsManager<TOptions>(configuration.GetSection(TOptions.SectionName));
+
+    /// <summary>
     ///     Регистрация менеджера помеченных настроек <see cref="IOptionsManagerMarked{TOptions,TMark}" />.
     /// </summary>
     /// <param name="services">
@@ -74,4 +82,12 @@ public static class ServiceCollectionExtensions
         
         return services;
     }
+
+    /// <summary>
+    ///     Регистрация менеджера помеченных настроек из секции <c>TOptions.SectionName</c> конфигурации.
+    /// </summary>
+    public static IServiceCollection AddOptionsManagerMarked<TOptions, TMark>(
+        this IServiceCollection services, IConfiguration configuration, string markName)
+        where TOptions : ValueObject, IOptionsWithSection, IValidatableOptions, IOptionsWithName
+        => services.AddOptionsManagerMarked<TOptions, TMark>(configuration.GetSection(TOptions.SectionName), markName);
 }

@@ -15,7 +15,7 @@ internal static class ManticoreSearchIndexCreator
     public static Result CreateIndex(string indexName, string serviceAddress)
     {
         var httpClient = new HttpClient();
-        var config = new Configuration { BasePath = serviceAddress };
+        var config = new ManticoreSearch.Client.Configuration { BasePath = serviceAddress };
         var api = new UtilsApi(httpClient, config);
         // Letters, digits and underscores only, not starting with a digit; an empty or null name
         // fails here before any request is sent.

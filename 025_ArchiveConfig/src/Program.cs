@@ -10,9 +10,9 @@ internal class Program
         // Each WithParsed runs only for its own verb type, so exactly one Act runs per invocation;
         // "add" is not registered, so AddOptions is never reached from here.
         Parser.Default.ParseArguments<SetOptions, UnsetOptions, GetOptions, MigrateOptions>(args)
-            .WithParsed(SetOptions.Act)
-            .WithParsed(UnsetOptions.Act)
-            .WithParsed(GetOptions.Act)
-            .WithParsed(MigrateOptions.Act);
+            .WithParsed<SetOptions>(SetOptions.Act)
+            .WithParsed<UnsetOptions>(UnsetOptions.Act)
+            .WithParsed<GetOptions>(GetOptions.Act)
+            .WithParsed<MigrateOptions>(MigrateOptions.Act);
     }
 }

@@ -169,9 +169,9 @@ namespace NortaVio.DbMigrator
 
         private static void SchemaEqualityCheck(Schema schema1, Schema schema2, int versionPre)
         {
-            // FullCheck compares every schema detail, so any difference between a fresh install
-            // and an upgraded database counts as an integrity failure.
-            var comparer = new SchemaEqualityComparer(ComparisonMode.FullCheck);
+            // None sets no ignore flag, so every compared schema detail counts: any difference
+            // between a fresh install and an upgraded database is an integrity failure.
+            var comparer = new SchemaEqualityComparer(ComparisonMode.None);
             if (!comparer.Equals(schema1, schema2))
             {
                 StringBuilder sb = new StringBuilder();

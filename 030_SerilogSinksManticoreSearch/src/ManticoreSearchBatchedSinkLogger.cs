@@ -1,3 +1,4 @@
+using Archive.Logger;
 using Microsoft.Extensions.Logging;
 
 namespace Serilog.Sinks.ManticoreSearch;

@@ -25,7 +25,7 @@ public class HashProviderFactory: IHashProviderFactory
         this.AlgId = algid;
         this.ProvType = provType;
         // Получем доступ к ключ-контейнеру провайдера
-        if (!NativeMethods.CryptAcquireContext(out hProv, null, null, this.ProvType, (uint) (CryptAcquireContextFlags.CRYPT_VERIFYCONTEXT | CryptAcquireContextFlags.CRYPT_SILENT)))
+        if (!NativeMethods.CryptAcquireContext(out hProv, null, null, this.ProvType, NativeConstants.CRYPT_VERIFYCONTEXT | NativeConstants.CRYPT_SILENT))
         {
             var lastWin32Exp = new Win32Exception();
             throw new InvalidOperationException(string.Format(
@@ -39,7 +39,7 @@ public class HashProviderFactory: IHashProviderFactory
     
     public IHashProvider Get()
     {
-        return new HashProvider(hProv, AlgId);
+        return new DocumentStoreHashProvider(hProv, AlgId);
     }
 
     public uint AlgId { get; protected set; }

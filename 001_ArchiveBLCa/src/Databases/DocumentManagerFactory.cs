@@ -38,7 +38,7 @@ public class DocumentManagerFactory : IDocumentManagerFactory
     }
     
     /// <summary>
-    /// Only PostgreSQL and Oracle 18c are handled; any other parsed provider throws.
+    /// Only PostgreSQL and Oracle are handled; any other parsed provider throws.
     /// </summary>
     public IDocumentManager CreateDocumentManager(DocumentStoreDbContext context)
     {
@@ -48,7 +48,7 @@ public class DocumentManagerFactory : IDocumentManagerFactory
         return databaseProvider switch
         {
             DatabaseProvider.PostgreSql => CreateForPostgreSql(context),
-            DatabaseProvider.Oracle18C => CreateForOracle(context),
+            DatabaseProvider.Oracle => CreateForOracle(context),
             _ => throw new InvalidOperationException("Unknown database provider.")
         };
     }

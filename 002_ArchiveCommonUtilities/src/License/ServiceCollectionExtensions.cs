@@ -9,8 +9,8 @@ namespace Archive.Common.Utilities.License
     public static class ServiceCollectionExtensions
     {
         /// <summary>
-        /// Each manager reads the configuration section named after its class through nameof, so
-        /// renaming a manager class changes the section it reads.
+        /// Each manager reads the LicenseConfiguration section through options named after its class
+        /// (nameof), so the managers keep separate copies of the same section.
         /// </summary>
         public static IServiceCollection UseLicense(this IServiceCollection services, IConfiguration configuration)
         {

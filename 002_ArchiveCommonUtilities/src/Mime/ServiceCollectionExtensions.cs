@@ -12,7 +12,7 @@ namespace Archive.Common.Utilities.Mime
     {
         public static IServiceCollection AddMimeTypeResolver(this IServiceCollection services)
         {
-            services.AddOptions<MimeTypesOptions>();
+            services.AddOptions<MimeTypesOptions>().BindConfiguration(MimeTypesOptions.SectionName);
 
             // One resolver instance is shared by the whole application, so it must be usable from
             // several threads at once.

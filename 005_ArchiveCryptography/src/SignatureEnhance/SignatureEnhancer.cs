@@ -28,7 +28,7 @@ namespace Archive.Cryptography.SignatureEnhance
             using var marshalled = new CryptDataBlob(signature);
             var pointer = marshalled.MarshalStructure().pbData;
             ((ICryptographyLogger)_logger).DebugPinvokeBegin("CryptGetMessageSignerCount");
-            var numberOfSigners = unchecked((int)NativeMethods.CryptGetMessageSignerCount(CadesConstants.X509_ASN_ENCODING | CadesConstants.PKCS_7_ASN_ENCODING, pointer, (uint)signature.Length));
+            var numberOfSigners = unchecked((int)NativeMethods.CryptGetMessageSignerCount(NativeConstants.X509_ASN_ENCODING | NativeConstants.PKCS_7_ASN_ENCODING, pointer, (uint)signature.Length));
             if (numberOfSigners < 0)
             {
                 var lastError = NativeMethods.GetLastError();
@@ -148,7 +148,7 @@ namespace Archive.Cryptography.SignatureEnhance
 
                 uint numberOfCertsInTsp = 0;
                 uint dwLen = 4;
-                if (!NativeMethods.CryptMsgGetParam(hTsp, (uint)CryptMsgGetParameter.CMSG_CERT_COUNT_PARAM, 0, ref numberOfCertsInTsp, ref dwLen))
+                if (!NativeMethods.CryptMsgGetParam(hTsp, (uint)NativeConstants.CMSG_CERT_COUNT_PARAM, 0, ref numberOfCertsInTsp, ref dwLen))
                 {
                     int error = NativeMethods.GetLastError();
                     throw new InvalidOperationException($"CryptMsgGetParam(CMSG_CERT_COUNT_PARAM) error: 0x{error:x}");
@@ -156,14 +156,14 @@ namespace Archive.Cryptography.SignatureEnhance
 
                 // Получим CERT_ID сертификата подписи штампа
                 dwLen = 0;
-                if (!NativeMethods.CryptMsgGetParam(hTsp, (uint)CryptMsgGetParameter.CMSG_SIGNER_CERT_ID_PARAM, 0, (byte[]?)null, ref dwLen))
+                if (!NativeMethods.CryptMsgGetParam(hTsp, (uint)NativeConstants.CMSG_SIGNER_CERT_ID_PARAM, 0, (byte[]?)null, ref dwLen))
                 {
                     int errorCode = NativeMethods.GetLastError();
                     throw new InvalidOperationException($"CryptMsgGetParam(CMSG_SIGNER_CERT_ID_PARAM, null) error: 0x{errorCode:x}");
                 }
 
                 using HGlobalSafeHandle pCertId = new((int)dwLen);
-                if (!NativeMethods.CryptMsgGetParam(hTsp, (uint)CryptMsgGetParameter.CMSG_SIGNER_CERT_ID_PARAM, 0, (nint)pCertId, ref dwLen))
+                if (!NativeMethods.CryptMsgGetParam(hTsp, (uint)NativeConstants.CMSG_SIGNER_CERT_ID_PARAM, 0, (nint)pCertId, ref dwLen))
                 {
                     int error = NativeMethods.GetLastError();
                     throw new InvalidOperationException($"CryptMsgGetParam(CMSG_SIGNER_CERT_ID_PARAM) error: 0x{error:x}");
@@ -175,21 +175,21 @@ namespace Archive.Cryptography.SignatureEnhance
                 for (uint cert_idx = 0; cert_idx < numberOfCertsInTsp; cert_idx++)
                 {
                     // Получим сертификат из штампа
-                    if (!NativeMethods.CryptMsgGetParam(hTsp, (uint)CryptMsgGetParameter.CMSG_CERT_PARAM, cert_idx, (byte[]?)null, ref dwLen))
+                    if (!NativeMethods.CryptMsgGetParam(hTsp, (uint)NativeConstants.CMSG_CERT_PARAM, cert_idx, (byte[]?)null, ref dwLen))
                     {
                         var error = NativeMethods.GetLastError();
                         throw new InvalidOperationException($"CryptMsgGetParam(CMSG_CERT_PARAM, null) error: 0x{error:x}");
                     }
 
                     var certBuffer = new byte[dwLen];
-                    if (!NativeMethods.CryptMsgGetParam(hTsp, (uint)CryptMsgGetParameter.CMSG_CERT_PARAM, cert_idx, certBuffer, ref dwLen))
+                    if (!NativeMethods.CryptMsgGetParam(hTsp, (uint)NativeConstants.CMSG_CERT_PARAM, cert_idx, certBuffer, ref dwLen))
                     {
                         var error = NativeMethods.GetLastError();
                         throw new InvalidOperationException($"CryptMsgGetParam(CMSG_CERT_PARAM) error: 0x{error:x}");
                     }
 
                     pCertContext = NativeMethods.CertCreateCertificateContext(
-                        CadesConstants.X509_ASN_ENCODING | CadesConstants.PKCS_7_ASN_ENCODING,
+                        NativeConstants.X509_ASN_ENCODING | NativeConstants.PKCS_7_ASN_ENCODING,
                         certBuffer,
                         (int)dwLen);
                     if (pCertContext == nint.Zero)
@@ -227,7 +227,7 @@ namespace Archive.Cryptography.SignatureEnhance
                         var blob = Marshal.PtrToStructure<CRYPTOAPI_BLOB>(certsInSignature.rgValue + cert_idx * Marshal.SizeOf<CRYPTOAPI_BLOB>());
 
                         pCertContext = NativeMethods.CertCreateCertificateContext(
-                            CadesConstants.X509_ASN_ENCODING | CadesConstants.PKCS_7_ASN_ENCODING,
+                            NativeConstants.X509_ASN_ENCODING | NativeConstants.PKCS_7_ASN_ENCODING,
                             blob.pbData,
                             (int)blob.cbData);
                         if (pCertContext == nint.Zero)
@@ -364,7 +364,7 @@ namespace Archive.Cryptography.SignatureEnhance
 
         private static byte[] GetCmsgEncodedMessage(SafeCryptMsgHandle safeCryptMsgHandle)
         {
-            PkcsUtils.GetParam(safeCryptMsgHandle, (uint)CryptMsgGetParameter.CMSG_ENCODED_MESSAGE, 0, out var newSignatureRaw);
+            PkcsUtils.GetParam(safeCryptMsgHandle, (uint)NativeConstants.CMSG_ENCODED_MESSAGE, 0, out var newSignatureRaw);
             return newSignatureRaw;
         }
 

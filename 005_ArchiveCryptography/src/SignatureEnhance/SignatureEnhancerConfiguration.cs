@@ -1,5 +1,6 @@
 using Archive.Configuration.Options;
 using Archive.Cryptography.Helpers;
+using Archive.Cryptography.Models;
 using Archive.Enums;
 using System;
 using static Archive.Enums.DocumentEnums;
@@ -16,10 +17,10 @@ namespace Archive.Cryptography.SignatureEnhance
 
         private static uint CadesTypeToUint(CadesType cadesType) => cadesType switch
         {
-            CadesType.EnhancedWithoutTS => CadesConstants.CADES_BES,
-            CadesType.Signature => CadesConstants.CADES_X_LONG_TYPE_1,
-            CadesType.SignatureWithTimestamp => CadesConstants.CADES_T,
-            CadesType.ArchivalSignatureWithTimestamp => CadesConstants.CADES_A,
+            CadesType.EnhancedWithoutTS => NativeConstants.CADES_BES,
+            CadesType.Signature => NativeConstants.CADES_X_LONG_TYPE_1,
+            CadesType.SignatureWithTimestamp => NativeConstants.CADES_T,
+            CadesType.ArchivalSignatureWithTimestamp => NativeConstants.CADES_A,
             _ => throw new InvalidOperationException($"Не удалось преобразовать тип CAdES {cadesType}.")
         };
 
@@ -27,7 +28,15 @@ namespace Archive.Cryptography.SignatureEnhance
         { 
             if (string.IsNullOrWhiteSpace(options.TSPAddress)) throw new ArgumentNullException(nameof(options), "TSP address cannot be null or empty.");
             if (!Uri.TryCreate(options.TSPAddress, UriKind.Absolute, out var tspAddress)) throw new ArgumentException("Invalid TSP service address.", nameof(options));
-            if (!Enum.TryParse<CadesType>(options.CadesType, true, out var cadesType)) throw new ArgumentException("Invalid requested CAdES type.", nameof(options));
+            // The option holds the short names SignatureEnhancementOptions validates ("bes", "xlt1", "t", "a").
+            var cadesType = options.CadesType?.Trim().ToLower() switch
+            {
+                "bes" => CadesType.EnhancedWithoutTS,
+                "xlt1" => CadesType.Signature,
+                "t" => CadesType.SignatureWithTimestamp,
+                "a" => CadesType.ArchivalSignatureWithTimestamp,
+                _ => throw new ArgumentException("Invalid requested CAdES type.", nameof(options))
+            };
             
             return new SignatureEnhancerConfiguration
             {

@@ -124,7 +124,7 @@ namespace Archive.DAL.Base
       _optionsManager = generalOptionsManager;
       var providerCode = _optionsManager.Get().DatabaseProvider;
       DatabaseProvider = DatabaseProviderParser.Parse(providerCode.Trim().ToLower());
-      if (DatabaseProvider == DatabaseProvider.Undefined)
+      if (DatabaseProvider == DatabaseProvider.Unknown)
       {
         throw new ArgumentException($"Неизвестный провайдер баз данных: {providerCode}.");
       }
@@ -137,7 +137,7 @@ namespace Archive.DAL.Base
     {
       var providerCode = generalOptions.DatabaseProvider;
       DatabaseProvider = DatabaseProviderParser.Parse(providerCode.Trim().ToLower());
-      if (DatabaseProvider == DatabaseProvider.Undefined)
+      if (DatabaseProvider == DatabaseProvider.Unknown)
       {
         throw new ArgumentException($"Неизвестный провайдер баз данных: {providerCode}.");
       }
@@ -281,6 +281,9 @@ namespace Archive.DAL.Base
       var enums = Enum.GetValues(typeof(TEnum));
       foreach (TEnum element in enums)
       {
+        if (element.ToInt16(null) == 0)
+          continue;
+
         var entity = new TEntity
         {
           Id = element.ToInt16(null),

@@ -70,20 +70,20 @@ public class ContainerRepository : IContainerRepository
     }
 
     public async Task AddContainerHistoryAsync(
-        Guid docId,
-        int? ssId,
+        Guid containerId,
+        int? sourceSystemId,
         string action,
-        string? details = null,
+        string? actionDetails = null,
         DocumentEnums.ContainerStatus? newStatus = null)
     {
         // Saved immediately, so this history row is committed independently of any other pending
         // changes.
         var history = new DocumentHistoryEntity
         {
-            DocumentId = docId,
-            SourceSystemId = ssId,
+            DocumentId = containerId,
+            SourceSystemId = sourceSystemId,
             Action = action,
-            ActionDetails = details,
+            ActionDetails = actionDetails,
             NewStatus = newStatus != null
                 ? (int)newStatus
                 : null
@@ -206,7 +206,7 @@ public class ContainerRepository : IContainerRepository
         {
             // Switching to Archive needs an end date that is not in the past. Otherwise a
             // container would be stored as archived when it has already expired.
-            if (containerChanges.SaveType == DocumentEnums.ContainerSaveType.Archive
+            if (containerChanges.SaveType == DocumentEnums.ContainerSaveType.InformationSystem
                 && (containerChanges.ArchiveUntilDate == null
                     || containerChanges.ArchiveUntilDate < DateTime.Now))
             {
@@ -226,7 +226,7 @@ public class ContainerRepository : IContainerRepository
         // switches to Archive also sets the end date here. Keep the save-type block first. A past
         // date is rejected here as well as above, because this path also runs when the save type
         // is not being changed.
-        if (docInfo.SaveType == DocumentEnums.ContainerSaveType.Archive
+        if (docInfo.SaveType == DocumentEnums.ContainerSaveType.InformationSystem
             && containerChanges.ArchiveUntilDate != null)
         {
             if (containerChanges.ArchiveUntilDate < DateTime.Now)
@@ -365,9 +365,9 @@ public class ContainerRepository : IContainerRepository
                 .Where(x =>
                     !filters.IsArchived.HasValue ||
                     filters.IsArchived.Value == 
-                        (!(x.SaveType == DocumentEnums.ContainerSaveType.Archive &&
+                        (!(x.SaveType == DocumentEnums.ContainerSaveType.InformationSystem &&
                            x.ArchiveUntil < now) ||
-                         x.SaveType == DocumentEnums.ContainerSaveType.Daily));
+                         x.SaveType == DocumentEnums.ContainerSaveType.InformationStorage));
 
         // PageNumber is 1-based: page 1 skips 0 rows, and page 3 with PageSize 20 skips 40 rows.
         // Ordering by Created descending above keeps the pages stable.
@@ -413,9 +413,9 @@ public class ContainerRepository : IContainerRepository
                 .Where(x =>
                     !filters.IsArchived.HasValue ||
                     filters.IsArchived.Value == 
-                        (!(x.SaveType == DocumentEnums.ContainerSaveType.Archive &&
+                        (!(x.SaveType == DocumentEnums.ContainerSaveType.InformationSystem &&
                            x.ArchiveUntil < now) ||
-                         x.SaveType == DocumentEnums.ContainerSaveType.Daily));
+                         x.SaveType == DocumentEnums.ContainerSaveType.InformationStorage));
 
         long totalCount = await filteredContainers.CountAsync();
         return totalCount;
@@ -451,6 +451,80 @@ public class ContainerRepository : IContainerRepository
 
         // Assumes the container exists; a missing id gives a null reference here.
         return container!.Status;
+    }
+
+    public async Task<ContainerStatusExt> GetContainerStatusAsync(
+        Guid id,
+        CancellationToken cancellationToken)
+    {
+        var container = await _context.Containers
+            .AsNoTracking()
+            .Include(x => x.Signatures)
+            .FirstAsync(x => x.Id == id, cancellationToken);
+
+        // Signatures keep no status of their own, so each one carries its container's status.
+        return new ContainerStatusExt
+        {
+            ContainerStatus = container.Status,
+            SignatureStatuses = container.Signatures
+                .Select(s => new SignatureStatusExt { SignatureId = s.Id, SignatureStatus = container.Status })
+                .ToList()
+        };
+    }
+
+    public async Task<Container?> GetContainerBySignatureIdOrDefaultAsync(
+        long signatureId,
+        CancellationToken cancellationToken)
+    {
+        var document = await _context.Containers
+            .AsNoTracking()
+            .Include(d => d.Signatures)
+            .Include(d => d.SourceSystem)
+            .Include(d => d.Storage)
+            .Include(d => d.Metadata)
+            .FirstOrDefaultAsync(d => d.Signatures.Any(s => s.Id == signatureId), cancellationToken);
+
+        var container = document?.ToDomainObject();
+        if (container != null)
+        {
+            container.Hashes = document!.Signatures.Select(s => s.DocumentHash).ToList();
+        }
+
+        return container;
+    }
+
+    public async Task<Guid?> GetContainerIdBySignatureIdOrDefaultAsync(
+        long signatureId,
+        CancellationToken cancellationToken)
+    {
+        return await _context.Signs
+            .AsNoTracking()
+            .Where(s => s.Id == signatureId && !s.Document.IsDeleted)
+            .Select(s => (Guid?)s.DocumentId)
+            .FirstOrDefaultAsync(cancellationToken);
+    }
+
+    public async Task RemoveSignatureFromContainerAsync(
+        Guid containerId,
+        long signatureId,
+        int? sourceSystemId)
+    {
+        var signature = await _context.Signs.FirstAsync(s => s.Id == signatureId && s.DocumentId == containerId);
+        var container = await _context.Containers.FirstAsync(d => d.Id == containerId);
+
+        container.Modified = DateTime.Now;
+        _context.Signs.Remove(signature);
+
+        // The removal and its history row are written in one save.
+        await _context.History.AddAsync(new DocumentHistoryEntity
+        {
+            DocumentId = containerId,
+            SourceSystemId = sourceSystemId,
+            Action = "Подпись удалена",
+            ActionDetails = $"Удалена подпись с идентификатором {signatureId}."
+        });
+
+        await _context.SaveChangesAsync();
     }
     
     public async Task<int> GetCreatorIdAsync(
@@ -941,7 +1015,7 @@ public class ContainerRepository : IContainerRepository
                     .Where(d =>
                         d.Status == oldStatus &&
                         d.Signatures.Where(s =>
-                            (d.SaveType == DocumentEnums.ContainerSaveType.Daily ||
+                            (d.SaveType == DocumentEnums.ContainerSaveType.InformationStorage ||
                              d.ArchiveUntil > now) &&
                             s.UpdateDate < threshold &&
                             s.UpdateDate > DateTime.MinValue).Any())
@@ -1013,8 +1087,8 @@ public class ContainerRepository : IContainerRepository
     /// </summary>
     private static bool IsArchived(ContainerEntity container, DateTime now)
     {
-        return container.SaveType == DocumentEnums.ContainerSaveType.Daily
-               || (container.SaveType == DocumentEnums.ContainerSaveType.Archive
+        return container.SaveType == DocumentEnums.ContainerSaveType.InformationStorage
+               || (container.SaveType == DocumentEnums.ContainerSaveType.InformationSystem
                    && container.ArchiveUntil > now);
     }
 }

@@ -18,10 +18,10 @@ public interface IContainerRepository
     Task AddContainerAsync(Container container);
 
     /// <summary>
-    /// Null ssId and null newStatus are both allowed; newStatus is recorded only when the action
-    /// changed the status.
+    /// Null sourceSystemId and null newStatus are both allowed; newStatus is recorded only when the
+    /// action changed the status.
     /// </summary>
-    Task AddContainerHistoryAsync(Guid docId, int? ssId, string action, string? details = null,
+    Task AddContainerHistoryAsync(Guid containerId, int? sourceSystemId, string action, string? actionDetails = null,
                                   DocumentEnums.ContainerStatus? newStatus = null);
 
     Task AddMetadataAsync(string key, string value, Guid containerId);
@@ -52,6 +52,14 @@ public interface IContainerRepository
     Task DeleteContainerAsync(Guid docId, int? ssId);
 
     Task<DocumentEnums.ContainerStatus> GetContainerStatusAsync(Guid id);
+
+    Task<ContainerStatusExt> GetContainerStatusAsync(Guid id, CancellationToken cancellationToken);
+
+    Task<Container?> GetContainerBySignatureIdOrDefaultAsync(long signatureId, CancellationToken cancellationToken);
+
+    Task<Guid?> GetContainerIdBySignatureIdOrDefaultAsync(long signatureId, CancellationToken cancellationToken);
+
+    Task RemoveSignatureFromContainerAsync(Guid containerId, long signatureId, int? sourceSystemId);
 
     /// <summary>
     /// A null storageIds list is allowed and is the default.

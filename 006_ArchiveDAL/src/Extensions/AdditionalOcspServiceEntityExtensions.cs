@@ -5,6 +5,7 @@
 using System;
 using Archive.BE.Signature;
 using Archive.DAL.Base.Entitys;
+using NortaVio.Archive.Base;
 
 namespace Archive.DAL.Extensions;
 
@@ -13,7 +14,7 @@ namespace Archive.DAL.Extensions;
 /// </summary>
 internal static class AdditionalOcspServiceEntityExtensions
 {
-    public static AdditionalOcspService ToDomainObject(this AdditionalOcspServiceEntity entity)
+    public static AdditionalService ToDomainObject(this AdditionalOcspServiceEntity entity)
     {
         if (!Guid.TryParse(entity.Id, out var id))
         {
@@ -39,6 +40,15 @@ internal static class AdditionalOcspServiceEntityExtensions
         // Modified holds Unix seconds, so 60 becomes 1970-01-01 00:01:00 +00:00.
         var modified = DateTimeOffset.FromUnixTimeSeconds(entity.Modified);
 
-        return new AdditionalOcspService(id, entity.IssuerCertificateCn, ocspUrl, modified, entity.OcspUrlPriority, tspUrl);
+        return new AdditionalService
+        {
+            Id = id,
+            IssuerCn = entity.IssuerCertificateCn,
+            OcspUrl = ocspUrl,
+            Modified = modified,
+            Priority = entity.OcspUrlPriority,
+            TspUrl = Option.FromNullable(tspUrl),
+            UserId = Option.FromNullable(entity.UserId)
+        };
     }
 }

@@ -63,7 +63,7 @@ internal static class ContainerEntityExtensions
     {
         if (entity.Metadata is null)
         {
-            throw MissingIncludeException.From("ContainerMetadataEntity", nameof(ContainerMetadataEntity.Metadata));
+            throw MissingIncludeException.From("ContainerMetadataEntity", nameof(ContainerEntity.Metadata));
         }
 
         var view = new ContainerMetadataView
@@ -101,12 +101,12 @@ internal static class ContainerEntityExtensions
     /// </summary>
     private static bool IsArchived(ContainerEntity container, DateTime now)
     {
-        if (container.SaveType == ContainerSaveType.Permanent)
+        if (container.SaveType == ContainerSaveType.InformationStorage)
         {
             return true;
         }
 
-        if (container.SaveType == ContainerSaveType.Temporary)
+        if (container.SaveType == ContainerSaveType.InformationSystem)
         {
             return container.ArchiveUntil > now;
         }

@@ -14,7 +14,6 @@ using Microsoft.EntityFrameworkCore;
 using Archive.DAL.Base;
 using Archive.DAL.Base.Entitys;
 using Archive.DAL.Extensions;
-using Archive.Enums.Errors;
 using Archive.Helpers;
 
 namespace Archive.DAL.UsersRepository

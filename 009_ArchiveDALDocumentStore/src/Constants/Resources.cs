@@ -28,5 +28,10 @@ namespace Archive.DAL.DocumentStore.Constants
     /// Reads the id and content of one row by the same stream id parameter.
     /// </summary>
     public const string SqlGetDocumentStreamInfo = @"SELECT ""id"",""binary_content"" FROM public.""document_contents"" WHERE ""id"" = @stream_id;";
+
+    /// <summary>
+    /// Deletes the row of one stream by the same stream id parameter.
+    /// </summary>
+    public const string SqlDeleteStream = @"DELETE FROM public.""document_contents"" WHERE ""id"" = @stream_id;";
   }
 }

@@ -15,6 +15,8 @@ public static class ServiceCollectionExtensions
         IConfiguration configuration
     )
     {
+        services.Configure<ElasticsearchOptions>(configuration.GetSection(ElasticsearchOptions.SectionName));
+        services.Configure<ManticoreSearchOptions>(configuration.GetSection(ManticoreSearchOptions.SectionName));
         var section = configuration.GetSection(GeneralOptions.SectionName);
 
         var loggingService = section.GetValue<string>("LoggingService");

@@ -51,7 +51,7 @@ public class RabbitMqService : IQueueService
                 _logger.DebugGenericMessage("Begin connecting to RabbitMqService.");
                 // Connects again at once, so the first send after the options change does not pay
                 // the connection cost.
-                _ = GetConnectionInfo();
+                GetConnectionInfo();
                 _logger.DebugGenericMessage("End connecting to RabbitMqService.");
             }
         });

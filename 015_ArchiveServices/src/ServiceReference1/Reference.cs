@@ -402,91 +402,15 @@ namespace ServiceReference1
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.2")]
-    [System.ServiceModel.ServiceContractAttribute(Namespace="http://dss.nortavio.ru/services/2014/06/", ConfigurationName="ServiceReference1.IVerificationService")]
-    public interface IVerificationService
+    [System.Runtime.Serialization.DataContractAttribute(Name="SignatureType", Namespace="http://dss.nortavio.ru/services/schemas/2014/06/")]
+    public enum SignatureType
     {
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://dss.nortavio.ru/services/2014/06//VerificationService/GetSignersInfo", ReplyAction="http://dss.nortavio.ru/services/2014/06//VerificationService/GetSignersInfoRespon" +
-            "se")]
-        [System.ServiceModel.FaultContractAttribute(typeof(DssFault), Action="http://dss.nortavio.ru/services/2014/06//VerificationService/GetSignersInfoDss" +
-            "FaultFault", Name="DssFault", Namespace="http://dss.nortavio.ru/services/schemas/2014/06/")]
-        System.Threading.Tasks.Task<SignersInfo> GetSignersInfoAsync(SignatureType signatureType, byte[] document, System.Collections.Generic.Dictionary<VerifyParams, string> verifyParams);
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifySignature", ReplyAction="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifySignatureResp" +
-            "onse")]
-        [System.ServiceModel.FaultContractAttribute(typeof(DssFault), Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifySignatureDss" +
-            "FaultFault", Name="DssFault", Namespace="http://dss.nortavio.ru/services/schemas/2014/06/")]
-        System.Threading.Tasks.Task<VerificationResult> VerifySignatureAsync(SignatureType signatureType, byte[] document, System.Collections.Generic.Dictionary<VerifyParams, string> verifyParams);
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifySignatureAll", ReplyAction="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifySignatureAll" +
-            "Response")]
-        [System.ServiceModel.FaultContractAttribute(typeof(DssFault), Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifySignatureAll" +
-            "DssFaultFault", Name="DssFault", Namespace="http://dss.nortavio.ru/services/schemas/2014/06/")]
-        System.Threading.Tasks.Task<System.Collections.Generic.List<VerificationResult>> VerifySignatureAllAsync(SignatureType signatureType, byte[] document, System.Collections.Generic.Dictionary<VerifyParams, string> verifyParams);
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifyDetachedSignature" +
-            "", ReplyAction="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifyDetachedSignatureRespon" +
-            "se")]
-        [System.ServiceModel.FaultContractAttribute(typeof(DssFault), Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifyDetachedSi" +
-            "gnatureDssFaultFault", Name="DssFault", Namespace="http://dss.nortavio.ru/services/schemas/2014/06/")]
-        System.Threading.Tasks.Task<VerificationResult> VerifyDetachedSignatureAsync(SignatureType signatureType, byte[] document, byte[] signature, System.Collections.Generic.Dictionary<VerifyParams, string> verifyParams);
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifyDetachedSignatureA" +
-            "ll", ReplyAction="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifyDetachedSignatureA" +
-            "llResponse")]
-        [System.ServiceModel.FaultContractAttribute(typeof(DssFault), Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifyDetachedSi" +
-            "gnatureAllDssFaultFault", Name="DssFault", Namespace="http://dss.nortavio.ru/services/schemas/2014/06/")]
-        System.Threading.Tasks.Task<System.Collections.Generic.List<VerificationResult>> VerifyDetachedSignatureAllAsync(SignatureType signatureType, byte[] document, byte[] signature, System.Collections.Generic.Dictionary<VerifyParams, string> verifyParams);
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifyGOST34102001", ReplyAction="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifyGOST34102001" +
-            "Response")]
-        [System.ServiceModel.FaultContractAttribute(typeof(DssFault), Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifyGOST34102001" +
-            "DssFaultFault", Name="DssFault", Namespace="http://dss.nortavio.ru/services/schemas/2014/06/")]
-        System.Threading.Tasks.Task<VerificationResult> VerifyGost34102001Async(byte[] certificate, byte[] signature, byte[] data, System.Collections.Generic.Dictionary<VerifyParams, string> verifyParams);
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifyRawSignature", ReplyAction="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifyRawSignatureRes" +
-            "ponse")]
-        [System.ServiceModel.FaultContractAttribute(typeof(DssFault), Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifyRawSignature" +
-            "DssFaultFault", Name="DssFault", Namespace="http://dss.nortavio.ru/services/schemas/2014/06/")]
-        System.Threading.Tasks.Task<VerificationResult> VerifyRawSignatureAsync(byte[] certificate, byte[] signature, byte[] data, System.Collections.Generic.Dictionary<VerifyParams, string> verifyParams);
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifySignatureEx", ReplyAction="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifySignatureExR" +
-            "esponse")]
-        [System.ServiceModel.FaultContractAttribute(typeof(DssFault), Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifySignatureExD" +
-            "ssFaultFault", Name="DssFault", Namespace="http://dss.nortavio.ru/services/schemas/2014/06/")]
-        System.Threading.Tasks.Task<VerificationResultEx> VerifySignatureExAsync(SignatureType signatureType, byte[] document, System.Collections.Generic.Dictionary<VerifyParams, string> verifyParams);
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifySignatureAllEx", ReplyAction="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifySignature" +
-            "AllExResponse")]
-        [System.ServiceModel.FaultContractAttribute(typeof(DssFault), Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifySignature" +
-            "AllExDssFaultFault", Name="DssFault", Namespace="http://dss.nortavio.ru/services/schemas/2014/06/")]
-        System.Threading.Tasks.Task<System.Collections.Generic.List<VerificationResultEx>> VerifySignatureAllExAsync(SignatureType signatureType, byte[] document, System.Collections.Generic.Dictionary<VerifyParams, string> verifyParams);
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifyDetachedSigna" +
-            "tureEx", ReplyAction="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifyDetachedSigna" +
-            "tureExResponse")]
-        [System.ServiceModel.FaultContractAttribute(typeof(DssFault), Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifyDetachedSigna" +
-            "tureExDssFaultFault", Name="DssFault", Namespace="http://dss.nortavio.ru/services/schemas/2014/06/")]
-        System.Threading.Tasks.Task<VerificationResultEx> VerifyDetachedSignatureExAsync(SignatureType signatureType, byte[] document, byte[] signature, System.Collections.Generic.Dictionary<VerifyParams, string> verifyParams);
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifyDetachedSigna" +
-            "tureAllEx", ReplyAction="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifyDetachedSigna" +
-            "tureAllExResponse")]
-        [System.ServiceModel.FaultContractAttribute(typeof(DssFault), Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifyDetachedSigna" +
-            "tureAllExDssFaultFault", Name="DssFault", Namespace="http://dss.nortavio.ru/services/schemas/2014/06/")]
-        System.Threading.Tasks.Task<System.Collections.Generic.List<VerificationResultEx>> VerifyDetachedSignatureAllExAsync(SignatureType signatureType, byte[] document, byte[] signature, System.Collections.Generic.Dictionary<VerifyParams, string> verifyParams);
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifyCertificate", ReplyAction="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifyCertificateR" +
-            "esponse")]
-        [System.ServiceModel.FaultContractAttribute(typeof(DssFault), Action="http://dss.nortavio.ru/services/2014/06//VerificationService/VerifyCertificat" +
-            "eDssFaultFault", Name="DssFault", Namespace="http://dss.nortavio.ru/services/schemas/2014/06/")]
-        System.Threading.Tasks.Task<VerificationResult> VerifyCertificateAsync(byte[] certificate);
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://dss.nortavio.ru/services/2014/06//VerificationService/GetPolicy", ReplyAction="http://dss.nortavio.ru/services/2014/06//VerificationService/GetPolicyResponse" +
-            "")]
-        [System.ServiceModel.FaultContractAttribute(typeof(DssFault), Action="http://dss.nortavio.ru/services/2014/06//VerificationService/GetPolicyDssFaul" +
-            "tFault", Name="DssFault", Namespace="http://dss.nortavio.ru/services/schemas/2014/06/")]
-        System.Threading.Tasks.Task<VsPolicy> GetPolicyAsync();
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.2")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="VerifyParams", Namespace="http://dss.nortavio.ru/services/schemas/2014/06/")]
+    public enum VerifyParams
+    {
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.2")]

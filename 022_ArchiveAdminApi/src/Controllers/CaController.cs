@@ -75,7 +75,7 @@ namespace Archive.AdminApi.Controllers
                 return ar;
 
             var stId = await _formValidationBl.GetStorageIdOrDefaultAsync(id);
-            if (!RequireStorageClaim(stId, ClaimEnum.CanDownload, out ar))
+            if (!RequireStorageClaim(stId, ClaimEnum.Download, out ar))
                 return ar;
 
             var doc = await _docSearchBl.GetContainerAsync(id);
@@ -97,7 +97,7 @@ namespace Archive.AdminApi.Controllers
         public async Task<ActionResult> GetEverything(Guid id)
         {
             var stId = await _formValidationBl.GetStorageIdOrDefaultAsync(id, true);
-            if (!RequireStorageClaim(stId, ClaimEnum.CanDownload, out var ar))
+            if (!RequireStorageClaim(stId, ClaimEnum.Download, out var ar))
                 return ar;
 
             var documentStream = await _docSearchBl.GetDocumentCaAsync(id);

@@ -68,7 +68,7 @@ public class ReportController : BaseApiController
 			var domainReport = await _reports.GetReportRequestAsync(id, cancellationToken);
 			// Only complete reports have data to return; queued or in-progress ones get BadRequest
 			// before any data is read.
-			if (domainReport.Status != BE.ReportStatus.Complete) {
+			if (domainReport.Status != BE.ReportStatus.Ready) {
 				return BadRequest(HandlerResult.Failure("ReportNotReady", "Отчёт не готов."));
 			}
 			var data = await _reports.GetReportDataAsync(id, cancellationToken);
@@ -133,7 +133,7 @@ public class ReportController : BaseApiController
 				return NotFound(HandlerResult.Failure("ReportNotFound", "Отчёт не найден."));
 			}
 			var domainReport = await _reports.GetReportRequestAsync(id, cancellationToken);
-			if (domainReport.Status != BE.ReportStatus.Complete) {
+			if (domainReport.Status != BE.ReportStatus.Ready) {
 				return BadRequest(HandlerResult.Failure("ReportNotReady", "Отчёт не готов."));
 			}
 			var storages = await _reports.ResolveStorageNamesAsync(cancellationToken);
@@ -258,7 +258,7 @@ public class ReportController : BaseApiController
 				Id = Guid.NewGuid(),
 				StorageIds = request.StorageIds,
 				Created = DateTimeOffset.UtcNow,
-				Status = BE.ReportStatus.Queued,
+				Status = BE.ReportStatus.InProgress,
 				AlignedFinalDate = DateTimeOffset.FromUnixTimeSeconds(request.AlignedFinalDate)
 			};
 			var reportRequestId = domain.Id.ToString();

@@ -143,7 +143,7 @@ public class UserController : BaseUserController
         DateTimeOffset now)
     {
         // If the certificate has no known expiration date, its status is Unknown rather than
-        // Active.
+        // Valid.
         if (expiresOption.HasValue is false)
             return UserCertificateStatusApiResponse.Unknown;
 
@@ -152,14 +152,14 @@ public class UserController : BaseUserController
         if (expires < now)
             return UserCertificateStatusApiResponse.Expired;
 
-        // A certificate within one day of expiring counts as ExpireSoon. For example, one expiring
-        // in 23 hours is ExpireSoon, and one expiring in 25 hours is Active. The expiry instant
+        // A certificate within one day of expiring counts as ExpiresSoon. For example, one expiring
+        // in 23 hours is ExpiresSoon, and one expiring in 25 hours is Valid. The expiry instant
         // itself, expires == now, still falls here and not under Expired.
         var expiredSoonTimeSpan = TimeSpan.FromDays(1);
         if (expires - now < expiredSoonTimeSpan)
-            return UserCertificateStatusApiResponse.ExpireSoon;
+            return UserCertificateStatusApiResponse.ExpiresSoon;
 
-        return UserCertificateStatusApiResponse.Active;
+        return UserCertificateStatusApiResponse.Valid;
     }
 
     /// <summary>

@@ -108,7 +108,7 @@ public class AddOptions
             builder.Logging.AddArchiveLogging(builder.Configuration);
         }
 
-        builder.Services.AddDal(builder.Configuration);
+        builder.Services.AddDal(builder.Configuration, CertificateRepositoryType.Admin);
 
         var host = builder.Build();
 

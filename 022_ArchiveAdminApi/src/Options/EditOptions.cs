@@ -96,7 +96,7 @@ public class EditOptions
             builder.Logging.AddArchiveLogging(builder.Configuration);
         }
 
-        builder.Services.AddDal(builder.Configuration);
+        builder.Services.AddDal(builder.Configuration, CertificateRepositoryType.Admin);
 
         var host = builder.Build();
 

@@ -70,7 +70,7 @@ public class ListOptions
             builder.Logging.AddArchiveLogging(builder.Configuration);
         }
 
-        builder.Services.AddDal(builder.Configuration);
+        builder.Services.AddDal(builder.Configuration, CertificateRepositoryType.Admin);
 
         var host = builder.Build();
 

@@ -90,7 +90,7 @@ public class RemoveOptions
             builder.Logging.AddArchiveLogging(builder.Configuration);
         }
 
-        builder.Services.AddDal(builder.Configuration);
+        builder.Services.AddDal(builder.Configuration, CertificateRepositoryType.Admin);
 
         var host = builder.Build();
 

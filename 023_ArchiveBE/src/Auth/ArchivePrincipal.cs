@@ -20,7 +20,7 @@ public class ArchivePrincipal : ClaimsPrincipal
     /// These lists are rebuilt on every access and are null when StorageClaims has not been set.
     /// </summary>
     public List<int>? StorageIds => GetStorageIds();
-    public List<int>? Manageable => GetStorageIds(ClaimEnum.Modify);
+    public List<int>? Manageable => GetStorageIds(ClaimEnum.Manage);
 
     public List<StorageQuickLook>? Storages => GetStorages();
     

@@ -201,7 +201,7 @@ public class SignatureEnhancementManager : ISignatureEnhancementManager
         // Services are loaded once per run and shared by all containers. Services added during the
         // run are not seen until the next run.
         List<AdditionalService> additionalOcspServices =
-            await _additionalOcspServiceRepository.GetAllAsync();
+            await _additionalOcspServiceRepository.GetAllAsync(null, cancellationToken);
         List<AdditionalService> allAdditionalServices = (from a in additionalOcspServices
             orderby a.Priority
             select a).ToList();

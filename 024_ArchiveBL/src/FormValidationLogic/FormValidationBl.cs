@@ -53,7 +53,7 @@ public class FormValidationBl : IFormValidationBl
         var storageClaims = ssModel.StorageClaims.FirstOrDefault(sc => sc.Storage.Id == stId);
 
         // A missing storage claim or a missing source system both give false.
-        return storageClaims?.Claims.Contains(ClaimEnum.Admin) ?? false;
+        return storageClaims?.Claims.Contains(ClaimEnum.Administrator) ?? false;
     }
 
     public async Task<bool> IsAdminSourceSystem(int ssId, List<int> stIds)
@@ -63,10 +63,10 @@ public class FormValidationBl : IFormValidationBl
             return false;
 
         var storageClaims = ssModel.StorageClaims
-            .Where(sc => sc.Claims.Contains(ClaimEnum.Admin))
+            .Where(sc => sc.Claims.Contains(ClaimEnum.Administrator))
             .Select(sc => sc.Storage.Id);
 
-        // True only when every requested storage id is one where the system holds Admin.
+        // True only when every requested storage id is one where the system holds Administrator.
         return stIds.Inside(storageClaims);
     }
 
@@ -118,9 +118,9 @@ public class FormValidationBl : IFormValidationBl
         return await _containers.StorageIdOrDefaultAsync(docId, ignoreDeleted);
     }
 
-    public async Task<StorageQuickLook> GetStorageQuickLookOrDefaultAsync(Guid containerId, bool ignoreDeleted = true)
+    public async Task<StorageQuickLook> GetStorageQuickLookOrDefaultAsync(Guid containerId, bool isWriteOperation = true)
     {
-        return await _containers.GetStorageQuickLookOrDefaultAsync(containerId, ignoreDeleted);
+        return await _containers.GetStorageQuickLookOrDefaultAsync(containerId, isWriteOperation);
     }
     public async Task<StorageQuickLook> GetStorageQuickLookOrDefaultAsync(int storageId)
     {

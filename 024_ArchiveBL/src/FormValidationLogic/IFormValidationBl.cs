@@ -33,7 +33,7 @@ public interface IFormValidationBl
     /// </summary>
     Task<int?> GetStorageIdOrDefaultAsync(Guid docId, bool ignoreDeleted = true);
 
-    Task<StorageQuickLook> GetStorageQuickLookOrDefaultAsync(Guid docId, bool ignoreDeleted = true);
+    Task<StorageQuickLook> GetStorageQuickLookOrDefaultAsync(Guid docId, bool isWriteOperation = true);
     Task<StorageQuickLook> GetStorageQuickLookOrDefaultAsync(int storageId);
 
     (List<byte[]> signatures, List<byte[]> documents) Detach(byte[] attachedSignature);

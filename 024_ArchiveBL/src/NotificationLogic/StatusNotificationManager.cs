@@ -60,9 +60,9 @@ public class StatusNotificationManager : NotificationManager<StatusNotification>
                 await _containers.AddContainerHistoryAsync(
                     notification.Message.ContainerId,
                     notification.UserId,
-                    title: "Уведомление получено",
-                    description: "Уведомление об обновлении статуса принято.",
-                    lastKnownStatus: null
+                    "Уведомление получено",
+                    "Уведомление об обновлении статуса принято.",
+                    null
                 );
                 break;
 
@@ -84,9 +84,9 @@ public class StatusNotificationManager : NotificationManager<StatusNotification>
                 await _containers.AddContainerHistoryAsync(
                     notification.Message.ContainerId,
                     notification.UserId,
-                    title: "Уведомление сброшено",
-                    description: "Уведомление об обновлении статуса сброшено, так как адрес для уведомлений был удалён.",
-                    lastKnownStatus: null
+                    "Уведомление сброшено",
+                    "Уведомление об обновлении статуса сброшено, так как адрес для уведомлений был удалён.",
+                    null
                 );
                 break;
         }

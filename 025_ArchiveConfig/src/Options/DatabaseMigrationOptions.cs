@@ -3,7 +3,7 @@ using Archive.Config.Models;
 
 namespace Archive.Config.Options
 {
-    public class DatabaseMigrationOptions
+    internal class DatabaseMigrationOptions
     {
         /// <summary>
         /// Строка подключения в формате указанного провайдера
@@ -24,7 +24,7 @@ namespace Archive.Config.Options
         /// Режим развертывания/обновления пакета.
         /// По умолчанию используется Upgrade.
         /// </summary>
-        public DeployMode DeployMode { get; set; } = DeployMode.Upgrade;
+        public DeployMode DeployMode { get; set; } = DeployMode.UpgradeExisting;
 
         /// <summary>
         /// Восстановить версию пакета. 

@@ -148,19 +148,21 @@ public class GetOptions
             return;
         }
         
-        // Both --superuser and --thumbprint must be given; this branch does not return, so
-        // execution falls through to the exit code line below.
+        // Both --superuser and --thumbprint must be given.
         if (options.Superuser && options.Thumbprint)
         {
             var thumbprintResult = GetSuperuserThumbprint();
             
             if (thumbprintResult.IsFailure)
+            {
                 Console.Error.WriteLine(thumbprintResult.Error);
+                Environment.ExitCode = 1;
+            }
             else Console.WriteLine(thumbprintResult.Value);
+            return;
         }
 
-        // Reached when no earlier branch returned, including after the superuser thumbprint
-        // branch.
+        // Reached when no earlier branch returned.
         Environment.ExitCode = 1;
     }
 

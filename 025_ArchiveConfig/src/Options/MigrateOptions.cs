@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using Archive.Config.Models;
 using CommandLine;
@@ -206,9 +207,8 @@ internal class MigrateOptions
 
     /// <summary>
     /// Runs one of two actions on an already parsed connection string: recalculating checksums or
-    /// deploying. Every exception from the migrator becomes a failed Result, so Act can report it.
-    /// Argument and invalid-operation exceptions from the name and routine helpers are not caught
-    /// here.
+    /// deploying. Every exception from the package, routine or migrator becomes a failed Result, so
+    /// Act can report it.
     /// </summary>
     private static Result Migrate(
         string connectionStringRaw,
@@ -234,16 +234,18 @@ internal class MigrateOptions
             ? connectionString.GetDefaultTarget()
             : targetDatabaseRaw.Trim();
 
-        var package = new MigrationPackage(migrationPackagePath);
-
-        using var dbRoutine = GetDbRoutine(databaseProvider, connectionString.Get(), target);
-
-        dbRoutine.CommandTimeout = connectionTimeout;
-
-        // Declared after dbRoutine, so it is disposed first and the routine outlives the migrator.
-        using var migrator = new Migrator(dbRoutine);
         try
         {
+            var package = new MigrationPackage(migrationPackagePath);
+
+            using var dbRoutine = GetDbRoutine(databaseProvider, connectionString.Get(), target);
+
+            dbRoutine.CommandTimeout = connectionTimeout;
+
+            // Declared after dbRoutine, so it is disposed first and the routine outlives the migrator.
+            using var migrator = new Migrator(dbRoutine);
+            migrator.Trace.Listeners.Add(new ConsoleTraceListener());
+
             if (repair)
             {
                 // Repair opens the connection itself around the checksum pass. The package, deploy
@@ -290,9 +292,9 @@ internal class MigrateOptions
     {
         return deployModeRaw?.Trim().ToLower() switch
         {
-            "create" => DeployMode.Create,
-            "use" => DeployMode.Use,
-            "upgrade" => DeployMode.Upgrade,
+            "create" => DeployMode.CreateNew,
+            "use" => DeployMode.BeginUseEmpty,
+            "upgrade" => DeployMode.UpgradeExisting,
             _ => Result.Failure<DeployMode>("Недопустимый режим миграции. Возможные значения: create, use, upgrade.")
         };
     }

@@ -106,8 +106,8 @@ public abstract class BaseApiController : ControllerBase
             logger.LogError(LogUnauthorizedContainerAccess, containerId, storage.Name, storage.Id, CurrentUser.SourceSystem.Name, CurrentUser.SourceSystem.Id);
             // A user holding create or delete rights on this storage already knows it exists, so
             // 403 is returned; everyone else gets 404.
-            if (CurrentUser.HasClaim(storage.Id, ClaimEnum.CreateDocument) ||
-                CurrentUser.HasClaim(storage.Id, ClaimEnum.DeleteDocument))
+            if (CurrentUser.HasClaim(storage.Id, ClaimEnum.Write) ||
+                CurrentUser.HasClaim(storage.Id, ClaimEnum.Delete))
             {
                 fail = Forbid();
                 return false;
@@ -170,8 +170,8 @@ public abstract class BaseApiController : ControllerBase
             logger.LogError(LogUnauthorizedStorageAccess, storage.Name, storage.Id, CurrentUser.SourceSystem.Name, CurrentUser.SourceSystem.Id);
             // The same 403 or 404 choice as in RequireContainerClaim: 403 only for holders of
             // create or delete rights.
-            if (CurrentUser.HasClaim(storage.Id, ClaimEnum.CreateDocument) ||
-                CurrentUser.HasClaim(storage.Id, ClaimEnum.DeleteDocument))
+            if (CurrentUser.HasClaim(storage.Id, ClaimEnum.Write) ||
+                CurrentUser.HasClaim(storage.Id, ClaimEnum.Delete))
             {
                 fail = Forbid();
                 return false;

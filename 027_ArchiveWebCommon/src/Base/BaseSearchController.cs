@@ -82,13 +82,13 @@ namespace Archive.Web.Common.Base
 		}
 
 		/// <summary>
-		/// Visible to a superuser, or to a caller holding Administrator or ContainerRead on the
+		/// Visible to a superuser, or to a caller holding Administrator or Read on the
 		/// container's storage.
 		/// </summary>
 		private bool UserCanViewContainer(Container container)
 			=> CurrentUser.IsSuperUser ||
 				CurrentUser.HasClaim(container.Storage.Id, ClaimEnum.Administrator) ||
-				CurrentUser.HasClaim(container.Storage.Id, ClaimEnum.ContainerRead);
+				CurrentUser.HasClaim(container.Storage.Id, ClaimEnum.Read);
 
 		/// <summary>
 		/// Returns false with a 400 response in fail; fail is only meaningful when the result is

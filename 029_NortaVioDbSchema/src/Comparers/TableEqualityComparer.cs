@@ -61,7 +61,7 @@ namespace NortaVio.DbSchema.Comparers
             {
                 // The key comparer has already written its own details; this line adds which table
                 // they belong to.
-                MessageWriter.AppendLine($"Первичный ключ {x.PrimaryKey.ConstraintName} таблицы {x.TableName} имеет разные определения.");
+                MessageWriter.AppendLine($"Первичный ключ {(x.PrimaryKey ?? y.PrimaryKey).ConstraintName} таблицы {x.TableName} имеет разные определения.");
                 return false;
             }
 

@@ -5,8 +5,7 @@ using Microsoft.Extensions.Logging;
 namespace Archive.Common.Utilities.License.Archive
 {
     /// <summary>
-    /// Validates against the configuration section named "ApiLicenseManager", which is keyed by the
-    /// class name.
+    /// Validates the LicenseConfiguration section, bound under the options name "ApiLicenseManager".
     /// </summary>
     public class ApiLicenseManager : LicenseManagerBase <ApiLicenseInfo>
     {

@@ -5,8 +5,7 @@ using Microsoft.Extensions.Logging;
 namespace Archive.Common.Utilities.License.Archive;
 
 /// <summary>
-/// Validates against the configuration section named "GeneralLicenseManager", which is keyed by the
-/// class name.
+/// Validates the LicenseConfiguration section, bound under the options name "GeneralLicenseManager".
 /// </summary>
 public class GeneralLicenseManager : LicenseManagerBase<GeneralLicenseInfo>
 {

@@ -5,7 +5,7 @@ using Microsoft.Extensions.Logging;
 namespace Archive.Common.Utilities.License.ArchiveCa;
 
 /// <summary>
-/// Validates against the configuration section named "CaLicenseManager".
+/// Validates the ArchiveCa:LicenseConfiguration section, bound under the options name "CaLicenseManager".
 /// </summary>
 public class CaLicenseManager : LicenseManagerBase<CaLicenseInfo>
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Archive.Configuration.Options.Base;
 using Archive.DAL.Base;
 using Microsoft.EntityFrameworkCore;
 using Npgsql;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Archive.Configuration.Options.Base;
 using Archive.DAL.Base;
 using Microsoft.EntityFrameworkCore;
 using Npgsql;

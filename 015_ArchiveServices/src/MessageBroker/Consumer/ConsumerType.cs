@@ -5,7 +5,7 @@ namespace Archive.Services.MessageBroker.Consumer;
 /// </summary>
 public enum ConsumerType
 {
-    Notification = 1,
+    Notifications = 1,
     Document = 2,
     Signature = 3,
     ReportCalculator = 4

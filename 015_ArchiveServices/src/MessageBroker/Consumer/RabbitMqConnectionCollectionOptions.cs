@@ -43,4 +43,7 @@ public class RabbitMqConnectionCollectionOptions :
             }
         }
     }
+
+    /// <inheritdoc/>
+    public Result<Unit, string> Validate() => Result.Ok<Unit, string>(default);
 }

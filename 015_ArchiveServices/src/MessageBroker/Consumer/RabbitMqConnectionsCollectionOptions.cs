@@ -30,4 +30,7 @@ public partial class RabbitMqConnectionsCollectionOptions
             }
         }
     }
+
+    /// <inheritdoc/>
+    public Result<Unit, string> Validate() => Result.Ok<Unit, string>(default);
 }

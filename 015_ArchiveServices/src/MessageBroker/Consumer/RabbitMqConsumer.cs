@@ -58,6 +58,10 @@ internal class RabbitMqConsumer : IConsumer, IDisposable
         try
         {
             var model = Connection.CreateModel();
+            // Declared as the publisher declares them, so a fresh broker has them before the bind.
+            model.ExchangeDeclare(Configuration.ExchangeName, "x-delayed-message", true, false,
+                new Dictionary<string, object> { { "x-delayed-type", "direct" } });
+            model.QueueDeclare(Configuration.QueueName, true, false, false);
             model.QueueBind(Configuration.QueueName, Configuration.ExchangeName, DefaultRoutingKey);
             Model = model;
         }

@@ -9,7 +9,7 @@ public class AdditionalOcspServiceListGetApiResponse
 {
 	public List<AdditionalOcspServiceGetApiResponse> Items { get; }
 	public int Count { get; }
-	public AdditionalOcspServiceListGetApiResponse(IEnumerable<AdditionalOcspService> items)
+	public AdditionalOcspServiceListGetApiResponse(IEnumerable<AdditionalService> items)
 	{
 		Items = items.Select(x => new AdditionalOcspServiceGetApiResponse(x)).ToList();
 		// Count is read from the converted list, so an empty input gives zero.

@@ -12,27 +12,27 @@ namespace Archive.Cryptography.Models;
 /// <summary>
 /// Описывает логический дескриптор для памяти выделенной через Marshal.AllocHGlobal.
 /// </summary>
-public sealed class SafeGlobalHandle : SafeHandleZeroOrMinusOneIsInvalid
+public sealed class HGlobalSafeHandle : SafeHandleZeroOrMinusOneIsInvalid
 {
     /// <summary>
     /// With isOwner false, disposal leaves the memory alone, for blocks that are owned elsewhere.
     /// </summary>
-    public SafeGlobalHandle(nint handle, bool isOwner) : base(isOwner)
+    public HGlobalSafeHandle(nint handle, bool isOwner) : base(isOwner)
     {
         SetHandle(handle);
     }
 
-    public SafeGlobalHandle(nint handle) : base(true)
+    public HGlobalSafeHandle(nint handle) : base(true)
     {
         SetHandle(handle);
     }
 
-    public SafeGlobalHandle(int nbytes) : base(true)
+    public HGlobalSafeHandle(int nbytes) : base(true)
     {
         AllocateAndSetHandle(nbytes);
     }
 
-    public SafeGlobalHandle(uint nbytes) : base(true)
+    public HGlobalSafeHandle(uint nbytes) : base(true)
     {
         // checked makes sizes above int.MaxValue throw OverflowException instead of wrapping to a
         // negative count.
@@ -49,9 +49,9 @@ public sealed class SafeGlobalHandle : SafeHandleZeroOrMinusOneIsInvalid
     /// <summary>
     /// The public default ctor is required to let P/Invoke marshal return values.
     /// </summary>
-    public SafeGlobalHandle() : base(true) { }
+    public HGlobalSafeHandle() : base(true) { }
 
-    public static SafeCryptProviderHandle InvalidHandle => new(IntPtr.Zero, true);
+    public static HGlobalSafeHandle InvalidHandle => new(IntPtr.Zero, true);
 
     protected override bool ReleaseHandle()
     {
@@ -61,5 +61,5 @@ public sealed class SafeGlobalHandle : SafeHandleZeroOrMinusOneIsInvalid
         return true;
     }
 
-    public static implicit operator nint(SafeGlobalHandle handle) => handle.DangerousGetHandle();
+    public static implicit operator nint(HGlobalSafeHandle handle) => handle.DangerousGetHandle();
 }

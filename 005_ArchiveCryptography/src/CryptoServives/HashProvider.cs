@@ -4,14 +4,13 @@ using System.IO;
 using System.Transactions;
 using Archive.Cryptography.Helpers;
 using Archive.Cryptography.Models;
-using Archive.DAL.DocumentStore.Adapter.ExternalInterfaces;
 
-namespace Archive.BL.Ca.Crypto;
+namespace Archive.Cryptography.CryptoServives;
 
 /// <summary>
 /// One running hash over CryptoAPI; blocks are added in order and the result is read at the end.
 /// </summary>
-internal class HashProvider: IHashProvider
+public class HashProvider : IDisposable
 {
     private readonly uint hashAlgId;
     private readonly uint provType;
@@ -49,7 +48,7 @@ internal class HashProvider: IHashProvider
         this.hashAlgId = hashAlgId;
         // Получем доступ к ключ-контейнеру провайдера
         if (!NativeMethods.CryptAcquireContext(out hProv, null, null, provType,
-                (uint) (CryptAcquireContextFlags.CRYPT_VERIFYCONTEXT | CryptAcquireContextFlags.CRYPT_SILENT)))
+                NativeConstants.CRYPT_VERIFYCONTEXT | NativeConstants.CRYPT_SILENT))
         {
             var lastWin32Exp = new Win32Exception();
             throw new InvalidOperationException(string.Format(
@@ -149,7 +148,7 @@ internal class HashProvider: IHashProvider
         // https://msdn.microsoft.com/en-us/library/windows/desktop/aa382401(v=vs.85).aspx
         uint paramLength = 0;
         // Определяем длину хэш
-        if (!NativeMethods.CryptGetHashParam(hHash, (uint) CryptGetHashParamType.HP_HASHVAL, null, ref paramLength, 0))
+        if (!NativeMethods.CryptGetHashParam(hHash, (uint) NativeConstants.CryptHashParameter.HP_HASHVAL, null, ref paramLength, 0))
         {
             var lastWin32Exp = new Win32Exception();
             throw new InvalidOperationException(string.Format("Ошибка определения длины хэша. Тип провайдера: {0}. Алгоритм: {1}. Ошибка: [{2}]. Код: [0x{3:x8}]", 
@@ -160,7 +159,7 @@ internal class HashProvider: IHashProvider
         }
 
         var rgbHash = new byte[paramLength];
-        if (!NativeMethods.CryptGetHashParam(hHash, (uint) CryptGetHashParamType.HP_HASHVAL, rgbHash, ref paramLength, 0))
+        if (!NativeMethods.CryptGetHashParam(hHash, (uint) NativeConstants.CryptHashParameter.HP_HASHVAL, rgbHash, ref paramLength, 0))
         {
             var lastWin32Exp = new Win32Exception();
             throw new InvalidOperationException(string.Format("Ошибка получения значения хэша. Тип провайдера: {0}. Алгоритм: {1}. Размер хэша {2}. Ошибка: [{3}]. Код: [0x{4:x8}]",

@@ -1,0 +1,24 @@
+namespace Archive.Cryptography.Helpers;
+
+/// <summary>
+/// Base of the wrappers that build a native structure from managed values and free what they
+/// allocated for it on Dispose. Wrappers that only copy a structure out keep the default
+/// MarshalStructure.
+/// </summary>
+public abstract class QSMarshalDisposer<T> : IDisposable where T : struct
+{
+    protected bool disposed;
+
+    public virtual T MarshalStructure() => default;
+
+    protected virtual void Dispose(bool disposing)
+    {
+        disposed = true;
+    }
+
+    public void Dispose()
+    {
+        Dispose(true);
+        GC.SuppressFinalize(this);
+    }
+}

@@ -1,0 +1,106 @@
+using System.Security.Cryptography;
+using System.Text;
+using Archive.Configuration.Options;
+using Archive.Cryptography.AsnHelper;
+using Archive.Cryptography.CryptoServives;
+using Archive.Cryptography.Helpers;
+using Archive.Cryptography.Models;
+using Archive.Cryptography.SignatureEnhance;
+using Org.BouncyCastle.Asn1.CryptoPro;
+using Org.BouncyCastle.Asn1.Rosstandart;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Cms;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
+
+namespace Archive.Tests.Crypto;
+
+// The certificate and native parts run against stubs/cryptopro/bin (LD_LIBRARY_PATH).
+public class CryptoTests
+{
+    private static readonly byte[] Document = Encoding.UTF8.GetBytes("Договор поставки № 17");
+    private static readonly DateTime NotAfter = new(2030, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+    private static (X509Certificate Certificate, AsymmetricKeyParameter Key) MakeCertificate(bool gost)
+    {
+        var paramSet = RosstandartObjectIdentifiers.id_tc26_gost_3410_12_256_paramSetA;
+        IAsymmetricCipherKeyPairGenerator keys = gost ? new ECKeyPairGenerator("ECGOST3410") : new RsaKeyPairGenerator();
+        keys.Init(gost
+            ? new ECKeyGenerationParameters(new ECGost3410Parameters(new ECNamedDomainParameters(paramSet, ECGost3410NamedCurves.GetByOid(paramSet)),
+                paramSet, RosstandartObjectIdentifiers.id_tc26_gost_3411_12_256, null), new SecureRandom())
+            : new KeyGenerationParameters(new SecureRandom(), 2048));
+        var pair = keys.GenerateKeyPair();
+        var generator = new X509V3CertificateGenerator();
+        generator.SetSerialNumber(BigInteger.ValueOf(4660));
+        generator.SetIssuerDN(new X509Name("C=RU, O=Archive, CN=Test CA"));
+        generator.SetSubjectDN(new X509Name("CN=Signer"));
+        generator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+        generator.SetNotAfter(NotAfter);
+        generator.SetPublicKey(pair.Public);
+        var certificate = generator.Generate(new Asn1SignatureFactory(
+            gost ? "GOST3411-2012-256WITHECGOST3410-2012-256" : "SHA256WITHRSA", pair.Private));
+        return (certificate, pair.Private);
+    }
+
+    private static byte[] Sign(bool gost, bool attached)
+    {
+        var (certificate, key) = MakeCertificate(gost);
+        var generator = new CmsSignedDataGenerator();
+        generator.AddSigner(key, certificate, gost ? RosstandartObjectIdentifiers.id_tc26_gost_3411_12_256.Id : CmsSignedGenerator.DigestSha256);
+        generator.AddCertificate(certificate);
+        return generator.Generate(new CmsProcessableByteArray(Document), attached).GetEncoded();
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void SignatureMathsHoldForTheDocumentOnly(bool gost)
+    {
+        var (document, signature) = Sign(gost, attached: true).Detach();
+        var parser = new SignatureParser();
+
+        Assert.True(parser.CheckSignatureMaths(signature, document).AllValid);
+        document[3] ^= 1;
+        Assert.False(parser.CheckSignatureMaths(signature, document).AllValid);
+    }
+
+    [Fact]
+    public void GostHashMatchesTheStandardExample()
+    {
+        var message = Encoding.ASCII.GetBytes("012345678901234567890123456789012345678901234567890123456789012");
+
+        Assert.Equal("9d151eefd8590b89daa6ba6cb74af9275dd051026bb149a452fd84e5e57b5500",
+            Convert.ToHexString(GostHash.Compute(message)).ToLower());
+    }
+
+    [Fact]
+    public void SignedDocumentHashIsTheMessageDigest()
+    {
+        var result = CryptoHelper.GetSignedDocumentHash(Sign(gost: false, attached: false));
+
+        Assert.True(result.IsOk);
+        Assert.Equal(SHA256.HashData(Document), result.Value.Single().Value.Raw);
+    }
+
+    [Fact]
+    public void CertificateExtractorReadsExpiryAndIssuer()
+    {
+        var certificate = MakeCertificate(gost: true).Certificate.GetEncoded();
+
+        Assert.Equal(new DateTimeOffset(NotAfter), CertificateExtractor.ExtractExpirationDate(certificate));
+        Assert.Equal("Test CA", CertificateExtractor.ExtractIssuerDn(certificate).GetCn());
+    }
+
+    [Fact]
+    public void DefaultCadesTypeIsArchival()
+    {
+        var configuration = SignatureEnhancerConfiguration.From(new SignatureEnhancementOptions { TSPAddress = "http://127.0.0.1:8777/tsp" });
+
+        Assert.Equal(NativeConstants.CADES_A, configuration.CadesTypeUint);
+    }
+}

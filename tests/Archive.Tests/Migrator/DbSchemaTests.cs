@@ -1,0 +1,38 @@
+using NortaVio.DbSchema;
+using NortaVio.DbSchema.Comparers;
+using Npgsql;
+
+namespace Archive.Tests.Migrator;
+
+public class DbSchemaTests
+{
+    [Fact]
+    public void Fetch_TwoSchemas_EqualThenDifferent()
+    {
+        var db = "schema_" + Guid.NewGuid().ToString("N");
+        MigratorTests.Exec("postgres", $"CREATE DATABASE \"{db}\"");
+        try
+        {
+            foreach (var s in new[] { "s1", "s2" })
+                MigratorTests.Exec(db, $"CREATE SCHEMA {s}; CREATE TABLE {s}.parent (id integer PRIMARY KEY, code varchar(10) UNIQUE);"
+                    + $"CREATE TABLE {s}.child (id integer CONSTRAINT child_pk PRIMARY KEY, parent_id integer NOT NULL REFERENCES {s}.parent (id) ON DELETE CASCADE, note text)");
+
+            using var connection = new NpgsqlConnection(TestSettings.PostgresServer + ";Database=" + db);
+            connection.Open();
+            var fetcher = new Fetcher();
+            var s1 = fetcher.Fetch(connection, "s1");
+            Assert.Equal(new[] { "child", "parent" }, s1.Tables.Select(t => t.TableName).OrderBy(n => n));
+            Assert.True(new SchemaEqualityComparer(ComparisonMode.IgnoreSchemaName).Equals(s1, fetcher.Fetch(connection, "s2")));
+            Assert.False(new SchemaEqualityComparer().Equals(s1, fetcher.Fetch(connection, "s2")));
+
+            MigratorTests.Exec(db, "ALTER TABLE s2.child DROP CONSTRAINT child_pk");
+            var comparer = new SchemaEqualityComparer(ComparisonMode.IgnoreSchemaName);
+            Assert.False(comparer.Equals(fetcher.Fetch(connection, "s2"), s1));
+            Assert.Contains("child_pk", comparer.Message);
+        }
+        finally
+        {
+            MigratorTests.DropDatabase(db);
+        }
+    }
+}
