@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using NortaVio.Archive.Plugins.Interfaces;
+using Microsoft.Extensions.Hosting;
 
 namespace NortaVio.Archive.Plugins;
 
@@ -10,10 +11,17 @@ namespace NortaVio.Archive.Plugins;
 public class FolderPluginLocationProvider : IPluginLocationProvider
 {
 
+	private readonly IHostEnvironment _hostEnvironment;
+
+	public FolderPluginLocationProvider(IHostEnvironment hostEnvironment)
+	{
+		_hostEnvironment = hostEnvironment;
+	}
+
 	/// <summary>
-	/// Resolves to a "plugins" folder next to the application's base directory, one level up from
-	/// it.
+	/// Resolves to a "plugins" folder next to the application's content root, one level up from
+	/// it, the same folder the plugin-config.json is read from.
 	/// </summary>
-	public string Get() => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "plugins");
+	public string Get() => Path.Combine(_hostEnvironment.ContentRootPath, "..", "plugins");
 
 }

@@ -18,6 +18,7 @@ public readonly struct Option<T> : IEquatable<Option<T>>
 
     public bool HasValue { get; }
 
+    [System.Text.Json.Serialization.JsonIgnore]
     public T Value => HasValue ? _value : throw new InvalidOperationException("Option has no value.");
 
     /// <summary>

@@ -7,7 +7,7 @@ namespace NortaVio.Archive.Plugins.Options;
 /// <summary>
 /// Настройки плагинов.
 /// </summary>
-public class PluginsOptions : ValueObject, IOptionsWithSection
+public class PluginsOptions : ValueObject, IOptionsWithSection, IValidatableOptions, IOptionsWithName
 {
 	/// <summary>
 	/// Имя настроек.

@@ -25,7 +25,7 @@ namespace Archive.AdminApi.Controllers
 
             var statuses = originalStatuses.Select(x =>
             {
-                var queueNameStatus = new QueueStatusOrdered(x.QueueName, x.QueueSize);
+                var queueNameStatus = new QueueStatusOrdered(x.QueueName, x.QueueSize, 0);
 
                 if (!_beautifyQueueNames.TryGetValue(x.QueueName, out var newQueueName))
                     newQueueName = x.QueueName;

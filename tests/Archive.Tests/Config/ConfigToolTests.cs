@@ -73,6 +73,10 @@ public class ConfigToolTests
             var upgraded = Run("migrate", "--database", "--database-provider", "PostgreSql", "--mode", "upgrade",
                 "--connection-string", cs, "--target", target);
             Assert.True(upgraded.Code == 0, upgraded.Err);
+
+            var superuser = Run("set", "--superuser", "--thumbprint", new string('a', 40), "--database-provider", "postgresql",
+                "--connection-string", TestSettings.PostgresServer + ";Database=" + target);
+            Assert.True(superuser.Code == 0, superuser.Err);
         }
         finally
         {

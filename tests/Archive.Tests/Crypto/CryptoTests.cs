@@ -6,6 +6,11 @@ using Archive.Cryptography.CryptoServives;
 using Archive.Cryptography.Helpers;
 using Archive.Cryptography.Models;
 using Archive.Cryptography.SignatureEnhance;
+using Archive.Cryptography.SignatureEnhance.Loggers;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Extensions.Options;
+using Org.BouncyCastle.Asn1;
+using AttributeTable = Org.BouncyCastle.Asn1.Cms.AttributeTable;
 using Org.BouncyCastle.Asn1.CryptoPro;
 using Org.BouncyCastle.Asn1.Rosstandart;
 using Org.BouncyCastle.Asn1.X509;
@@ -97,10 +102,25 @@ public class CryptoTests
     }
 
     [Fact]
-    public void DefaultCadesTypeIsArchival()
+    public void EnhancementReadsTheArchiveTimestampExpiry()
     {
-        var configuration = SignatureEnhancerConfiguration.From(new SignatureEnhancementOptions { TSPAddress = "http://127.0.0.1:8777/tsp" });
+        var (tsa, tsaKey) = MakeCertificate(gost: false);
+        var timestampGenerator = new CmsSignedDataGenerator();
+        timestampGenerator.AddSigner(tsaKey, tsa, CmsSignedGenerator.DigestSha256);
+        timestampGenerator.AddCertificate(tsa);
+        var timestamp = timestampGenerator.Generate(new CmsProcessableByteArray(Document), true).GetEncoded();
+        var signedData = new CmsSignedData(Sign(gost: true, attached: true));
+        var archiveTimestamp = new AttributeTable(new Asn1EncodableVector(new Org.BouncyCastle.Asn1.Cms.Attribute(
+            new DerObjectIdentifier(NativeConstants.sz_id_aa_ets_archiveTimestamp), new DerSet(Asn1Object.FromByteArray(timestamp)))));
+        var signer = SignerInformation.ReplaceUnsignedAttributes(signedData.GetSignerInfos().GetSigners().Single(), archiveTimestamp);
+        var signature = CmsSignedData.ReplaceSigners(signedData, new SignerInformationStore(signer)).GetEncoded();
+        // The default options ask for CAdES-A.
+        var enhancer = new SignatureEnhancer(new SignatureEnhancerLogger(NullLogger<SignatureEnhancer>.Instance),
+            Options.Create(new SignatureEnhancementOptions { TSPAddress = "http://127.0.0.1:8777/tsp" }));
 
-        Assert.Equal(NativeConstants.CADES_A, configuration.CadesTypeUint);
+        var (enhanced, expires) = enhancer.VerifyAndEnhanceSignature(signature, EnhancementParameters.Empty);
+
+        Assert.Equal(1, enhancer.GetNumberOfSigners(enhanced));
+        Assert.Equal(NotAfter, expires.ToUniversalTime());
     }
 }

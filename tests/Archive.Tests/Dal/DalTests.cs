@@ -147,6 +147,9 @@ public sealed class DalTests : IDisposable
 
         await notifications.AddNotificationAsync(new SuperuserNotificationCreateRequest { Content = "hello", Created = DateTimeOffset.Now, CreatedSuperuserId = author });
 
+        // Marking read happens in a later request, so through a new scope (a new context).
+        using var request = _provider.CreateScope();
+        notifications = request.ServiceProvider.GetRequiredService<INotificationRepository>();
         Assert.Empty(await notifications.GetNotificationsAsync(author));
         var notification = Assert.Single(await notifications.GetNotificationsAsync(reader));
         Assert.Equal(NotificationStatus.Unread, notification.Status);

@@ -13,12 +13,12 @@ namespace Archive.Tests.Services;
 // Log search (api/logs) through AddLogStorage against the Manticore and Elasticsearch stand-ins (stubs/manticore, stubs/elasticsearch).
 public class LogStorageTests
 {
-    private static ILogStorageService Storage(string service, string key, string value)
+    private static ILogStorageService Storage(string service, string table = null)
     {
         var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
         {
             ["General:LoggingService"] = service,
-            [key] = value,
+            ["ManticoreSearch:IndexName"] = table,
             ["ManticoreSearch:ServiceAddress"] = "http://127.0.0.1:9308",
             ["ElasticSearch:ServiceAddress"] = "http://127.0.0.1:9200",
         }).Build();
@@ -44,7 +44,7 @@ public class LogStorageTests
                 new MessageTemplateParser().Parse("Old warn"), []));
         }
 
-        var found = await Storage("manticoresearch", "ManticoreSearch:IndexName", table).Find(Filters());
+        var found = await Storage("manticoresearch", table).Find(Filters());
 
         var message = Assert.Single(found);
         Assert.Equal("Warn 2", message.Message);
@@ -64,7 +64,7 @@ public class LogStorageTests
             })).EnsureSuccessStatusCode();
         }
 
-        var found = await Storage("elasticsearch", "X", "Y").Find(Filters(index));
+        var found = await Storage("elasticsearch").Find(Filters(index));
 
         Assert.Equal("warn", Assert.Single(found).Message);
     }

@@ -79,14 +79,14 @@ static class PostgreSqlStoredProcedures
         {
             ParameterName = "@now_arg",
 			NpgsqlDbType = NpgsqlTypes.NpgsqlDbType.TimestampTz,
-            Value = now,
+            Value = now.ToUniversalTime(),
         };
         
         var thresholdParameter = new NpgsqlParameter
         {
             ParameterName = "@threshold",
 			NpgsqlDbType = NpgsqlTypes.NpgsqlDbType.TimestampTz,
-            Value = threshold,
+            Value = threshold.ToUniversalTime(),
         };
 
         var query = context.Containers
