@@ -1,6 +1,5 @@
 using Archive.BE.File;
 using Archive.BE.Auth;
-using Archive.BE.Common;
 using Archive.BE.RequestModels;
 using Archive.Enums;
 using System.Collections.Generic;
@@ -9,7 +8,6 @@ using System.Threading.Tasks;
 using System;
 using Archive.BE.Signature;
 using NortaVio.Archive.Base;
-using NortaVio.Archive.Cryptography;
 using static Archive.Enums.DocumentEnums;
 
 namespace Archive.BL.DocumentLogic

@@ -12,7 +12,6 @@ using Archive.Helpers;
 using Archive.Cryptography.Helpers;
 using Archive.BL.DocumentLogic.Loggers;
 using Archive.BL.NotificationLogic;
-using Archive.BL.NotificationLogic.Messages;
 using Archive.Configuration.Options;
 using Archive.DAL.DocumentRepository;
 using Archive.Services.RabbitMq;

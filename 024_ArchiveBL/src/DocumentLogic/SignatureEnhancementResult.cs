@@ -1,5 +1,4 @@
 using Archive.BE.Signature;
-using Archive.Cryptography.VerifyingModels;
 using Archive.Enums;
 using System;
 

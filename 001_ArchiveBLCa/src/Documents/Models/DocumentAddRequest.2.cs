@@ -6,7 +6,7 @@ namespace Archive.BL.Ca.Documents.Models;
 /// <summary>
 /// Input for writing a document; the nullable fields may be left unset.
 /// </summary>
-public class DocumentAddRequest
+public partial class DocumentAddRequest
 {
     public string Name { get; set; }
     public string Type { get; set; }

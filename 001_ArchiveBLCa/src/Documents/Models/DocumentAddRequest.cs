@@ -1,6 +1,6 @@
 namespace Archive.BL.Ca.Documents.Models;
 
-public class DocumentAddRequest
+public partial class DocumentAddRequest
 {
     public Guid ContainerId { get; set; }
 

@@ -6,9 +6,8 @@ namespace Archive.BL.Ca.Documents.Models;
 /// <summary>
 /// Describes a stored document; the stored bytes are read separately.
 /// </summary>
-public class DocumentInfo
+public partial class DocumentInfo
 {
-    public string Id { get; set; }
     public string Name { get; set; }
     public string Type { get; set; }
     public long? Size { get; set; }

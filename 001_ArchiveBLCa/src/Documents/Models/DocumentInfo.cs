@@ -6,7 +6,7 @@ namespace Archive.BL.Ca.Documents.Models;
 /// Plain metadata of a stored document; every timestamp and the size are nullable, so callers must
 /// handle records where they were never set.
 /// </summary>
-public class DocumentInfo
+public partial class DocumentInfo
 {
     public string Id { get; set; }
     public DateTime? UploadTime { get; set; }
