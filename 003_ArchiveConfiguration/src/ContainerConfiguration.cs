@@ -70,7 +70,7 @@ public static class ContainerConfiguration
             .AddUserRepository()
             .AddScoped<IFormValidationBl, FormValidationBl>()
             .AddMimeTypeResolver()
-            .AddPlugins()
+            .AddPlugins(config)
             .AddArchiveCa(config);
     }
 
@@ -103,7 +103,7 @@ public static class ContainerConfiguration
             .AddSingleton<ReportRepositoryLogger>()
             .AddScoped<IFormValidationBl, FormValidationBl>()
             .AddMimeTypeResolver()
-            .AddPlugins()
+            .AddPlugins(config)
             .AddArchiveCa(config);
     }
 
@@ -181,8 +181,8 @@ public static class ContainerConfiguration
             .AddSingleton<ISignatureEnhancementManagerLogger, SignatureEnhancementManagerLogger>()
             .AddSingleton<ISignatureEnhancerLogger, SignatureEnhancerLogger>()
             .AddRabbitMqLegacy(configuration)
-            .AddNotifications(configuration)
-            .AddPlugins()
+            .AddNotifications()
+            .AddPlugins(configuration)
             .UseTimeTracer(configuration);
     }
 
@@ -355,7 +355,7 @@ public static class ContainerConfiguration
         services.AddSingleton<IHashProviderFactory, HashProviderFactory>(q =>
         {
             var (providerType, providerName) =
-                HashAlgorithmHelper.GetCryptoApiParams(HashAlgorithmType.Default);
+                HashAlgorithmHelper.GetCryptoApiParams(HashAlgorithmType.Gost3410_2012_256);
             return new HashProviderFactory(providerType, providerName);
         });
 

@@ -1,8 +1,8 @@
 /*
- * Maps a report request received by the web service onto the domain report request, carrying over
- * the start and end dates of the covered period unchanged.
+ * Maps a report request received by the web service onto the domain report request: the end date
+ * of the covered period becomes the report's final date.
  */
-using Archive.BE.RequestModels;
+using Archive.BE;
 using Archive.Web.Model.Models.ReportModels;
 
 namespace Archive.Web.Model.Extensions
@@ -18,11 +18,15 @@ namespace Archive.Web.Model.Extensions
         /// <param name="request">Представление запроса на формирование отчёта, обращающегося в API</param>
         public static ReportRequest ToDomainObject(this ApiReportRequest request)
         {
-            // Both dates are copied as given, with no check of their order.
+            // A new request, queued as the report controller queues one; the domain request has no
+            // start date and no storages are named here.
             return new ReportRequest
             {
-                DateFrom = request.DateFrom,
-                DateTo = request.DateTo
+                Id = Guid.NewGuid(),
+                Created = DateTimeOffset.UtcNow,
+                Status = ReportStatus.InProgress,
+                StorageIds = [],
+                AlignedFinalDate = request.DateTo
             };
         }
     }

@@ -245,11 +245,11 @@ public partial class AdditionalOcspServiceApiRequestValidator : IAdditionalOcspS
 
         AdditionalOcspServiceUpdateValidatedRequest.UpdateFlags flags = 0;
 
-        // Only an exact empty string sets ClearTspUrl. For example, "" sets the flag and leaves
+        // Only an exact empty string sets DeleteTspUrlIfEmpty. For example, "" sets the flag and leaves
         // tspUrl null, null leaves both unset, and "  " sets no flag and also skips parsing.
         if (string.Empty == request.TspUrl)
         {
-            flags |= AdditionalOcspServiceUpdateValidatedRequest.UpdateFlags.ClearTspUrl;
+            flags |= AdditionalOcspServiceUpdateValidatedRequest.UpdateFlags.DeleteTspUrlIfEmpty;
         }
 
         Uri? tspUrl = null;

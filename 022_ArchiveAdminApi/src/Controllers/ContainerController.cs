@@ -1,17 +1,13 @@
-using Archive.BL.Crypto;
 using Archive.BL.DocumentLogic;
 using Archive.BL.FormValidationLogic;
-using Archive.BL.SignatureLogic;
 using Archive.Common.Utilities.License;
 using Archive.Common.Utilities.License.Archive;
 using Archive.Common.Utilities.Mime;
 using Archive.Configuration.Options;
 using static Archive.Enums.DocumentEnums;
 using Archive.Web.Common.Base;
-using Archive.Web.Model.Models.Container;
 using Archive.DAL.DocumentRepository;
 using Archive.Services.RabbitMq;
-using NortaVio.Archive.Plugins.Events;
 using NortaVio.Archive.Plugins.Interfaces;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;

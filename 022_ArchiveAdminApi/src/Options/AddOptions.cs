@@ -136,7 +136,7 @@ public class AddOptions
                     Thumbprint = thumbprint
                 }
             })
-        }).Wait();
+        }, useTransaction: false).Wait();
         // If an earlier step throws, Commit is never reached and disposing the transaction
         // discards both writes.
         dbTransaction.Commit();

@@ -99,7 +99,7 @@ internal class AdditionalOcspServiceManager : IAdditionalOcspServiceManager
         {
             additionalOcspService.SetTspUrl(request.TspUrl);
         }
-        else if (request.Flags.HasFlag(AdditionalOcspServiceUpdateValidatedRequest.UpdateFlags.ResetTspUrl))
+        else if (request.Flags.HasFlag(AdditionalOcspServiceUpdateValidatedRequest.UpdateFlags.DeleteTspUrlIfEmpty))
         {
             additionalOcspService.SetTspUrl(null);
         }
@@ -150,7 +150,7 @@ internal class AdditionalOcspServiceManager : IAdditionalOcspServiceManager
             {
                 additionalOcspServices[i].SetTspUrl(request.Requests[i].TspUrl);
             }
-            else if (request.Requests[i].Flags.HasFlag(AdditionalOcspServiceUpdateValidatedRequest.UpdateFlags.ResetTspUrl))
+            else if (request.Requests[i].Flags.HasFlag(AdditionalOcspServiceUpdateValidatedRequest.UpdateFlags.DeleteTspUrlIfEmpty))
             {
                 additionalOcspServices[i].SetTspUrl(null);
             }

@@ -263,8 +263,8 @@ public class DocumentSavingBL : IDocumentSavingBL
 
         // Status then history, same order and same partial-failure behaviour as
         // ForceUpdateDocumentAsync.
-        await _documentRepo.UpdateContainerStatusAsync(containerid, ContainerStatus.Processing);
-        await _documentRepo.AddContainerHistoryAsync(containerid, ssId, "Отправлен на повторную обработку", null, ContainerStatus.Processing);
+        await _documentRepo.UpdateContainerStatusAsync(containerid, ContainerStatus.Uploaded);
+        await _documentRepo.AddContainerHistoryAsync(containerid, ssId, "Отправлен на повторную обработку", null, ContainerStatus.Uploaded);
         _logger.LogInformation("Контейнер с идентификатором {@containerId} отправлен на повторную обработку.", containerid);
     }
 

@@ -18,7 +18,7 @@ public class DocumentSavingBlSimplified(IContainerRepository documentRepo): IDoc
         await documentRepo.AddContainerAsync(container);
         // The container is added before its status is set, because the status update and its
         // history entry refer to the stored id.
-        await documentRepo.UpdateContainerStatusWithHistoryAsync(container.Id, ContainerStatus.Pending, "");
+        await documentRepo.UpdateContainerStatusWithHistoryAsync(container.Id, ContainerStatus.Uploaded, "");
 
         return container.Id;
     }

@@ -211,8 +211,8 @@ namespace Archive.BL.DocumentLogic
         public async Task RetryDocumentProcessingAsync(Guid containerid, int? ssId)
         {
             _logger.LogDebug("Начало отправки контейнера с идентификатором {@containerId} на повторную обработку.", containerid);
-            await _containerRepository.UpdateContainerStatusAsync(containerid, ContainerStatus.Pending);
-            await _containerRepository.AddContainerHistoryAsync(containerid, ssId, "Отправлен на повторную обработку", null, ContainerStatus.Pending);
+            await _containerRepository.UpdateContainerStatusAsync(containerid, ContainerStatus.Uploaded);
+            await _containerRepository.AddContainerHistoryAsync(containerid, ssId, "Отправлен на повторную обработку", null, ContainerStatus.Uploaded);
             _logger.LogInformation("Контейнер с идентификатором {@containerId} отправлен на повторную обработку.", containerid);
         }
 

@@ -125,10 +125,15 @@ public class SignatureEnhancementManager : ISignatureEnhancementManager
         _queueService = queueService;
         _signatureEnhancer = signatureEnhancer;
 
-        if (!Enum.TryParse(_options.CadesType, true, out CadesType cadesType))
+        // The option holds the short names SignatureEnhancementOptions validates ("bes", "xlt1", "t", "a").
+        CadesType cadesType = _options.CadesType?.Trim().ToLower() switch
         {
-            cadesType = CadesType.CadesXLongPeriod;
-        }
+            "bes" => CadesType.EnhancedWithoutTS,
+            "xlt1" => CadesType.Signature,
+            "t" => CadesType.SignatureWithTimestamp,
+            "a" => CadesType.ArchivalSignatureWithTimestamp,
+            _ => CadesType.CadesXLongPeriod
+        };
 
         // Result codes that count as tolerable: those from options, a fixed set of codes, and
         // every known TSP and OCSP code. When a SignatureEnhancementException carries one of these
@@ -324,11 +329,11 @@ public class SignatureEnhancementManager : ISignatureEnhancementManager
                                 _logger.DebugSignatureEnhanceEnd(expirationDate);
 
                                 // The TSP certificate lifetime is checked only when containers are
-                                // taken from AwatingEnhancing and the stored signature already has
+                                // taken from Completed and the stored signature already has
                                 // an expiration date. The exception is not a
                                 // SignatureEnhancementException, so the container ends up
                                 // CheckedWithErrors.
-                                if (triggerStatus == ContainerStatus.AwatingEnhancing)
+                                if (triggerStatus == ContainerStatus.Completed)
                                 {
                                     if (signature.ExpirationDate != default &&
                                         TspExpiresSoon(expirationDate))
@@ -556,10 +561,10 @@ public class SignatureEnhancementManager : ISignatureEnhancementManager
     /// <inheritdoc/>
     public async Task UpdateContainerStatusAsync(int daysWindow, int numOfDocs)
     {
-        // Moves containers from Enhanced to AwatingEnhancing according to daysWindow, at most
+        // Moves containers from Enhanced to Completed according to daysWindow, at most
         // numOfDocs at a time. Those containers then go through the lifetime check above on their
         // next enhancement.
-        await _containers.CheckStatusAsync(daysWindow, numOfDocs, ContainerStatus.Enhanced, ContainerStatus.AwatingEnhancing);
+        await _containers.CheckStatusAsync(daysWindow, numOfDocs, ContainerStatus.Enhanced, ContainerStatus.Completed);
     }
 
     /// <inheritdoc />

@@ -5,6 +5,7 @@ using Archive.Cryptography.Helpers;
 using Archive.DAL.DocumentRepository;
 using Archive.DAL.UsersRepository;
 using Archive.Enums.Policys;
+using Archive.Helpers;
 using Microsoft.Extensions.Logging;
 
 namespace Archive.BL.FormValidationLogic;
@@ -133,7 +134,7 @@ public class FormValidationBl : IFormValidationBl
     /// <remarks>
     ///     The maximum nesting depth for signatures is 10.
     /// </remarks>
-    public (List<byte[]> signsList, List<byte[]> docList) Detach(byte[] attachedSignature) =>
+    public (List<byte[]> signatures, List<byte[]> documents) Detach(byte[] attachedSignature) =>
         DetachSignatures(attachedSignature);
 
     /// <summary>

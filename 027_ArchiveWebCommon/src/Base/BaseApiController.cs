@@ -1,8 +1,6 @@
 using Archive.BE.Auth;
-using Archive.Enums.DocEnums;
 using Archive.Enums.Policys;
 using Archive.Web.Model.BaseWebModels;
-using Archive.Web.Model.DocModels.Response;
 
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.HttpResults;

@@ -54,7 +54,7 @@ public abstract class SignaturesControllerCommon : BaseApiController
         }
 
         var storageQuickLook = await _formValidationBl
-            .GetStorageQuickLookOrDefaultAsync(containerId.Value, true, cancellationToken);
+            .GetStorageQuickLookOrDefaultAsync(containerId.Value, true);
         if (!this.RequireContainerClaim(_logger, containerId.Value, storageQuickLook, ClaimEnum.SignDelete,
             out var forbidden))
         {
@@ -71,9 +71,9 @@ public abstract class SignaturesControllerCommon : BaseApiController
 
         return deleted.Error switch
         {
-            SignatureCode.ContainerLastSignature => BadRequest(HandlerResult<object>.Failure("ContainerLastSignature",
+            SignatureCode.LastSignatureDeletionError => BadRequest(HandlerResult<object>.Failure("ContainerLastSignature",
                 "Невозможно удалить последнюю подпись из контейнера.")),
-            SignatureCode.ContainerNotAvailable => BadRequest(HandlerResult<object>.Failure("ContainerNotAvailable",
+            SignatureCode.SignatureInUseError => BadRequest(HandlerResult<object>.Failure("ContainerNotAvailable",
                 "Контейнер временно недоступен.")),
             _ => throw new ArgumentException($"Неизвестный тип ошибки: {deleted.Error}.")
         };

@@ -52,7 +52,7 @@ public class ExceptionLogMiddleware
             _logger.LogError(e, "Идентификатор информационной систмы: {@UserId}, Идентификатор ошибки: {@ErrorId}.", user?.SourceSystem?.Id ?? 0, errorId);
             context.Response.Clear();
             // The exception message is sent to the client as the error description.
-            HandlerResult<object> result = HandlerResult<string>.Failure(errorCode: "UnknownError", description: e.Message);
+            HandlerResult<object> result = HandlerResult<string>.Failure(errorCode: "UnknownError", errorDescription: e.Message);
             context.Response.StatusCode = 500;
             var options = new JsonSerializerOptions
             {

@@ -31,7 +31,7 @@ public class SuperuserUpdateApiRequest
         // still selects CertificateRaw.
         if (Certificate != null)
         {
-            return UserCertificateInfoChoice.CertificateRaw;
+            return UserCertificateInfoChoice.Certificate;
         }
 
         if (Thumbprint != null)
@@ -39,7 +39,7 @@ public class SuperuserUpdateApiRequest
             return UserCertificateInfoChoice.Thumbprint;
         }
 
-        // Null is returned when neither field was sent.
-        return UserCertificateInfoChoice.Null;
+        // None is returned when neither field was sent.
+        return UserCertificateInfoChoice.None;
     }
 }

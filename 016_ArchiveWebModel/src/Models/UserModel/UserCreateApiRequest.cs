@@ -72,10 +72,10 @@ public class UserCreateApiRequest : IValidatableObject
     /// <returns></returns>
     public UserCertificateInfoChoice GetCertificateInfoChoice()
     {
-        // Same precedence as the other requests: Certificate first, then Thumbprint, then Null.
+        // Same precedence as the other requests: Certificate first, then Thumbprint, then None.
         if (Certificate != null)
         {
-            return UserCertificateInfoChoice.CertificateRaw;
+            return UserCertificateInfoChoice.Certificate;
         }
 
         if (Thumbprint != null)
@@ -83,6 +83,6 @@ public class UserCreateApiRequest : IValidatableObject
             return UserCertificateInfoChoice.Thumbprint;
         }
 
-        return UserCertificateInfoChoice.Null;
+        return UserCertificateInfoChoice.None;
     }
 }

@@ -65,7 +65,7 @@ public class UserUpdateApiRequest : IValidatableObject
         // certificate.
         if (Certificate != null)
         {
-            return UserCertificateInfoChoice.CertificateRaw;
+            return UserCertificateInfoChoice.Certificate;
         }
 
         if (Thumbprint != null)
@@ -73,6 +73,6 @@ public class UserUpdateApiRequest : IValidatableObject
             return UserCertificateInfoChoice.Thumbprint;
         }
 
-        return UserCertificateInfoChoice.Null;
+        return UserCertificateInfoChoice.None;
     }
 }
