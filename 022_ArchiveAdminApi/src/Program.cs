@@ -1,3 +1,5 @@
+using CommandLine;
+
 namespace Archive.AdminApi;
 
 public class Program
@@ -9,8 +11,8 @@ public class Program
     public static void Main(string[] args) =>
         CommandLine.Parser.Default.ParseArguments<Options.RunOptions, Options.AddOptions, Options.ListOptions, Options.RemoveOptions, Options.EditOptions>(args)
             .WithParsed<Options.RunOptions>(x => Options.RunOptions.Act(x, args))
-            .WithParsed(Options.AddOptions.Act)
-            .WithParsed(Options.RemoveOptions.Act)
-            .WithParsed(Options.EditOptions.Act)
-            .WithParsed(Options.ListOptions.Act);
+            .WithParsed<Options.AddOptions>(Options.AddOptions.Act)
+            .WithParsed<Options.RemoveOptions>(Options.RemoveOptions.Act)
+            .WithParsed<Options.EditOptions>(Options.EditOptions.Act)
+            .WithParsed<Options.ListOptions>(Options.ListOptions.Act);
 }

@@ -93,7 +93,7 @@ internal class AdditionalOcspServiceManager : IAdditionalOcspServiceManager
             additionalOcspService.SetOcspUrl(request.OcspUrl);
         }
 
-        // A null TspUrl alone keeps the current address; it is cleared only when the ResetTspUrl
+        // A null TspUrl alone keeps the current address; it is cleared only when the DeleteTspUrlIfEmpty
         // flag is set and no new URL is given.
         if (request.TspUrl != null)
         {

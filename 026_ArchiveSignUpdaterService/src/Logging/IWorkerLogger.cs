@@ -13,8 +13,11 @@ namespace Archive.SignUpdaterService.Logging;
 /// The worker's logging contract: the option-management and base messages, plus the container-reset
 /// and reload events that this service adds.
 /// </summary>
-public interface IWorkerLogger : IOptionsManagerLogger<SignatureEnhancementOptions>, IBaseLogger
+public partial interface IWorkerLogger : IOptionsManagerLogger<SignatureEnhancementOptions>, IBaseLogger
 {
+    /// <summary>
+    /// Begin and End take the same status pair so the two entries of one reset can be matched.
+    /// </summary>
     public void InformationContainerResetBegin(ContainerStatus oldStatus, ContainerStatus newStatus);
     public void InformationContainerResetEnd(ContainerStatus oldStatus, ContainerStatus newStatus);
     /// <summary>
