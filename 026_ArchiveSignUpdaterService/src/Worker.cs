@@ -118,7 +118,12 @@ public class Worker : BackgroundService, IDisposable
         _logger.DebugFunctionBegin(nameof(ExecuteAsync));
         _logger.DebugFunctionEnd(nameof(ExecuteAsync));
 
+        // Stopping the host cancels the loops that run at the time.
+        stoppingToken.Register(() => _cancellationTokenSource.Cancel());
         await Restart(_options, firstStart: true);
+        // The host awaits the loops; a reload cancels them and they start again here with the new options.
+        while (!stoppingToken.IsCancellationRequested)
+            await Run(_cancellationTokenSource.Token);
     }
 
     private async Task Restart(SignatureEnhancementOptions newOptions, bool firstStart = false)
@@ -159,6 +164,7 @@ public class Worker : BackgroundService, IDisposable
 
             // Cancelling the old source signals the current loops to stop before new loops start
             // on a fresh token.
+            _options = newOptions;
             await RenewCancellationTokenSource();
         }
 
@@ -168,8 +174,6 @@ public class Worker : BackgroundService, IDisposable
         _logger.InformationConfigurationReloadEnd(SignatureEnhancementOptions.Name);
 
         _logger.DebugOptionsEnd(SignatureEnhancementOptions.Name);
-
-        await Run(_cancellationTokenSource.Token);
     }
 
     private async Task RenewCancellationTokenSource()
@@ -177,9 +181,10 @@ public class Worker : BackgroundService, IDisposable
         using var loggingFunctionScope = _logger.BeginFunctionScope(nameof(RenewCancellationTokenSource));
         _logger.DebugFunctionBegin(nameof(RenewCancellationTokenSource));
 
-        await _cancellationTokenSource.CancelAsync();
-        _cancellationTokenSource.Dispose();
+        var oldCancellationTokenSource = _cancellationTokenSource;
         _cancellationTokenSource = new CancellationTokenSource();
+        await oldCancellationTokenSource.CancelAsync();
+        oldCancellationTokenSource.Dispose();
 
         _logger.DebugFunctionEnd(nameof(RenewCancellationTokenSource));
     }
@@ -226,7 +231,7 @@ public class Worker : BackgroundService, IDisposable
         NumberOfThreads = _options.NumberOfThreadsForExistingDocuments +
                           _options.NumberOfThreadsForIncomingDocuments + 1;
 
-        Parallel.For(0, NumberOfThreads, async (i, s) =>
+        var loops = Enumerable.Range(0, NumberOfThreads).Select(async i =>
             {
                 if (i == 0)
                     await Spawn(
@@ -246,13 +251,26 @@ public class Worker : BackgroundService, IDisposable
                     await Spawn(
                         async () =>
                         {
-                            await EnhanceSignatures(ContainerStatus.Created, _options.NumberOfIncomingDocuments,
+                            await EnhanceSignatures(ContainerStatus.Uploaded, _options.NumberOfIncomingDocuments,
                                 stoppingToken);
                         },
                         () => _options.IncomingThreadDelayMs,
                         stoppingToken);
             }
         );
+
+        try
+        {
+            await Task.WhenAll(loops);
+        }
+        catch (OperationCanceledException ex)
+        {
+            _logger.InformationApplicationReloadRequested(ex.Message);
+        }
+        catch (Exception ex)
+        {
+            _logger.ErrorGeneric(ex, "Unknown error.");
+        }
     }
 
     private async Task Spawn(Func<Task> doAction, Func<int> getDelayMs,

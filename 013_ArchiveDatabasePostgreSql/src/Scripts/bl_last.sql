@@ -232,9 +232,7 @@ INSERT INTO dictionary_save_types (id, label, description) VALUES
     (6, 'InformationSystem', 'Хранение до даты, заданной информационной системой'),
     (7, 'Universal', 'Универсальное хранение'),
     (8, 'Manual', 'Сохранён вручную'),
-    (9, 'Automatic', 'Сохранён автоматически'),
-    (10, 'Unknown', 'Неизвестно'),
-    (11, 'NotSet', 'Не задан');
+    (9, 'Automatic', 'Сохранён автоматически');
 
 CREATE INDEX "IX_additional_ocsp_services_user_id" ON additional_ocsp_services (user_id);
 
@@ -290,7 +288,7 @@ $$;
 GO
 
 -- Moves up to number_of_documents containers (oldest first) in old_status whose signatures fall due before threshold
--- to new_status and returns them: the container is still kept (save type Daily = 3, or archive_until after now_arg)
+-- to new_status and returns them: the container is still kept (save type InformationStorage = 5, or archive_until after now_arg)
 -- and has a signature with an update date set (after 0001-01-01) and before threshold.
 CREATE FUNCTION mark_containers(old_status smallint, new_status smallint, number_of_documents integer,
     now_arg timestamp with time zone, threshold timestamp with time zone)
@@ -303,7 +301,7 @@ AS $$
         SELECT c.id
         FROM documents c
         WHERE c.status = old_status
-          AND (c.save_type = 3 OR c.archive_until > now_arg)
+          AND (c.save_type = 5 OR c.archive_until > now_arg)
           AND EXISTS (
               SELECT 1
               FROM document_signatures s

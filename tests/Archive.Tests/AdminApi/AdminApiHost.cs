@@ -23,7 +23,7 @@ namespace Archive.Tests.AdminApi;
 
 // The admin API (022) built as RunOptions builds it (its Startup and DI) on 127.0.0.1, with its shipped appsettings.json
 // pointed at a freshly deployed database; a superuser and a source system (every claim on one storage but Administrator) are registered.
-public sealed class AdminApiHost : IDisposable
+public class AdminApiHost : IDisposable
 {
     public static readonly string ProgramDir = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../022_ArchiveAdminApi"));
     public readonly string Db = "adminapi_" + Guid.NewGuid().ToString("N");
@@ -33,12 +33,23 @@ public sealed class AdminApiHost : IDisposable
     public int StorageId, SystemId;
     private readonly IHost _host;
 
-    public AdminApiHost()
+    public AdminApiHost() : this(null)
     {
-        using (var routine = new PgsqlRoutine(TestSettings.PostgresServer + ";Database=postgres", Db))
-        using (var migrator = new NortaVio.DbMigrator.Migrator(routine))
-            migrator.Deploy(new MigrationPackage(Assembly.Load("Archive.Database.PostgreSql")), DeployMode.CreateNew);
-        var url = WriteSettings(ContentRoot, TestSettings.PostgresServer + ";Database=" + Db);
+    }
+
+    // With a CA catalogue database the CA module (ArchiveCa) is switched on.
+    protected AdminApiHost(string caCatalogueDb)
+    {
+        Deploy(Db, "Archive.Database.PostgreSql");
+        if (caCatalogueDb != null)
+            Deploy(caCatalogueDb, "Archive.Database.Ca.PostgreSql");
+        var url = WriteSettings(ContentRoot, TestSettings.PostgresServer + ";Database=" + Db, settings =>
+        {
+            if (caCatalogueDb == null)
+                return;
+            settings["ArchiveCa"]!["UseArchiveCa"] = true;
+            settings["ArchiveCa"]!["ConnectionStrings"] = new JsonObject { ["DatabaseCatalogue"] = TestSettings.PostgresServer + ";Database=" + caCatalogueDb };
+        });
         Http.BaseAddress = new Uri(url);
 
         _host = Host.CreateDefaultBuilder()
@@ -71,7 +82,7 @@ public sealed class AdminApiHost : IDisposable
     internal static void LegacyTimestamps() => AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
 
     // The shipped appsettings.json with the test database and a free port on 127.0.0.1; returns the base URL.
-    public static string WriteSettings(string dir, string connectionString)
+    public static string WriteSettings(string dir, string connectionString, Action<JsonNode> edit = null)
     {
         var settings = JsonNode.Parse(File.ReadAllText(Path.Combine(ProgramDir, "appsettings.json")))!;
         var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -80,8 +91,16 @@ public sealed class AdminApiHost : IDisposable
         listener.Stop();
         settings["ConnectionStrings"]!["DefaultConnection"] = connectionString;
         settings["Kestrel"]!["Endpoints"]!["Http"]!["Url"] = url;
+        edit?.Invoke(settings);
         File.WriteAllText(Path.Combine(dir, "appsettings.json"), settings.ToJsonString());
         return url;
+    }
+
+    public static void Deploy(string db, string package)
+    {
+        using var routine = new PgsqlRoutine(TestSettings.PostgresServer + ";Database=postgres", db);
+        using var migrator = new NortaVio.DbMigrator.Migrator(routine);
+        migrator.Deploy(new MigrationPackage(Assembly.LoadFrom(Path.Combine(AppContext.BaseDirectory, package + ".dll"))), DeployMode.CreateNew);
     }
 
     public static X509Certificate2 NewCertificate(string subject) =>
@@ -108,7 +127,7 @@ public sealed class AdminApiHost : IDisposable
         return body.Length == 0 ? null : JsonNode.Parse(body)?["data"];
     }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         _host.StopAsync().Wait();
         _host.Dispose();

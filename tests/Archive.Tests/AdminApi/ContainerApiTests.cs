@@ -1,18 +1,23 @@
+using System.IO.Compression;
 using System.Net;
 using System.Net.Http.Json;
 using System.Text;
 using Archive.Cryptography.CryptoServives;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.Ess;
+using Org.BouncyCastle.Asn1.CryptoPro;
 using Org.BouncyCastle.Asn1.Pkcs;
+using Org.BouncyCastle.Asn1.Rosstandart;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
+using static Archive.Enums.DocumentEnums;
 using AttributeTable = Org.BouncyCastle.Asn1.Cms.AttributeTable;
 using CmsAttribute = Org.BouncyCastle.Asn1.Cms.Attribute;
 
@@ -22,10 +27,13 @@ namespace Archive.Tests.AdminApi;
 // checked by the CryptoPro stand-in (stubs/cryptopro, LD_LIBRARY_PATH).
 public class ContainerApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
 {
-    private static byte[] Sign(byte[] document)
+    // A detached GOST R 34.10-2012 CAdES-BES signature (GOST R 34.11-2012 digest, signing-certificate-v2 attribute).
+    internal static byte[] Sign(byte[] document)
     {
-        var keys = new RsaKeyPairGenerator();
-        keys.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
+        var paramSet = RosstandartObjectIdentifiers.id_tc26_gost_3410_12_256_paramSetA;
+        var keys = new ECKeyPairGenerator("ECGOST3410");
+        keys.Init(new ECKeyGenerationParameters(new ECGost3410Parameters(new ECNamedDomainParameters(paramSet, ECGost3410NamedCurves.GetByOid(paramSet)),
+            paramSet, RosstandartObjectIdentifiers.id_tc26_gost_3411_12_256, null), new SecureRandom()));
         var pair = keys.GenerateKeyPair();
         var generator = new X509V3CertificateGenerator();
         generator.SetSerialNumber(BigInteger.ValueOf(7));
@@ -34,16 +42,25 @@ public class ContainerApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
         generator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
         generator.SetNotAfter(DateTime.UtcNow.AddYears(1));
         generator.SetPublicKey(pair.Public);
-        var certificate = generator.Generate(new Asn1SignatureFactory("SHA256WITHRSA", pair.Private));
+        var certificate = generator.Generate(new Asn1SignatureFactory("GOST3411-2012-256WITHECGOST3410-2012-256", pair.Private));
         var signingCertificate = new CmsAttribute(PkcsObjectIdentifiers.IdAASigningCertificateV2,
             new DerSet(new SigningCertificateV2(new EssCertIDv2(DigestUtilities.CalculateDigest("SHA-256", certificate.GetEncoded())))));
         var cms = new CmsSignedDataGenerator();
-        cms.AddSigner(pair.Private, certificate, CmsSignedGenerator.DigestSha256, new AttributeTable(new Asn1EncodableVector(signingCertificate)), null);
+        cms.AddSigner(pair.Private, certificate, RosstandartObjectIdentifiers.id_tc26_gost_3411_12_256.Id,
+            new AttributeTable(new Asn1EncodableVector(signingCertificate)), null);
         cms.AddCertificate(certificate);
         return cms.Generate(new CmsProcessableByteArray(document), false).GetEncoded();
     }
 
-    private static MultipartFormDataContent Form(string name, byte[] document, params byte[][] signatures)
+    private async Task<string[]> SignatureFiles(Guid id)
+    {
+        using var response = await api.Send(api.System, HttpMethod.Get, $"api/document/{id}/sign");
+        Assert.Equal("application/zip", response.Content.Headers.ContentType?.MediaType);
+        using var zip = new ZipArchive(await response.Content.ReadAsStreamAsync());
+        return zip.Entries.Select(x => x.Name).ToArray();
+    }
+
+    internal static MultipartFormDataContent Form(string name, byte[] document, params byte[][] signatures)
     {
         var form = new MultipartFormDataContent
         {
@@ -86,13 +103,11 @@ public class ContainerApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
         await api.Data(api.Send(api.System, HttpMethod.Put, $"api/document/{id}/forceupdate"), HttpStatusCode.NoContent);
         await api.Data(api.Send(api.System, HttpMethod.Post, $"api/document/{id}/retry"), HttpStatusCode.NoContent);
         await api.Data(api.Send(api.System, HttpMethod.Post, "api/document/retryall"), HttpStatusCode.NoContent);
-        Assert.NotEmpty((await api.Data(api.Send(api.System, HttpMethod.Get, $"api/document/{id}/history"))).AsArray());
-        using (var zip = await api.Send(api.System, HttpMethod.Get, $"api/document/{id}/sign"))
-            Assert.Equal("application/zip", zip.Content.Headers.ContentType?.MediaType);
+        Assert.True((await api.Data(api.Send(api.System, HttpMethod.Get, $"api/document/{id}/history")))["records"].AsArray().Count >= 4);
+        Assert.Single(await SignatureFiles(id));
 
         await api.Data(api.Send(api.System, HttpMethod.Delete, $"api/document/{id}"), HttpStatusCode.NoContent);
-        using var gone = await api.Send(api.System, HttpMethod.Get, $"api/document/{id}");
-        Assert.Equal(HttpStatusCode.NotFound, gone.StatusCode);
+        Assert.Equal((int)ContainerStatus.ToBeDeleted, (int)await api.Data(api.Send(api.System, HttpMethod.Get, $"api/document/{id}/status")));
     }
 
     [Fact]
@@ -103,7 +118,7 @@ public class ContainerApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
         {
             { new StringContent(api.StorageId.ToString()), "StorageId" }, { new StringContent("1"), "SaveType" },
             { new StringContent("by-hash"), "ContainerName" },
-            { new StringContent(Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(document))), "DocumentHash" },
+            { new StringContent(Convert.ToHexString(GostHash.Compute(document))), "DocumentHash" },
             { new ByteArrayContent(Sign(document)), "Signs", "doc.sig" }
         };
         var id = (Guid)await api.Data(api.Send(api.System, HttpMethod.Post, "api/document/hash", form), HttpStatusCode.Created);
@@ -123,9 +138,9 @@ public class ContainerApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
     public async Task W7_DeleteOneSignature()
     {
         var id = await Create("two signatures", Encoding.UTF8.GetBytes("twice signed"), signatures: 2);
-        var signatureId = (await api.Data(api.Send(api.System, HttpMethod.Get, $"api/document/{id}")))["signatures"][0]["id"];
+        var signatureId = (await SignatureFiles(id))[0].Replace("signature-", "").Replace(".sig", "");
         await api.Data(api.Send(api.System, HttpMethod.Delete, $"api/signatures/{signatureId}"), HttpStatusCode.NoContent);
-        Assert.Single((await api.Data(api.Send(api.System, HttpMethod.Get, $"api/document/{id}")))["signatures"].AsArray());
+        Assert.DoesNotContain("signature-" + signatureId + ".sig", Assert.Single(await SignatureFiles(id)));
     }
 
     [Fact]

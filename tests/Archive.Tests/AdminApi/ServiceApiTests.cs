@@ -1,0 +1,91 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Text;
+using Archive.DAL;
+using Microsoft.Extensions.DependencyInjection;
+using RabbitMQ.Client;
+
+namespace Archive.Tests.AdminApi;
+
+// Reports (RabbitMQ), options/OCSP, the CA module switched off, logs (Elasticsearch stand-in) and queue monitoring
+// (RabbitMQ management API) through the admin API (W9-W13).
+public class ServiceApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
+{
+    [Fact]
+    public async Task W9_Reports_CreateQueuedCalculatedListedDataCsvDestroyed()
+    {
+        var id = (string)await api.Data(api.Send(api.System, HttpMethod.Post, "api/reports/create",
+            new { storageIds = new[] { api.StorageId }, finalDate = DateTimeOffset.UtcNow.ToUnixTimeSeconds() }), HttpStatusCode.Created);
+
+        // The queued request is taken off archive.reports.requests.queue and calculated as the report consumer (C5) does.
+        using (var connection = new ConnectionFactory { HostName = "127.0.0.1", VirtualHost = "archive" }.CreateConnection())
+        using (var channel = connection.CreateModel())
+        {
+            BasicGetResult message;
+            while ((message = channel.BasicGet("archive.reports.requests.queue", false)) != null && !Encoding.UTF8.GetString(message.Body.Span).Contains(id))
+                channel.BasicNack(message.DeliveryTag, false, true);
+            Assert.NotNull(message);
+            channel.BasicAck(message.DeliveryTag, false);
+        }
+        using (var scope = api.Services.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<IReportRepository>().CalculateAsync(id, CancellationToken.None);
+
+        var list = await api.Data(api.Send(api.System, HttpMethod.Post, "api/reports", new { page = 1, amount = 10 }));
+        Assert.Contains(list["reports"].AsArray(), x => (string)x["id"] == id);
+        Assert.NotNull(await api.Data(api.Send(api.System, HttpMethod.Get, $"api/reports/{id}/data")));
+        using (var csv = await api.Send(api.System, HttpMethod.Get, $"api/reports/{id}/data/csv"))
+            Assert.Contains("main", await csv.Content.ReadAsStringAsync());
+        await api.Data(api.Send(api.Superuser, HttpMethod.Delete, $"api/reports/destroy/{id}"), HttpStatusCode.NoContent);
+    }
+
+    [Fact]
+    public async Task W10_Options_ModulesVersionPlugins_OcspAddUpdateDelete()
+    {
+        Assert.False((bool)(await api.Data(api.Send(api.System, HttpMethod.Get, "api/options/modules")))["archiveCa"]);
+        await api.Data(api.Send(api.System, HttpMethod.Get, "api/options/version"));
+        Assert.Empty((await api.Data(api.Send(api.System, HttpMethod.Get, "api/options/plugins/ca"))).AsArray());
+
+        var id = (string)await api.Data(api.Send(api.Superuser, HttpMethod.Post, "api/options/ocsp",
+            new { issuerCn = "Test CA", ocspUrl = "http://127.0.0.1:8777/ocsp", priority = 1 }), HttpStatusCode.Created);
+        await api.Data(api.Send(api.Superuser, HttpMethod.Put, "api/options/ocsp", new { id, issuerCn = "Test CA", ocspUrl = "http://127.0.0.1:8778/ocsp" }), HttpStatusCode.NoContent);
+        await api.Data(api.Send(api.Superuser, HttpMethod.Put, "api/options/ocsp/bulk", new[] { new { id, issuerCn = "Test CA", priority = 2 } }), HttpStatusCode.NoContent);
+        var all = (await api.Data(api.Send(api.Superuser, HttpMethod.Get, "api/options/ocsp"))).ToJsonString();
+        Assert.Contains("http://127.0.0.1:8778/ocsp", all);
+        await api.Data(api.Send(api.Superuser, HttpMethod.Delete, $"api/options/ocsp/id/{id}"), HttpStatusCode.NoContent);
+        Assert.DoesNotContain("8778", (await api.Data(api.Send(api.Superuser, HttpMethod.Get, "api/options/ocsp"))).ToJsonString());
+    }
+
+    [Fact]
+    public async Task W11_CaModuleOff_AnswersNotAvailable()
+    {
+        using var response = await api.Send(api.Superuser, HttpMethod.Get, "api/ca/databases");
+        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+        Assert.Contains("CaNotAvailable", await response.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task W12_Logs_FromElasticsearch()
+    {
+        var index = "archive.web-" + Guid.NewGuid().ToString("N");
+        using var elastic = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:9200/") };
+        (await elastic.PostAsJsonAsync($"{index}/_doc", new Dictionary<string, object>
+        {
+            ["@timestamp"] = DateTime.UtcNow, ["level"] = "Warning", ["message"] = "disk almost full", ["messageTemplate"] = "disk almost full"
+        })).EnsureSuccessStatusCode();
+
+        var logs = await api.Data(api.Send(api.Superuser, HttpMethod.Get, $"api/logs?LogIndex={index}&LogLevel=Warning"));
+        Assert.Equal("disk almost full", (string)logs.AsArray().Single()["message"]);
+        using var forbidden = await api.Send(api.System, HttpMethod.Get, "api/logs");
+        Assert.Equal(HttpStatusCode.Forbidden, forbidden.StatusCode);
+    }
+
+    [Fact]
+    public async Task W13_QueueStatus_FromRabbitMqManagement()
+    {
+        using (var connection = new ConnectionFactory { HostName = "127.0.0.1", VirtualHost = "archive" }.CreateConnection())
+        using (var channel = connection.CreateModel())
+            channel.QueueDeclare("archive.notifications.queue", true, false, false);
+        var statuses = await api.Data(api.Send(api.System, HttpMethod.Get, "api/monitoring/queuestatus"));
+        Assert.Contains(statuses.AsArray(), x => (string)x["queueName"] == "Очередь уведомлений об изменении статуса документов");
+    }
+}
