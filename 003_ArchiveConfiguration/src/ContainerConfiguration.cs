@@ -279,6 +279,7 @@ public static class ContainerConfiguration
         services.AddAdditionalOcspServiceManager();
         services.AddAdditionalOcspServiceApiRequestValidator();
         services.AddContainerRepository();
+        services.AddScoped<IDocumentService, DocumentService>();
         services.UseTimeTracer(configuration);
 
         return services;
@@ -314,7 +315,24 @@ public static class ContainerConfiguration
         IConfiguration configuration)
     {
         IConfigurationSection caSection = configuration.GetSection(ArchiveCaOptions.SectionName);
-        // With no CA section at all, the module adds nothing and the host runs as a plain archive.
+        // The CA license sits inside the CA section, separate from the general license that
+        // UseLicense binds.
+        IConfigurationSection licenseSection = caSection.GetSection(LicenseConfigurationOptions.SectionName);
+
+        // Options are registered under the CaLicenseManager name so they are kept apart from the
+        // general license options of the same type.
+        services.AddOptionsManagerMarked<
+            LicenseConfigurationOptions, Common.Utilities.License.ArchiveCa.CaLicenseManager>(
+            licenseSection,
+            nameof(Common.Utilities.License.ArchiveCa.CaLicenseManager));
+
+        // Registered with the module off as well, so the CA controller can be built and answer that the
+        // module is not available. This gives the CA license manager a single instance for the container's lifetime.
+        services
+            .AddSingleton<Common.Utilities.License.ILicenseManager<
+                    Common.Utilities.License.ArchiveCa.CaLicenseInfo>, Common.Utilities.License.ArchiveCa.CaLicenseManager>();
+
+        // With no CA section at all, the module adds nothing more and the host runs as a plain archive.
         if (!caSection.Exists())
         {
             return services;
@@ -328,17 +346,7 @@ public static class ContainerConfiguration
             return services;
         }
 
-        // The CA license sits inside the CA section, separate from the general license that
-        // UseLicense binds.
-        IConfigurationSection licenseSection = caSection.GetSection(LicenseConfigurationOptions.SectionName);
-
         services.AddOptionsManager<ArchiveCaOptions>(configuration);
-        // Options are registered under the CaLicenseManager name so they are kept apart from the
-        // general license options of the same type.
-        services.AddOptionsManagerMarked<
-            LicenseConfigurationOptions, Common.Utilities.License.ArchiveCa.CaLicenseManager>(
-            licenseSection,
-            nameof(Common.Utilities.License.ArchiveCa.CaLicenseManager));
         services.ConfigureDatabaseCatalogue(configuration);
         services.AddScoped<IDatabaseManager, DatabaseManager>();
         services.AddScoped<IDbStoreRepository, DbStoreRepository>();
@@ -358,11 +366,6 @@ public static class ContainerConfiguration
                 HashAlgorithmHelper.GetCryptoApiParams(HashAlgorithmType.Gost3410_2012_256);
             return new HashProviderFactory(providerType, providerName);
         });
-
-        // This gives the CA license manager a single instance for the container's lifetime.
-        services
-            .AddSingleton<Common.Utilities.License.ILicenseManager<
-                    Common.Utilities.License.ArchiveCa.CaLicenseInfo>, Common.Utilities.License.ArchiveCa.CaLicenseManager>();
 
         return services;
     }

@@ -270,7 +270,7 @@ public class ReportController : BaseApiController
 			var queueMessage = new ReportRequestQueueMessage {
 				Id = reportRequestId
 			};
-			// If sending fails after the saves, the stored report stays in the Queued status with
+			// If sending fails after the saves, the stored report stays in the InProgress status with
 			// no message behind it.
 			_queue.Send(queueMessage);
 			// The location is the current request URL with the new id appended.

@@ -98,7 +98,8 @@ public class ContainerApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
         var byMetadata = await api.Data(api.Send(api.System, HttpMethod.Post, "api/document/search/metadata", new { key = "dept", value = "legal" }));
         Assert.Contains(id.ToString(), byMetadata.ToJsonString());
         await api.Data(api.Send(api.System, HttpMethod.Delete, "api/document/metadata", new { containerId = id, key = "dept" }), HttpStatusCode.NoContent);
-        await api.Data(api.Send(api.System, HttpMethod.Put, $"api/document/content/{id}", new MultipartFormDataContent { { new StringContent("renamed"), "ContainerName" } }), HttpStatusCode.NoContent);
+        await api.Data(api.Send(api.System, HttpMethod.Put, $"api/document/content/{id}", new MultipartFormDataContent { { new StringContent("renamed"), "Name" } }), HttpStatusCode.NoContent);
+        Assert.Equal("renamed", (string)(await api.Data(api.Send(api.System, HttpMethod.Get, $"api/document/{id}")))["name"]);
 
         await api.Data(api.Send(api.System, HttpMethod.Put, $"api/document/{id}/forceupdate"), HttpStatusCode.NoContent);
         await api.Data(api.Send(api.System, HttpMethod.Post, $"api/document/{id}/retry"), HttpStatusCode.NoContent);

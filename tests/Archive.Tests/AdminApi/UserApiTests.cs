@@ -14,7 +14,7 @@ public class UserApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
     {
         var dir = Directory.CreateTempSubdirectory("adminapi-run").FullName;
         var url = AdminApiHost.WriteSettings(dir, TestSettings.PostgresServer + ";Database=" + api.Db);
-        var dll = Path.Combine(AdminApiHost.ProgramDir, "bin", "Debug", "net10.0", "Archive.AdminApi.dll");
+        var dll = Path.Combine(AppContext.BaseDirectory, "Archive.AdminApi.dll");
         using var process = Process.Start(new ProcessStartInfo("dotnet", ["exec", dll, "run", "-c", dir]) { RedirectStandardOutput = true });
         try
         {

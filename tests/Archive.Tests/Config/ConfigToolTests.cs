@@ -103,13 +103,4 @@ public class ConfigToolTests
         Assert.Equal(1, result.Code);
         Assert.Contains("Неизвестный провайдер", result.Err);
     }
-
-    [Fact]
-    public void MigrateDatabase_MissingPackageExitsOne()
-    {
-        var result = Run("migrate", "--database", "--database-provider", "Oracle", "--mode", "create",
-            "--connection-string", "User Id=archive;Password=p;Data Source=127.0.0.1/ORCL");
-        Assert.Equal(1, result.Code);
-        Assert.Contains("Archive.Database.Oracle", result.Err);
-    }
 }

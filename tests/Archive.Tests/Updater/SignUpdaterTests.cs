@@ -1,0 +1,190 @@
+using System.Diagnostics;
+using System.Reflection;
+using System.Text;
+using System.Text.Json.Nodes;
+using Archive.BE;
+using Archive.BE.Auth;
+using Archive.BE.File;
+using Archive.DAL;
+using Archive.DAL.DocumentRepository;
+using Archive.DAL.UsersRepository;
+using Archive.Enums.Policys;
+using Archive.Logger.TimeTracer;
+using Archive.Tests.Consumer;
+using Archive.Tests.Migrator;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using NortaVio.DbMigrator;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Cms;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
+using static Archive.Enums.DocumentEnums;
+using static Archive.Tests.Consumer.ConsumerServiceFixture;
+using CmsAttribute = Org.BouncyCastle.Asn1.Cms.Attribute;
+
+namespace Archive.Tests.Updater;
+
+// The signature updater (026) run as its own program: `-c <content root>` with its shipped appsettings.json, a fresh database and
+// vhost given as environment variables, short loop delays, the stand-in plugins in ../plugins and the CryptoPro stand-in on the library path.
+public sealed class SignUpdaterFixture : IDisposable
+{
+    private static readonly string Program = ConsumerServiceFixture.Program
+        .Replace("018_NortaVioArchiveConsumerService", "026_ArchiveSignUpdaterService").Replace("NortaVio.Archive.Consumer.Service", "Archive.SignUpdaterService");
+    private readonly string _id = Guid.NewGuid().ToString("N");
+    public readonly string Root = Directory.CreateTempSubdirectory("updater").FullName;
+    public string Db => "upd_" + _id;
+    public string Vhost => "upd_" + _id;
+    public readonly ServiceProvider Services;
+    private readonly Process _program;
+    public readonly StringBuilder Output = new();
+
+    public SignUpdaterFixture()
+    {
+        using (var routine = new PgsqlRoutine(TestSettings.PostgresServer + ";Database=postgres", Db))
+        using (var migrator = new NortaVio.DbMigrator.Migrator(routine))
+            migrator.Deploy(new MigrationPackage(Assembly.Load("Archive.Database.PostgreSql")), DeployMode.CreateNew);
+        Management.PutAsync("vhosts/" + Vhost, null).Result.EnsureSuccessStatusCode();
+        Management.PutAsync($"permissions/{Vhost}/guest", new StringContent("{\"configure\":\".*\",\"write\":\".*\",\"read\":\".*\"}", Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+        var install = Process.Start("bash", [Path.Combine(Repo, "stubs", "plugins", "install.sh"), Path.Combine(Root, "plugins")])!;
+        install.WaitForExit();
+        Directory.CreateDirectory(Path.Combine(Root, "app"));
+        File.Copy(Path.Combine(Path.GetDirectoryName(Program)!, "appsettings.json"), Path.Combine(Root, "app", "appsettings.json"));
+
+        var connection = TestSettings.PostgresServer + ";Database=" + Db;
+        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+            { ["ConnectionStrings:DefaultConnection"] = connection, ["General:DatabaseProvider"] = "PostgreSql" }).Build();
+        Services = new ServiceCollection().AddLogging().UseTimeTracer(config).AddDal(config, CertificateRepositoryType.Admin).BuildServiceProvider();
+
+        var start = new ProcessStartInfo("dotnet", [Program, "-c", Path.Combine(Root, "app")]) { RedirectStandardOutput = true, RedirectStandardError = true };
+        start.Environment["LD_LIBRARY_PATH"] = Path.Combine(Repo, "stubs", "cryptopro", "bin");
+        start.Environment["ConnectionStrings__DefaultConnection"] = connection;
+        start.Environment["RabbitMq__VirtualHost"] = Vhost;
+        start.Environment["Enchancer__IncomingThreadDelayMs"] = start.Environment["Enchancer__ExistingThreadDelayMs"] = "300";
+        start.Environment["Enchancer__NumberOfSecondsToWaitExpirationCheck"] = "1";
+        _program = Process.Start(start)!;
+        _program.OutputDataReceived += (_, e) => { lock (Output) Output.AppendLine(e.Data); };
+        _program.ErrorDataReceived += (_, e) => { lock (Output) Output.AppendLine(e.Data); };
+        _program.BeginOutputReadLine();
+        _program.BeginErrorReadLine();
+    }
+
+    public void Dispose()
+    {
+        _program.Kill(true);
+        _program.WaitForExit();
+        Services.Dispose();
+        Management.DeleteAsync("vhosts/" + Vhost).Wait();
+        MigratorTests.DropDatabase(Db);
+        Directory.Delete(Root, true);
+    }
+}
+
+public class SignUpdaterTests(SignUpdaterFixture updater) : IClassFixture<SignUpdaterFixture>
+{
+    private static readonly DateTime TsaNotAfter = new(2030, 1, 1);
+
+    // A CMS signature whose signer carries an archive timestamp issued by a TSA certificate valid until TsaNotAfter.
+    private static byte[] Signature()
+    {
+        var keys = new RsaKeyPairGenerator();
+        keys.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
+        var pair = keys.GenerateKeyPair();
+        var generator = new X509V3CertificateGenerator();
+        generator.SetSerialNumber(BigInteger.One);
+        generator.SetIssuerDN(new X509Name("CN=Test CA"));
+        generator.SetSubjectDN(new X509Name("CN=Signer"));
+        generator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+        generator.SetNotAfter(TsaNotAfter);
+        generator.SetPublicKey(pair.Public);
+        var certificate = generator.Generate(new Asn1SignatureFactory("SHA256WITHRSA", pair.Private));
+        byte[] Sign(byte[] content)
+        {
+            var cms = new CmsSignedDataGenerator();
+            cms.AddSigner(pair.Private, certificate, CmsSignedGenerator.DigestSha256);
+            cms.AddCertificate(certificate);
+            return cms.Generate(new CmsProcessableByteArray(content), true).GetEncoded();
+        }
+        var signed = new CmsSignedData(Sign([1, 2, 3]));
+        var timestamp = new Org.BouncyCastle.Asn1.Cms.AttributeTable(new Asn1EncodableVector(new CmsAttribute(
+            new DerObjectIdentifier("1.2.840.113549.1.9.16.2.48"), new DerSet(Asn1Object.FromByteArray(Sign([4, 5]))))));
+        var signer = SignerInformation.ReplaceUnsignedAttributes(signed.GetSignerInfos().GetSigners().Single(), timestamp);
+        return CmsSignedData.ReplaceSigners(signed, new SignerInformationStore(signer)).GetEncoded();
+    }
+
+    private async Task<Guid> SaveAsync(byte[] signature)
+    {
+        using var scope = updater.Services.CreateScope();
+        var users = scope.ServiceProvider.GetRequiredService<IUserRepository>();
+        var storage = await users.AddStorageAsync(new Storage { Name = "st" });
+        var sourceSystem = await users.AddSourceSystemAsync(new SourceSystem
+        {
+            Name = "ss" + Guid.NewGuid().ToString("N"), NotificationAddress = "http://127.0.0.1:9/notify",
+            Certificate = new Certificate(Guid.NewGuid().ToString("N"), null, [1]),
+            StorageClaims = [new StorageClaims { Storage = new StorageQuickLook { Id = storage }, Claims = [ClaimEnum.Read, ClaimEnum.Write] }]
+        });
+        var container = new Container
+        {
+            Id = Guid.NewGuid(), Name = "c", Storage = new StorageQuickLook { Id = storage }, SourceSystem = new SourceSystemQuickLook { Id = sourceSystem },
+            SaveType = ContainerSaveType.InformationSystem, ArchiveUntilDate = DateTime.Now.AddYears(1), SignatureUpdateDate = DateTime.Now,
+            Signatures = [signature], Hashes = [[2]], Metadata = []
+        };
+        await scope.ServiceProvider.GetRequiredService<IContainerRepository>().AddContainerAsync(container);
+        return container.Id;
+    }
+
+    private Task<ContainerStatus> StatusAsync(Guid id, params ContainerStatus[] until) =>
+        Eventually(() => Task.FromResult((ContainerStatus)Convert.ToInt32(Sql(updater.Db, "SELECT status FROM documents WHERE id = @p0", id))), until.Contains);
+
+    private long HistoryCount(Guid id, ContainerStatus status) =>
+        (long)Sql(updater.Db, "SELECT count(*) FROM document_history WHERE document_id = @p0 AND new_status = @p1", id, (int)status)!;
+
+    private async Task<bool> QueuedAsync(string queue, Guid id)
+    {
+        var response = await Management.PostAsync($"queues/{updater.Vhost}/{queue}/get",
+            new StringContent("{\"count\":100,\"ackmode\":\"ack_requeue_true\",\"encoding\":\"auto\"}", Encoding.UTF8, "application/json"));
+        return JsonNode.Parse(await response.Content.ReadAsStringAsync())!.AsArray().Any(m => m!["payload"]!.ToString().Contains(id.ToString()));
+    }
+
+    [Fact]
+    public async Task S1S2_SavedContainer_IsEnhanced_AndItsNotificationAndSignatureMessagesQueued()
+    {
+        var id = await SaveAsync(Signature());
+
+        Assert.Equal(ContainerStatus.Enhanced, await StatusAsync(id, ContainerStatus.Enhanced, ContainerStatus.Error, ContainerStatus.CheckedWithErrors));
+        Assert.Equal(1, HistoryCount(id, ContainerStatus.Enhanced));
+        Assert.Equal(TsaNotAfter, (DateTime)Sql(updater.Db, "SELECT update_date FROM document_signatures WHERE document_id = @p0", id)!);
+        Assert.True(await Eventually(() => QueuedAsync("archive.notifications.queue", id), x => x));
+        Assert.True(await Eventually(() => QueuedAsync("archive.signatures.queue", id), x => x));
+    }
+
+    [Fact]
+    public async Task S3_ContainerWithNearExpirySignature_IsRenewed()
+    {
+        var id = await SaveAsync(Signature());
+        await StatusAsync(id, ContainerStatus.Enhanced);
+
+        Sql(updater.Db, "UPDATE document_signatures SET update_date = @p1 WHERE document_id = @p0", id, DateTime.Now.AddDays(10));
+
+        Assert.Equal(TsaNotAfter, await Eventually(() => Task.FromResult((DateTime)Sql(updater.Db,
+            "SELECT update_date FROM document_signatures WHERE document_id = @p0", id)!), d => d == TsaNotAfter));
+        Assert.Equal(ContainerStatus.Enhanced, await StatusAsync(id, ContainerStatus.Enhanced));
+        Assert.Equal(2, HistoryCount(id, ContainerStatus.Enhanced));
+    }
+
+    // A failure other than a verification error code leaves the container checked with errors, and the source system is told.
+    [Fact]
+    public async Task UnparsableSignature_EndsCheckedWithErrors_WithHistoryAndNotification()
+    {
+        var id = await SaveAsync([1, 2, 3]);
+
+        Assert.Equal(ContainerStatus.CheckedWithErrors, await StatusAsync(id, ContainerStatus.Error, ContainerStatus.CheckedWithErrors, ContainerStatus.Enhanced));
+        Assert.Equal(1, HistoryCount(id, ContainerStatus.CheckedWithErrors));
+        Assert.True(await Eventually(() => QueuedAsync("archive.notifications.queue", id), x => x));
+    }
+}
