@@ -42,7 +42,6 @@ public sealed class SignUpdaterFixture : IDisposable
     public string Vhost => "upd_" + _id;
     public readonly ServiceProvider Services;
     private readonly Process _program;
-    public readonly StringBuilder Output = new();
 
     public SignUpdaterFixture()
     {
@@ -51,8 +50,14 @@ public sealed class SignUpdaterFixture : IDisposable
             migrator.Deploy(new MigrationPackage(Assembly.Load("Archive.Database.PostgreSql")), DeployMode.CreateNew);
         Management.PutAsync("vhosts/" + Vhost, null).Result.EnsureSuccessStatusCode();
         Management.PutAsync($"permissions/{Vhost}/guest", new StringContent("{\"configure\":\".*\",\"write\":\".*\",\"read\":\".*\"}", Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
-        var install = Process.Start("bash", [Path.Combine(Repo, "stubs", "plugins", "install.sh"), Path.Combine(Root, "plugins")])!;
-        install.WaitForExit();
+        // The consumer's tests build the same stand-in plugins at the same time, so a failed build is tried again.
+        for (var tries = 0; tries < 3; tries++)
+        {
+            using var install = Process.Start("bash", [Path.Combine(Repo, "stubs", "plugins", "install.sh"), Path.Combine(Root, "plugins")])!;
+            install.WaitForExit();
+            if (install.ExitCode == 0)
+                break;
+        }
         Directory.CreateDirectory(Path.Combine(Root, "app"));
         File.Copy(Path.Combine(Path.GetDirectoryName(Program)!, "appsettings.json"), Path.Combine(Root, "app", "appsettings.json"));
 
@@ -61,17 +66,13 @@ public sealed class SignUpdaterFixture : IDisposable
             { ["ConnectionStrings:DefaultConnection"] = connection, ["General:DatabaseProvider"] = "PostgreSql" }).Build();
         Services = new ServiceCollection().AddLogging().UseTimeTracer(config).AddDal(config, CertificateRepositoryType.Admin).BuildServiceProvider();
 
-        var start = new ProcessStartInfo("dotnet", [Program, "-c", Path.Combine(Root, "app")]) { RedirectStandardOutput = true, RedirectStandardError = true };
+        var start = new ProcessStartInfo("dotnet", [Program, "-c", Path.Combine(Root, "app")]);
         start.Environment["LD_LIBRARY_PATH"] = Path.Combine(Repo, "stubs", "cryptopro", "bin");
         start.Environment["ConnectionStrings__DefaultConnection"] = connection;
         start.Environment["RabbitMq__VirtualHost"] = Vhost;
         start.Environment["Enchancer__IncomingThreadDelayMs"] = start.Environment["Enchancer__ExistingThreadDelayMs"] = "300";
         start.Environment["Enchancer__NumberOfSecondsToWaitExpirationCheck"] = "1";
         _program = Process.Start(start)!;
-        _program.OutputDataReceived += (_, e) => { lock (Output) Output.AppendLine(e.Data); };
-        _program.ErrorDataReceived += (_, e) => { lock (Output) Output.AppendLine(e.Data); };
-        _program.BeginOutputReadLine();
-        _program.BeginErrorReadLine();
     }
 
     public void Dispose()
