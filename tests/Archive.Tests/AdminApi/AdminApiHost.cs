@@ -96,12 +96,7 @@ public class AdminApiHost : IDisposable
         return url;
     }
 
-    public static void Deploy(string db, string package)
-    {
-        using var routine = new PgsqlRoutine(TestSettings.PostgresServer + ";Database=postgres", db);
-        using var migrator = new NortaVio.DbMigrator.Migrator(routine);
-        migrator.Deploy(new MigrationPackage(Assembly.LoadFrom(Path.Combine(AppContext.BaseDirectory, package + ".dll"))), DeployMode.CreateNew);
-    }
+    public static void Deploy(string db, string package) => TestSettings.Deploy(db, package);
 
     public static X509Certificate2 NewCertificate(string subject) =>
         new CertificateRequest(subject, RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)

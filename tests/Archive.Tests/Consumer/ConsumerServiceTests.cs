@@ -51,9 +51,9 @@ public sealed class ConsumerServiceFixture : IDisposable
 
     public ConsumerServiceFixture()
     {
-        Deploy("cs_" + _id, Assembly.Load("Archive.Database.PostgreSql"));
-        Deploy(CatalogueDb, Assembly.LoadFrom(Path.Combine(AppContext.BaseDirectory, "Archive.Database.Ca.PostgreSql.dll")));
-        Deploy(StoreDb, Assembly.LoadFrom(Path.Combine(AppContext.BaseDirectory, "Archive.Database.Ca.DocumentStore.PostgreSql.dll")));
+        TestSettings.Deploy("cs_" + _id);
+        TestSettings.Deploy(CatalogueDb, "Archive.Database.Ca.PostgreSql");
+        TestSettings.Deploy(StoreDb, "Archive.Database.Ca.DocumentStore.PostgreSql");
         // The active document database of the CA catalogue, as the admin API registers it.
         var store = TestSettings.PostgresServer + ";Database=" + StoreDb;
         Sql(StoreDb, "INSERT INTO configuration (database_id) VALUES (@p0)", _id);
@@ -137,12 +137,6 @@ public sealed class ConsumerServiceFixture : IDisposable
         return command.ExecuteScalar();
     }
 
-    private static void Deploy(string database, Assembly package)
-    {
-        using var routine = new PgsqlRoutine(TestSettings.PostgresServer + ";Database=postgres", database);
-        using var migrator = new NortaVio.DbMigrator.Migrator(routine);
-        migrator.Deploy(new MigrationPackage(package), DeployMode.CreateNew);
-    }
 
     private static StringContent JsonContent(string json) => new(json, Encoding.UTF8, "application/json");
 

@@ -25,11 +25,7 @@ public sealed class DalTests : IDisposable
 
     public DalTests()
     {
-        using (var routine = new PgsqlRoutine(TestSettings.PostgresServer + ";Database=postgres", _db))
-        using (var migrator = new NortaVio.DbMigrator.Migrator(routine))
-        {
-            migrator.Deploy(new MigrationPackage(Assembly.Load("Archive.Database.PostgreSql")), DeployMode.CreateNew);
-        }
+        TestSettings.Deploy(_db);
 
         var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
         {

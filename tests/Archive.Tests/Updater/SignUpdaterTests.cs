@@ -45,9 +45,7 @@ public sealed class SignUpdaterFixture : IDisposable
 
     public SignUpdaterFixture()
     {
-        using (var routine = new PgsqlRoutine(TestSettings.PostgresServer + ";Database=postgres", Db))
-        using (var migrator = new NortaVio.DbMigrator.Migrator(routine))
-            migrator.Deploy(new MigrationPackage(Assembly.Load("Archive.Database.PostgreSql")), DeployMode.CreateNew);
+        TestSettings.Deploy(Db);
         Management.PutAsync("vhosts/" + Vhost, null).Result.EnsureSuccessStatusCode();
         Management.PutAsync($"permissions/{Vhost}/guest", new StringContent("{\"configure\":\".*\",\"write\":\".*\",\"read\":\".*\"}", Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
         // The consumer's tests build the same stand-in plugins at the same time, so a failed build is tried again.

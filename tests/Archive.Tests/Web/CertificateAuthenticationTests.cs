@@ -25,11 +25,7 @@ public sealed class CertificateAuthenticationTests : IDisposable
 
     public CertificateAuthenticationTests()
     {
-        using (var routine = new PgsqlRoutine(TestSettings.PostgresServer + ";Database=postgres", _db))
-        using (var migrator = new NortaVio.DbMigrator.Migrator(routine))
-        {
-            migrator.Deploy(new MigrationPackage(Assembly.Load("Archive.Database.PostgreSql")), DeployMode.CreateNew);
-        }
+        TestSettings.Deploy(_db);
         var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
         {
             ["ConnectionStrings:DefaultConnection"] = TestSettings.PostgresServer + ";Database=" + _db,
