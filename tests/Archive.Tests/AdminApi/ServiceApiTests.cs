@@ -85,7 +85,14 @@ public class ServiceApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
         using (var connection = new ConnectionFactory { HostName = "127.0.0.1", VirtualHost = "archive" }.CreateConnection())
         using (var channel = connection.CreateModel())
             channel.QueueDeclare("archive.notifications.queue", true, false, false);
+        // The management API lists a new queue only after its next statistics round.
+        var name = "Очередь уведомлений об изменении статуса документов";
         var statuses = await api.Data(api.Send(api.System, HttpMethod.Get, "api/monitoring/queuestatus"));
-        Assert.Contains(statuses.AsArray(), x => (string)x["queueName"] == "Очередь уведомлений об изменении статуса документов");
+        for (var i = 0; i < 30 && !statuses.AsArray().Any(x => (string)x["queueName"] == name); i++)
+        {
+            await Task.Delay(1000);
+            statuses = await api.Data(api.Send(api.System, HttpMethod.Get, "api/monitoring/queuestatus"));
+        }
+        Assert.Contains(statuses.AsArray(), x => (string)x["queueName"] == name);
     }
 }
