@@ -1,4 +1,8 @@
 using System.Reflection;
+using Archive.DAL;
+using Archive.Logger.TimeTracer;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using NortaVio.DbMigrator;
 
 namespace Archive.Tests;
@@ -14,5 +18,16 @@ public static class TestSettings
         using var routine = new PgsqlRoutine(PostgresServer + ";Database=postgres", db);
         using var migrator = new NortaVio.DbMigrator.Migrator(routine);
         migrator.Deploy(new MigrationPackage(Assembly.LoadFrom(Path.Combine(AppContext.BaseDirectory, package + ".dll"))), DeployMode.CreateNew);
+    }
+
+    /// <summary>Logging, the time tracer and the DAL as AddDal wires them for the admin API, on database db.</summary>
+    public static IServiceCollection DalServices(string db)
+    {
+        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+        {
+            ["ConnectionStrings:DefaultConnection"] = PostgresServer + ";Database=" + db,
+            ["General:DatabaseProvider"] = "PostgreSql"
+        }).Build();
+        return new ServiceCollection().AddLogging().UseTimeTracer(config).AddDal(config, CertificateRepositoryType.Admin);
     }
 }

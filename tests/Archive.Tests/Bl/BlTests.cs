@@ -46,13 +46,8 @@ public sealed class BlTests : IDisposable
     {
         TestSettings.Deploy(_db);
 
-        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
-        {
-            ["ConnectionStrings:DefaultConnection"] = TestSettings.PostgresServer + ";Database=" + _db,
-            ["General:DatabaseProvider"] = "PostgreSql"
-        }).Build();
-        var services = new ServiceCollection().AddLogging().UseTimeTracer(config);
-        services.AddDal(config, CertificateRepositoryType.Admin).AddAdditionalOcspServiceManager().AddNotifications()
+        var services = TestSettings.DalServices(_db);
+        services.AddAdditionalOcspServiceManager().AddNotifications()
             .AddScoped<IDocumentSavingBL, DocumentSavingBL>().AddScoped<IDocumentSearchBl, DocumentSearchBl>();
         _provider = services.BuildServiceProvider();
         _scope = _provider.CreateScope();

@@ -27,13 +27,7 @@ public sealed class DalTests : IDisposable
     {
         TestSettings.Deploy(_db);
 
-        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
-        {
-            ["ConnectionStrings:DefaultConnection"] = TestSettings.PostgresServer + ";Database=" + _db,
-            ["General:DatabaseProvider"] = "PostgreSql"
-        }).Build();
-        var services = new ServiceCollection().AddLogging().UseTimeTracer(config);
-        services.AddDal(config, CertificateRepositoryType.Admin);
+        var services = TestSettings.DalServices(_db);
         _provider = services.BuildServiceProvider();
         _scope = _provider.CreateScope();
     }

@@ -60,9 +60,7 @@ public sealed class SignUpdaterFixture : IDisposable
         File.Copy(Path.Combine(Path.GetDirectoryName(Program)!, "appsettings.json"), Path.Combine(Root, "app", "appsettings.json"));
 
         var connection = TestSettings.PostgresServer + ";Database=" + Db;
-        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
-            { ["ConnectionStrings:DefaultConnection"] = connection, ["General:DatabaseProvider"] = "PostgreSql" }).Build();
-        Services = new ServiceCollection().AddLogging().UseTimeTracer(config).AddDal(config, CertificateRepositoryType.Admin).BuildServiceProvider();
+        Services = TestSettings.DalServices(Db).BuildServiceProvider();
 
         var start = new ProcessStartInfo("dotnet", [Program, "-c", Path.Combine(Root, "app")]);
         start.Environment["LD_LIBRARY_PATH"] = Path.Combine(Repo, "stubs", "cryptopro", "bin");

@@ -26,13 +26,7 @@ public sealed class CertificateAuthenticationTests : IDisposable
     public CertificateAuthenticationTests()
     {
         TestSettings.Deploy(_db);
-        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
-        {
-            ["ConnectionStrings:DefaultConnection"] = TestSettings.PostgresServer + ";Database=" + _db,
-            ["General:DatabaseProvider"] = "PostgreSql"
-        }).Build();
-        var services = new ServiceCollection().AddLogging().UseTimeTracer(config);
-        services.AddDal(config, CertificateRepositoryType.Admin);
+        var services = TestSettings.DalServices(_db);
         services.AddScoped<ICertificateValidationBl, CertificateValidationBlAdmin>()
             .AddSingleton<ICertificateAuthenticationHandlerLogger, CertificateAuthenticationHandlerLogger>()
             .AddAuthentication(CertificateAuthenticationDefaults.AuthenticationScheme)
