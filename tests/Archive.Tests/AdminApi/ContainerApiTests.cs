@@ -30,23 +30,11 @@ public class ContainerApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
     // A detached GOST R 34.10-2012 CAdES-BES signature (GOST R 34.11-2012 digest, signing-certificate-v2 attribute).
     internal static byte[] Sign(byte[] document)
     {
-        var paramSet = RosstandartObjectIdentifiers.id_tc26_gost_3410_12_256_paramSetA;
-        var keys = new ECKeyPairGenerator("ECGOST3410");
-        keys.Init(new ECKeyGenerationParameters(new ECGost3410Parameters(new ECNamedDomainParameters(paramSet, ECGost3410NamedCurves.GetByOid(paramSet)),
-            paramSet, RosstandartObjectIdentifiers.id_tc26_gost_3411_12_256, null), new SecureRandom()));
-        var pair = keys.GenerateKeyPair();
-        var generator = new X509V3CertificateGenerator();
-        generator.SetSerialNumber(BigInteger.ValueOf(7));
-        generator.SetIssuerDN(new X509Name("CN=Signer"));
-        generator.SetSubjectDN(new X509Name("CN=Signer"));
-        generator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-        generator.SetNotAfter(DateTime.UtcNow.AddYears(1));
-        generator.SetPublicKey(pair.Public);
-        var certificate = generator.Generate(new Asn1SignatureFactory("GOST3411-2012-256WITHECGOST3410-2012-256", pair.Private));
+        var (certificate, key) = TestCertificates.Make(gost: true, DateTime.UtcNow.AddYears(1));
         var signingCertificate = new CmsAttribute(PkcsObjectIdentifiers.IdAASigningCertificateV2,
             new DerSet(new SigningCertificateV2(new EssCertIDv2(DigestUtilities.CalculateDigest("SHA-256", certificate.GetEncoded())))));
         var cms = new CmsSignedDataGenerator();
-        cms.AddSigner(pair.Private, certificate, RosstandartObjectIdentifiers.id_tc26_gost_3411_12_256.Id,
+        cms.AddSigner(key, certificate, RosstandartObjectIdentifiers.id_tc26_gost_3411_12_256.Id,
             new AttributeTable(new Asn1EncodableVector(signingCertificate)), null);
         cms.AddCertificate(certificate);
         return cms.Generate(new CmsProcessableByteArray(document), false).GetEncoded();

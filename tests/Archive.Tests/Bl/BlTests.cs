@@ -79,19 +79,9 @@ public sealed class BlTests : IDisposable
     // A detached CMS signature (RSA, SHA-256) whose messageDigest is the SHA-256 of the document.
     private static byte[] Sign(byte[] document)
     {
-        var keys = new RsaKeyPairGenerator();
-        keys.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
-        var pair = keys.GenerateKeyPair();
-        var generator = new X509V3CertificateGenerator();
-        generator.SetSerialNumber(BigInteger.One);
-        generator.SetIssuerDN(new X509Name("CN=Test CA"));
-        generator.SetSubjectDN(new X509Name("CN=Signer"));
-        generator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-        generator.SetNotAfter(DateTime.UtcNow.AddYears(1));
-        generator.SetPublicKey(pair.Public);
-        var certificate = generator.Generate(new Asn1SignatureFactory("SHA256WITHRSA", pair.Private));
+        var (certificate, key) = TestCertificates.Make(gost: false, DateTime.UtcNow.AddYears(1));
         var cms = new CmsSignedDataGenerator();
-        cms.AddSigner(pair.Private, certificate, CmsSignedGenerator.DigestSha256);
+        cms.AddSigner(key, certificate, CmsSignedGenerator.DigestSha256);
         return cms.Generate(new CmsProcessableByteArray(document), false).GetEncoded();
     }
 

@@ -31,30 +31,9 @@ public class CryptoTests
     private static readonly byte[] Document = Encoding.UTF8.GetBytes("Договор поставки № 17");
     private static readonly DateTime NotAfter = new(2030, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
-    private static (X509Certificate Certificate, AsymmetricKeyParameter Key) MakeCertificate(bool gost)
-    {
-        var paramSet = RosstandartObjectIdentifiers.id_tc26_gost_3410_12_256_paramSetA;
-        IAsymmetricCipherKeyPairGenerator keys = gost ? new ECKeyPairGenerator("ECGOST3410") : new RsaKeyPairGenerator();
-        keys.Init(gost
-            ? new ECKeyGenerationParameters(new ECGost3410Parameters(new ECNamedDomainParameters(paramSet, ECGost3410NamedCurves.GetByOid(paramSet)),
-                paramSet, RosstandartObjectIdentifiers.id_tc26_gost_3411_12_256, null), new SecureRandom())
-            : new KeyGenerationParameters(new SecureRandom(), 2048));
-        var pair = keys.GenerateKeyPair();
-        var generator = new X509V3CertificateGenerator();
-        generator.SetSerialNumber(BigInteger.ValueOf(4660));
-        generator.SetIssuerDN(new X509Name("C=RU, O=Archive, CN=Test CA"));
-        generator.SetSubjectDN(new X509Name("CN=Signer"));
-        generator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-        generator.SetNotAfter(NotAfter);
-        generator.SetPublicKey(pair.Public);
-        var certificate = generator.Generate(new Asn1SignatureFactory(
-            gost ? "GOST3411-2012-256WITHECGOST3410-2012-256" : "SHA256WITHRSA", pair.Private));
-        return (certificate, pair.Private);
-    }
-
     private static byte[] Sign(bool gost, bool attached)
     {
-        var (certificate, key) = MakeCertificate(gost);
+        var (certificate, key) = TestCertificates.Make(gost, NotAfter);
         var generator = new CmsSignedDataGenerator();
         generator.AddSigner(key, certificate, gost ? RosstandartObjectIdentifiers.id_tc26_gost_3411_12_256.Id : CmsSignedGenerator.DigestSha256);
         generator.AddCertificate(certificate);
@@ -95,7 +74,7 @@ public class CryptoTests
     [Fact]
     public void CertificateExtractorReadsExpiryAndIssuer()
     {
-        var certificate = MakeCertificate(gost: true).Certificate.GetEncoded();
+        var certificate = TestCertificates.Make(gost: true, NotAfter).Certificate.GetEncoded();
 
         Assert.Equal(new DateTimeOffset(NotAfter), CertificateExtractor.ExtractExpirationDate(certificate));
         Assert.Equal("Test CA", CertificateExtractor.ExtractIssuerDn(certificate).GetCn());
@@ -104,7 +83,7 @@ public class CryptoTests
     [Fact]
     public void EnhancementReadsTheArchiveTimestampExpiry()
     {
-        var (tsa, tsaKey) = MakeCertificate(gost: false);
+        var (tsa, tsaKey) = TestCertificates.Make(gost: false, NotAfter);
         var timestampGenerator = new CmsSignedDataGenerator();
         timestampGenerator.AddSigner(tsaKey, tsa, CmsSignedGenerator.DigestSha256);
         timestampGenerator.AddCertificate(tsa);

@@ -89,21 +89,11 @@ public class SignUpdaterTests(SignUpdaterFixture updater) : IClassFixture<SignUp
     // A CMS signature whose signer carries an archive timestamp issued by a TSA certificate valid until TsaNotAfter.
     private static byte[] Signature()
     {
-        var keys = new RsaKeyPairGenerator();
-        keys.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
-        var pair = keys.GenerateKeyPair();
-        var generator = new X509V3CertificateGenerator();
-        generator.SetSerialNumber(BigInteger.One);
-        generator.SetIssuerDN(new X509Name("CN=Test CA"));
-        generator.SetSubjectDN(new X509Name("CN=Signer"));
-        generator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-        generator.SetNotAfter(TsaNotAfter);
-        generator.SetPublicKey(pair.Public);
-        var certificate = generator.Generate(new Asn1SignatureFactory("SHA256WITHRSA", pair.Private));
+        var (certificate, key) = TestCertificates.Make(gost: false, TsaNotAfter);
         byte[] Sign(byte[] content)
         {
             var cms = new CmsSignedDataGenerator();
-            cms.AddSigner(pair.Private, certificate, CmsSignedGenerator.DigestSha256);
+            cms.AddSigner(key, certificate, CmsSignedGenerator.DigestSha256);
             cms.AddCertificate(certificate);
             return cms.Generate(new CmsProcessableByteArray(content), true).GetEncoded();
         }
