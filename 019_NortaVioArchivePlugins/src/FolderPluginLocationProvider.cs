@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using NortaVio.Archive.Plugins.Interfaces;
-using Microsoft.Extensions.Hosting;
 
 namespace NortaVio.Archive.Plugins;
 
@@ -11,17 +10,10 @@ namespace NortaVio.Archive.Plugins;
 public class FolderPluginLocationProvider : IPluginLocationProvider
 {
 
-	private readonly IHostEnvironment _hostEnvironment;
-
-	public FolderPluginLocationProvider(IHostEnvironment hostEnvironment)
-	{
-		_hostEnvironment = hostEnvironment;
-	}
-
 	/// <summary>
-	/// Resolves to a "plugins" folder next to the application's content root, one level up from
-	/// it, the same folder the plugin-config.json is read from.
+	/// Resolves to a "plugins" folder next to the application's base directory, one level up from
+	/// it.
 	/// </summary>
-	public string Get() => Path.Combine(_hostEnvironment.ContentRootPath, "..", "plugins");
+	public string Get() => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "plugins");
 
 }

@@ -21,10 +21,10 @@ public class Program
     private static string ContentRoot { get; set; } = AppDomain.CurrentDomain.BaseDirectory;
 
     /// <summary>
-    /// Read from ContentRoot when the host is built, so it follows the -c/--content-root option,
-    /// as the plugin folder does.
+    /// Computed once when the class initializes, from the default ContentRoot, so a content root
+    /// given on the command line does not move this path.
     /// </summary>
-    private static string PluginConfigPath =>
+    private static string PluginConfigPath { get; set; } =
         Path.Combine(ContentRoot, "..", "plugins", "plugin-config.json");
 
     public static void Main(string[] args)

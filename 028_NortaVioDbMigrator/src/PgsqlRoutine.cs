@@ -89,10 +89,8 @@ namespace NortaVio.DbMigrator
             connection = new NpgsqlConnection(connectionString);
             // Server notices are forwarded to tracing as Verbose messages.
             connection.Notice += ConnectionNotice;
-            connection.Open();
-            // StateChange is attached after Open here but before OpenAsync in the async path, so
-            // only the async path reports the opening state transition.
             connection.StateChange += OnConnectionStateChange;
+            connection.Open();
             return new ConnectObject(this);
         }
 

@@ -20,6 +20,27 @@ public static class TestSettings
         migrator.Deploy(new MigrationPackage(Assembly.LoadFrom(Path.Combine(AppContext.BaseDirectory, package + ".dll"))), DeployMode.CreateNew);
     }
 
+    /// <summary>Makes the RabbitMQ vhost, with every right for guest, through the management API.</summary>
+    public static void CreateVhost(string vhost)
+    {
+        var management = Consumer.ConsumerServiceFixture.Management;
+        management.PutAsync("vhosts/" + vhost, null).Result.EnsureSuccessStatusCode();
+        management.PutAsync($"permissions/{vhost}/guest", new StringContent("{\"configure\":\".*\",\"write\":\".*\",\"read\":\".*\"}", System.Text.Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+    }
+
+    /// <summary>Copies a program's build output into dir, so that it finds its plugins in dir/../plugins; gives the copy's path.</summary>
+    public static string CopyProgram(string program, string dir)
+    {
+        var from = Path.GetDirectoryName(program)!;
+        foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+        {
+            var to = Path.Combine(dir, Path.GetRelativePath(from, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(to)!);
+            File.Copy(file, to);
+        }
+        return Path.Combine(dir, Path.GetFileName(program));
+    }
+
     /// <summary>Logging, the time tracer and the DAL as AddDal wires them for the admin API, on database db.</summary>
     public static IServiceCollection DalServices(string db)
     {

@@ -228,10 +228,10 @@ public class RabbitQueueStatusService : IQueueStatusService
 
         foreach (var endpointContext in _endpointContexts)
         {
-            // The path is fixed to the "archive" vhost, not built from MethodUrl or Vhost. The
-            // relative path is appended after the last slash of ApiAddress, so a base address
-            // without a trailing slash loses its final segment.
-            var url = new Uri(endpointContext.ApiAddress, "api/queues/archive");
+            // The path is built from the endpoint's vhost by MethodUrl. The relative path is
+            // appended after the last slash of ApiAddress, so a base address without a trailing
+            // slash loses its final segment.
+            var url = new Uri(endpointContext.ApiAddress, endpointContext.MethodUrl);
             
             // Any failure on one endpoint (network, non-success status, bad JSON, null body) is
             // swallowed, so the remaining endpoints still contribute.
@@ -308,7 +308,7 @@ public class EndpointContext : IDisposable
     public required string Vhost { get; set; }
 
     /// <summary>
-    /// Builds the vhost path, but GetQueueStatuses uses a fixed path instead.
+    /// Builds the vhost path that GetQueueStatuses reads.
     /// </summary>
     public string MethodUrl => $"api/queues/{Vhost}";
 

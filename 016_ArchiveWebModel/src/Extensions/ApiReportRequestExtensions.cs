@@ -1,8 +1,8 @@
 /*
- * Maps a report request received by the web service onto the domain report request: the end date
- * of the covered period becomes the report's final date.
+ * Maps a report request received by the web service onto the domain report request, carrying over
+ * the start and end dates of the covered period unchanged.
  */
-using Archive.BE;
+using Archive.BE.RequestModels;
 using Archive.Web.Model.Models.ReportModels;
 
 namespace Archive.Web.Model.Extensions
@@ -18,15 +18,11 @@ namespace Archive.Web.Model.Extensions
         /// <param name="request">Представление запроса на формирование отчёта, обращающегося в API</param>
         public static ReportRequest ToDomainObject(this ApiReportRequest request)
         {
-            // A new request, queued as the report controller queues one; the domain request has no
-            // start date and no storages are named here.
+            // Both dates are copied as given, with no check of their order.
             return new ReportRequest
             {
-                Id = Guid.NewGuid(),
-                Created = DateTimeOffset.UtcNow,
-                Status = ReportStatus.InProgress,
-                StorageIds = [],
-                AlignedFinalDate = request.DateTo
+                DateFrom = request.DateFrom,
+                DateTo = request.DateTo
             };
         }
     }

@@ -47,7 +47,7 @@ public class CallbackManager : ICallbackManager
         // decides how to react.
         return consumerType switch
         {
-            ConsumerType.Notifications => Callback(NotificationCallback),
+            ConsumerType.Notification => Callback(NotificationCallback),
             ConsumerType.Document => Callback(DocumentCallback),
             ConsumerType.Signature => Callback(SignatureCallback),
             ConsumerType.ReportCalculator => Callback(ReportCalculatorCallback),

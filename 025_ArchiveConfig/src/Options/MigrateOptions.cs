@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Archive.Config.Models;
 using CommandLine;
@@ -207,8 +206,9 @@ internal class MigrateOptions
 
     /// <summary>
     /// Runs one of two actions on an already parsed connection string: recalculating checksums or
-    /// deploying. Every exception from the package, routine or migrator becomes a failed Result, so
-    /// Act can report it.
+    /// deploying. Every exception from the migrator becomes a failed Result, so Act can report it.
+    /// Argument and invalid-operation exceptions from the name and routine helpers are not caught
+    /// here.
     /// </summary>
     private static Result Migrate(
         string connectionStringRaw,
@@ -234,18 +234,16 @@ internal class MigrateOptions
             ? connectionString.GetDefaultTarget()
             : targetDatabaseRaw.Trim();
 
+        var package = new MigrationPackage(migrationPackagePath);
+
+        using var dbRoutine = GetDbRoutine(databaseProvider, connectionString.Get(), target);
+
+        dbRoutine.CommandTimeout = connectionTimeout;
+
+        // Declared after dbRoutine, so it is disposed first and the routine outlives the migrator.
+        using var migrator = new Migrator(dbRoutine);
         try
         {
-            var package = new MigrationPackage(migrationPackagePath);
-
-            using var dbRoutine = GetDbRoutine(databaseProvider, connectionString.Get(), target);
-
-            dbRoutine.CommandTimeout = connectionTimeout;
-
-            // Declared after dbRoutine, so it is disposed first and the routine outlives the migrator.
-            using var migrator = new Migrator(dbRoutine);
-            migrator.Trace.Listeners.Add(new ConsoleTraceListener());
-
             if (repair)
             {
                 // Repair opens the connection itself around the checksum pass. The package, deploy

@@ -327,7 +327,6 @@ namespace Archive.Config.Options
                     return Result.Failure($"Ошибка. Не удаётся найти конфигурационный файл \"{path}\".");
                 }
                 using var editor = new JsonFileEditor(path);
-                editor.EnsureExists("General.DatabaseProvider", provider);
                 editor.Set("General.DatabaseProvider", provider);
             }
 
@@ -448,19 +447,16 @@ namespace Archive.Config.Options
                 // current value in the file.
                 if (configuration.ServiceAddress.HasValue)
                 {
-                    editor.EnsureExists("ManticoreSearch.ServiceAddress", configuration.ServiceAddress.Value.ToString());
                     editor.Set("ManticoreSearch.ServiceAddress", configuration.ServiceAddress.Value.ToString());
                 }
 
                 if (configuration.IndexName.HasValue)
                 {
-                    editor.EnsureExists("ManticoreSearch.IndexName", configuration.IndexName.Value);
                     editor.Set("ManticoreSearch.IndexName", configuration.IndexName.Value);
                 }
 
                 if (configuration.ClusterName.HasValue)
                 {
-                    editor.EnsureExists("ManticoreSearch.ClusterName", configuration.ClusterName.Value);
                     editor.Set("ManticoreSearch.ClusterName", configuration.ClusterName.Value);
                 }
             }
@@ -495,7 +491,6 @@ namespace Archive.Config.Options
                 }
 
                 using var editor = new JsonFileEditor(path);
-                editor.EnsureExists("General.LoggingService", service);
                 editor.Set("General.LoggingService", service);
             }
 
@@ -524,9 +519,7 @@ namespace Archive.Config.Options
 
                 // The same level is written to both search-service sections whichever service is
                 // active.
-                editor.EnsureExists("ElasticSearch.LogLevel", logLevel.ToString());
                 editor.Set("ElasticSearch.LogLevel", logLevel.ToString());
-                editor.EnsureExists("ManticoreSearch.LogLevel", logLevel.ToString());
                 editor.Set("ManticoreSearch.LogLevel", logLevel.ToString());
             }
             return Result.Success();
@@ -545,16 +538,12 @@ namespace Archive.Config.Options
 
                 if (license.Module == AppModule.ArchiveCa)
                 {
-                    editor.EnsureExists("ArchiveCa.LicenseConfiguration.Serial", license.Serial);
                     editor.Set("ArchiveCa.LicenseConfiguration.Serial", license.Serial);
-                    editor.EnsureExists("ArchiveCa.LicenseConfiguration.Organization", license.Organization);
                     editor.Set("ArchiveCa.LicenseConfiguration.Organization", license.Organization);
                     continue;
                 }
 
-                editor.EnsureExists("LicenseConfiguration.Serial", license.Serial);
                 editor.Set("LicenseConfiguration.Serial", license.Serial);
-                editor.EnsureExists("LicenseConfiguration.Organization", license.Organization);
                 editor.Set("LicenseConfiguration.Organization", license.Organization);
             }
 
@@ -590,12 +579,10 @@ namespace Archive.Config.Options
                 {
                     if (update.Module.IsSet(AppModule.ArchiveCa))
                     {
-                        editor.EnsureExists("ArchiveCa.ConnectionStrings.DatabaseCatalogue", connectionString);
                         editor.Set("ArchiveCa.ConnectionStrings.DatabaseCatalogue", connectionString);
                     }
                     continue;
                 }
-                editor.EnsureExists("ConnectionStrings.DefaultConnection", connectionString);
                 editor.Set("ConnectionStrings.DefaultConnection", connectionString);
             }
             return Result.Success();

@@ -13,7 +13,7 @@ namespace Archive.SignUpdaterService.Logging;
 /// The worker's logging contract: the option-management and base messages, plus the container-reset
 /// and reload events that this service adds.
 /// </summary>
-public partial interface IWorkerLogger : IOptionsManagerLogger<SignatureEnhancementOptions>, IBaseLogger
+public interface IWorkerLogger : IOptionsManagerLogger<SignatureEnhancementOptions>, IBaseLogger
 {
     /// <summary>
     /// Begin and End take the same status pair so the two entries of one reset can be matched.

@@ -22,11 +22,12 @@ using NortaVio.DbMigrator;
 namespace Archive.Tests.AdminApi;
 
 // The admin API (022) built as RunOptions builds it (its Startup and DI) on 127.0.0.1, with its shipped appsettings.json
-// pointed at a freshly deployed database; a superuser and a source system (every claim on one storage but Administrator) are registered.
+// pointed at a freshly deployed database and its own RabbitMQ vhost; a superuser and a source system (every claim on one storage but Administrator) are registered.
 public class AdminApiHost : IDisposable
 {
     public static readonly string ProgramDir = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../022_ArchiveAdminApi"));
     public readonly string Db = "adminapi_" + Guid.NewGuid().ToString("N");
+    public readonly string Vhost = "adminapi_" + Guid.NewGuid().ToString("N");
     public readonly string ContentRoot = Directory.CreateTempSubdirectory("adminapi").FullName;
     public readonly X509Certificate2 Superuser = NewCertificate("CN=admin"), System = NewCertificate("CN=system");
     public readonly HttpClient Http = new();
@@ -43,8 +44,10 @@ public class AdminApiHost : IDisposable
         Deploy(Db, "Archive.Database.PostgreSql");
         if (caCatalogueDb != null)
             Deploy(caCatalogueDb, "Archive.Database.Ca.PostgreSql");
+        TestSettings.CreateVhost(Vhost);
         var url = WriteSettings(ContentRoot, TestSettings.PostgresServer + ";Database=" + Db, settings =>
         {
+            settings["RabbitMq"]!["VirtualHost"] = Vhost;
             if (caCatalogueDb == null)
                 return;
             settings["ArchiveCa"]!["UseArchiveCa"] = true;
@@ -129,5 +132,6 @@ public class AdminApiHost : IDisposable
         Http.Dispose();
         Directory.Delete(ContentRoot, true);
         MigratorTests.DropDatabase(Db);
+        Consumer.ConsumerServiceFixture.Management.DeleteAsync("vhosts/" + Vhost).Wait();
     }
 }

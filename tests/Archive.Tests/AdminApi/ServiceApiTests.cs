@@ -18,7 +18,7 @@ public class ServiceApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
             new { storageIds = new[] { api.StorageId }, finalDate = DateTimeOffset.UtcNow.ToUnixTimeSeconds() }), HttpStatusCode.Created);
 
         // The queued request is taken off archive.reports.requests.queue and calculated as the report consumer (C5) does.
-        using (var connection = new ConnectionFactory { HostName = "127.0.0.1", VirtualHost = "archive" }.CreateConnection())
+        using (var connection = new ConnectionFactory { HostName = "127.0.0.1", VirtualHost = api.Vhost }.CreateConnection())
         using (var channel = connection.CreateModel())
         {
             BasicGetResult message;
@@ -82,7 +82,7 @@ public class ServiceApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
     [Fact]
     public async Task W13_QueueStatus_FromRabbitMqManagement()
     {
-        using (var connection = new ConnectionFactory { HostName = "127.0.0.1", VirtualHost = "archive" }.CreateConnection())
+        using (var connection = new ConnectionFactory { HostName = "127.0.0.1", VirtualHost = api.Vhost }.CreateConnection())
         using (var channel = connection.CreateModel())
             channel.QueueDeclare("archive.notifications.queue", true, false, false);
         // The management API lists a new queue only after its next statistics round.

@@ -27,7 +27,7 @@ using static Archive.Enums.DocumentEnums;
 namespace Archive.Tests.Consumer;
 
 // The consumer service (018) run as its own program: `-c <content root>` with its shipped appsettings.json, the settings that differ
-// here (fresh databases, own vhost) given as environment variables, the stand-in plugins laid out in ../plugins by stubs/plugins/install.sh.
+// here (fresh databases, own vhost) given as environment variables, the program copied there and the stand-in plugins laid out in ../plugins by stubs/plugins/install.sh.
 public sealed class ConsumerServiceFixture : IDisposable
 {
     private static readonly DirectoryInfo TestBin = new(AppContext.BaseDirectory.TrimEnd('/'));
@@ -59,14 +59,12 @@ public sealed class ConsumerServiceFixture : IDisposable
         Sql(StoreDb, "INSERT INTO configuration (database_id) VALUES (@p0)", _id);
         Sql(CatalogueDb, "INSERT INTO db_links (database_id, connection_string, availability, \"from\") VALUES (@p0, @p1, 1, now())", _id, store);
 
-        Management.PutAsync("vhosts/" + Vhost, null).Result.EnsureSuccessStatusCode();
-        Management.PutAsync($"permissions/{Vhost}/guest", JsonContent("{\"configure\":\".*\",\"write\":\".*\",\"read\":\".*\"}")).Result.EnsureSuccessStatusCode();
+        TestSettings.CreateVhost(Vhost);
 
         var install = Process.Start("bash", [Path.Combine(Repo, "stubs", "plugins", "install.sh"), Path.Combine(Root, "plugins")])!;
         install.WaitForExit();
         Assert.Equal(0, install.ExitCode);
-        Directory.CreateDirectory(ContentRoot);
-        File.Copy(Path.Combine(Path.GetDirectoryName(Program)!, "appsettings.json"), Path.Combine(ContentRoot, "appsettings.json"));
+        TestSettings.CopyProgram(Program, ContentRoot);
 
         Settings = new()
         {
@@ -93,7 +91,7 @@ public sealed class ConsumerServiceFixture : IDisposable
 
     public Process Start(Dictionary<string, string> settings, out StringBuilder output)
     {
-        var start = new ProcessStartInfo("dotnet", [Program, "-c", ContentRoot]) { RedirectStandardOutput = true, RedirectStandardError = true };
+        var start = new ProcessStartInfo("dotnet", [Path.Combine(ContentRoot, Path.GetFileName(Program)), "-c", ContentRoot]) { RedirectStandardOutput = true, RedirectStandardError = true };
         foreach (var (key, value) in settings)
             start.Environment[key.Replace(":", "__")] = value;
         var process = Process.Start(start)!;
@@ -136,9 +134,6 @@ public sealed class ConsumerServiceFixture : IDisposable
             command.Parameters.AddWithValue("p" + i, values[i]);
         return command.ExecuteScalar();
     }
-
-
-    private static StringContent JsonContent(string json) => new(json, Encoding.UTF8, "application/json");
 
     public void Dispose()
     {

@@ -25,7 +25,7 @@ public class MigratorTests
     }
 
     [Fact]
-    public void Deploy_CreateNew_ChecksumsPass_FailAfterAlteration_PassAfterRepair()
+    public void Deploy_CreateNew_ChecksumsPass_FailAfterAlteration_PassAfterRepair_VersionChecked()
     {
         var db = "mig_" + Guid.NewGuid().ToString("N");
         try
@@ -46,6 +46,11 @@ public class MigratorTests
                 migrator.VerifyDatabaseChecksums();
                 Assert.Equal(1, routine.ReadDatabaseVersion());
             }
+
+            // A version monitor refuses the version-1 database when it is opened.
+            using (var direct = new PgsqlRoutine(TestSettings.PostgresServer + ";Database=" + db, db))
+            using (new DbVersionMonitor(direct, new DbVersionVerifier([5])))
+                Assert.Throws<IntegrityException>(() => direct.Connect());
         }
         finally
         {

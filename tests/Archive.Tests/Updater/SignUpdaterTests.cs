@@ -31,7 +31,7 @@ using CmsAttribute = Org.BouncyCastle.Asn1.Cms.Attribute;
 namespace Archive.Tests.Updater;
 
 // The signature updater (026) run as its own program: `-c <content root>` with its shipped appsettings.json, a fresh database and
-// vhost given as environment variables, short loop delays, the stand-in plugins in ../plugins and the CryptoPro stand-in on the library path.
+// vhost given as environment variables, short loop delays, the program copied beside the stand-in plugins in ../plugins and the CryptoPro stand-in on the library path.
 public sealed class SignUpdaterFixture : IDisposable
 {
     private static readonly string Program = ConsumerServiceFixture.Program
@@ -46,8 +46,7 @@ public sealed class SignUpdaterFixture : IDisposable
     public SignUpdaterFixture()
     {
         TestSettings.Deploy(Db);
-        Management.PutAsync("vhosts/" + Vhost, null).Result.EnsureSuccessStatusCode();
-        Management.PutAsync($"permissions/{Vhost}/guest", new StringContent("{\"configure\":\".*\",\"write\":\".*\",\"read\":\".*\"}", Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+        TestSettings.CreateVhost(Vhost);
         // The consumer's tests build the same stand-in plugins at the same time, so a failed build is tried again.
         for (var tries = 0; tries < 3; tries++)
         {
@@ -56,13 +55,12 @@ public sealed class SignUpdaterFixture : IDisposable
             if (install.ExitCode == 0)
                 break;
         }
-        Directory.CreateDirectory(Path.Combine(Root, "app"));
-        File.Copy(Path.Combine(Path.GetDirectoryName(Program)!, "appsettings.json"), Path.Combine(Root, "app", "appsettings.json"));
+        var program = TestSettings.CopyProgram(Program, Path.Combine(Root, "app"));
 
         var connection = TestSettings.PostgresServer + ";Database=" + Db;
         Services = TestSettings.DalServices(Db).BuildServiceProvider();
 
-        var start = new ProcessStartInfo("dotnet", [Program, "-c", Path.Combine(Root, "app")]);
+        var start = new ProcessStartInfo("dotnet", [program, "-c", Path.Combine(Root, "app")]);
         start.Environment["LD_LIBRARY_PATH"] = Path.Combine(Repo, "stubs", "cryptopro", "bin");
         start.Environment["ConnectionStrings__DefaultConnection"] = connection;
         start.Environment["RabbitMq__VirtualHost"] = Vhost;

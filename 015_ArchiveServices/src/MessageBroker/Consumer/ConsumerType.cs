@@ -5,7 +5,7 @@ namespace Archive.Services.MessageBroker.Consumer;
 /// </summary>
 public enum ConsumerType
 {
-    Notifications = 1,
+    Notification = 1,
     Document = 2,
     Signature = 3,
     ReportCalculator = 4

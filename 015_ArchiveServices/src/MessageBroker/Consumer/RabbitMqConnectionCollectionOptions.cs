@@ -45,5 +45,17 @@ public class RabbitMqConnectionCollectionOptions :
     }
 
     /// <inheritdoc/>
-    public Result<Unit, string> Validate() => Result.Ok<Unit, string>(default);
+    public Result<Unit, string> Validate()
+    {
+        foreach (var consumer in Consumers)
+        {
+            var result = consumer.Validate();
+            if (result.IsErr)
+            {
+                return result;
+            }
+        }
+
+        return Result.Ok<Unit, string>(default);
+    }
 }

@@ -32,5 +32,17 @@ public partial class RabbitMqConnectionsCollectionOptions
     }
 
     /// <inheritdoc/>
-    public Result<Unit, string> Validate() => Result.Ok<Unit, string>(default);
+    public Result<Unit, string> Validate()
+    {
+        foreach (var consumer in Consumers)
+        {
+            var result = consumer.Validate();
+            if (result.IsErr)
+            {
+                return result;
+            }
+        }
+
+        return Result.Ok<Unit, string>(default);
+    }
 }

@@ -269,7 +269,7 @@ public class RabbitMqConsumerOptions : ValueObject, IValidatableOptions
         if (!Enum.TryParse<ConsumerType>(Type, true, out _))
         {
             return InvalidParameterValueResult(nameof(Type), Type,
-                "parameter cannot be empty and must be a supported type. Supported types: Notifications, Document, Signature");
+                "parameter cannot be empty and must be a supported type. Supported types: Notification, Document, Signature");
         }
 
         if (string.IsNullOrWhiteSpace(Name))

@@ -8,9 +8,9 @@ using Archive.BL.Ca.Databases;
 using Archive.Web.Model.BaseWebModels;
 using Archive.Web.Model.Models.Ca.Databases;
 using Microsoft.AspNetCore.Mvc;
+using System.Threading.Tasks;
 
 namespace Archive.Web.Model.Validators.Ca;
-using System.Threading.Tasks;
 
 public class DatabaseApiRequestValidator : IDatabaseApiRequestValidator
 {
