@@ -46,11 +46,14 @@ public class ServiceApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
         Assert.Empty((await api.Data(api.Send(api.System, HttpMethod.Get, "api/options/plugins/ca"))).AsArray());
 
         var id = (string)await api.Data(api.Send(api.Superuser, HttpMethod.Post, "api/options/ocsp",
-            new { issuerCn = "Test CA", ocspUrl = "http://127.0.0.1:8777/ocsp", priority = 1 }), HttpStatusCode.Created);
-        await api.Data(api.Send(api.Superuser, HttpMethod.Put, "api/options/ocsp", new { id, issuerCn = "Test CA", ocspUrl = "http://127.0.0.1:8778/ocsp" }), HttpStatusCode.NoContent);
+            new { issuerCn = "Test CA", ocspUrl = "http://127.0.0.1:8777/ocsp", tspUrl = "http://127.0.0.1:8777/tsp", priority = 1 }), HttpStatusCode.Created);
+        Assert.Contains("8777/tsp", (await api.Data(api.Send(api.Superuser, HttpMethod.Get, "api/options/ocsp"))).ToJsonString());
+        // An empty TSP address clears the stored one.
+        await api.Data(api.Send(api.Superuser, HttpMethod.Put, "api/options/ocsp", new { id, issuerCn = "Test CA", ocspUrl = "http://127.0.0.1:8778/ocsp", tspUrl = "" }), HttpStatusCode.NoContent);
         await api.Data(api.Send(api.Superuser, HttpMethod.Put, "api/options/ocsp/bulk", new[] { new { id, issuerCn = "Test CA", priority = 2 } }), HttpStatusCode.NoContent);
         var all = (await api.Data(api.Send(api.Superuser, HttpMethod.Get, "api/options/ocsp"))).ToJsonString();
         Assert.Contains("http://127.0.0.1:8778/ocsp", all);
+        Assert.DoesNotContain("8777/tsp", all);
         await api.Data(api.Send(api.Superuser, HttpMethod.Delete, $"api/options/ocsp/id/{id}"), HttpStatusCode.NoContent);
         Assert.DoesNotContain("8778", (await api.Data(api.Send(api.Superuser, HttpMethod.Get, "api/options/ocsp"))).ToJsonString());
     }

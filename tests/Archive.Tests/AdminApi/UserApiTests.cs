@@ -36,13 +36,15 @@ public class UserApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
     }
 
     [Fact]
-    public async Task W2_KnownCertificatesAdmitted_UnknownGets401()
+    public async Task W2_KnownCertificatesAdmitted_UnknownOrNoneGets401()
     {
         var me = await api.Data(api.Send(api.System, HttpMethod.Get, "api/user/current"));
         Assert.Equal("system", (string)me["sourceSystem"]["name"]);
         Assert.True((bool)(await api.Data(api.Send(api.Superuser, HttpMethod.Get, "api/user/current")))["isSuperUser"]);
         using var unknown = await api.Send(AdminApiHost.NewCertificate("CN=stranger"), HttpMethod.Get, "api/user/current");
         Assert.Equal(HttpStatusCode.Unauthorized, unknown.StatusCode);
+        using var none = await api.Http.GetAsync("api/user/current");
+        Assert.Equal(HttpStatusCode.Unauthorized, none.StatusCode);
     }
 
     [Fact]

@@ -53,6 +53,11 @@ public class ConfigToolTests
             var json = File.ReadAllText(Path.Combine(apps[0], "appsettings.json"));
             Assert.DoesNotContain("504B0304", json);
             Assert.Contains("DefaultConnection", json);
+
+            // set edits the keys a program's settings hold and creates none: the updater reads no log level.
+            Assert.Equal(0, Run("set", "--loglevel", "Warning").Code);
+            Assert.Contains("Warning", File.ReadAllText(Path.Combine(apps[0], "appsettings.json")));
+            Assert.DoesNotContain("LogLevel", File.ReadAllText(Path.Combine(apps[1], "appsettings.json")));
         }
         finally
         {

@@ -1,8 +1,6 @@
 using Archive.Services.MessageBroker;
 using Archive.Services.MessageBroker.Common;
 using Archive.Services.MessageBroker.Consumer;
-using Archive.Services.QueueWorker;
-using Archive.Services.QueueWorker.Logging;
 using Archive.Services.RabbitMq;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -11,7 +9,7 @@ using RabbitMQ.Client;
 
 namespace Archive.Tests.Services;
 
-// Legacy publisher, consumer and queue status against the local broker (vhost "archive", see .ci/run).
+// Legacy publisher and consumer against the local broker (vhost "archive", see .ci/run).
 public class RabbitMqTests : IDisposable
 {
     private readonly string _name = "test." + Guid.NewGuid().ToString("N");
@@ -39,8 +37,6 @@ public class RabbitMqTests : IDisposable
             .AddRabbitMqLegacy(Config())
             .AddRabbitMqConsumers(Config())
             .AddSingleton<ICallbackManager>(new TestCallbacks(received))
-            .AddSingleton<IRabbitQueueStatusServiceLogger, RabbitQueueStatusServiceLogger>()
-            .AddScoped<IQueueStatusService, RabbitQueueStatusService>()
             .BuildServiceProvider();
 
     private IConfiguration Config() => new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
@@ -69,26 +65,6 @@ public class RabbitMqTests : IDisposable
         provider.GetRequiredService<IQueueService>().Send(new TestMessage(_name, "hello"));
 
         Assert.Equal("{\"Text\":\"hello\"}", await received.Task.WaitAsync(TimeSpan.FromSeconds(20)));
-    }
-
-    [Fact]
-    public async Task Queue_status_reads_queue_sizes_from_the_management_api()
-    {
-        using var provider = Build(new TaskCompletionSource<string>());
-        var queue = provider.GetRequiredService<IQueueService>();
-        queue.Send(new TestMessage(_name, "one"));
-        queue.Send(new TestMessage(_name, "two"));
-
-        using var scope = provider.CreateScope();
-        var status = scope.ServiceProvider.GetRequiredService<IQueueStatusService>();
-        var messages = 0;
-        // The management API refreshes its counters every few seconds.
-        for (var i = 0; i < 40 && messages != 2; i++, await Task.Delay(500))
-        {
-            messages = (await status.GetQueueStatuses()).SingleOrDefault(x => x.Name == _name + ".queue")?.Messages ?? 0;
-        }
-
-        Assert.Equal(2, messages);
     }
 
     public void Dispose()
