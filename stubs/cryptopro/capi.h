@@ -19,6 +19,7 @@ typedef int BOOL;
 #define CRYPT_E_INVALID_INDEX 0x80091008u
 #define CRYPT_E_ASN1_BADTAG 0x8009310Bu
 #define CRYPT_E_NOT_FOUND 0x80092004u
+#define TSP_E_RESPONSE 0xC3E80024u
 
 typedef struct { DWORD cbData; unsigned char *pbData; } BLOB;
 typedef struct { char *pszObjId; BLOB Parameters; } ALGORITHM_ID;

@@ -34,4 +34,8 @@ public static class TestCertificates
             gost ? "GOST3411-2012-256WITHECGOST3410-2012-256" : "SHA256WITHRSA", pair.Private));
         return (certificate, pair.Private);
     }
+
+    // The expiry that enhancement reads from the CryptoPro stand-in's timestamps: its local TSA certificate, made by build.sh.
+    public static DateTime LocalTsaNotAfter => System.Security.Cryptography.X509Certificates.X509Certificate2.CreateFromPem(
+        File.ReadAllText(Path.Combine(Consumer.ConsumerServiceFixture.Repo, "stubs", "cryptopro", "bin", "tsa.crt"))).NotAfter;
 }

@@ -93,13 +93,13 @@ public class CryptoTests
             new DerObjectIdentifier(NativeConstants.sz_id_aa_ets_archiveTimestamp), new DerSet(Asn1Object.FromByteArray(timestamp)))));
         var signer = SignerInformation.ReplaceUnsignedAttributes(signedData.GetSignerInfos().GetSigners().Single(), archiveTimestamp);
         var signature = CmsSignedData.ReplaceSigners(signedData, new SignerInformationStore(signer)).GetEncoded();
-        // The default options ask for CAdES-A.
+        // The default options ask for CAdES-A: the stand-in adds a newer archive timestamp, whose TSA expiry is read.
         var enhancer = new SignatureEnhancer(new SignatureEnhancerLogger(NullLogger<SignatureEnhancer>.Instance),
             Options.Create(new SignatureEnhancementOptions { TSPAddress = "http://127.0.0.1:8777/tsp" }));
 
         var (enhanced, expires) = enhancer.VerifyAndEnhanceSignature(signature, EnhancementParameters.Empty);
 
         Assert.Equal(1, enhancer.GetNumberOfSigners(enhanced));
-        Assert.Equal(NotAfter, expires.ToUniversalTime());
+        Assert.Equal(TestCertificates.LocalTsaNotAfter, expires);
     }
 }

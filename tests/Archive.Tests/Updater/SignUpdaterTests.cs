@@ -10,23 +10,16 @@ using Archive.DAL.DocumentRepository;
 using Archive.DAL.UsersRepository;
 using Archive.Enums.Policys;
 using Archive.Logger.TimeTracer;
+using Archive.Tests.AdminApi;
 using Archive.Tests.Consumer;
 using Archive.Tests.Migrator;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using NortaVio.DbMigrator;
 using Org.BouncyCastle.Asn1;
-using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Cms;
-using Org.BouncyCastle.Crypto;
-using Org.BouncyCastle.Crypto.Generators;
-using Org.BouncyCastle.Crypto.Operators;
-using Org.BouncyCastle.Math;
-using Org.BouncyCastle.Security;
-using Org.BouncyCastle.X509;
 using static Archive.Enums.DocumentEnums;
 using static Archive.Tests.Consumer.ConsumerServiceFixture;
-using CmsAttribute = Org.BouncyCastle.Asn1.Cms.Attribute;
 
 namespace Archive.Tests.Updater;
 
@@ -84,26 +77,6 @@ public sealed class SignUpdaterFixture : IDisposable
 
 public class SignUpdaterTests(SignUpdaterFixture updater) : IClassFixture<SignUpdaterFixture>
 {
-    private static readonly DateTime TsaNotAfter = new(2030, 1, 1);
-
-    // A CMS signature whose signer carries an archive timestamp issued by a TSA certificate valid until TsaNotAfter.
-    private static byte[] Signature()
-    {
-        var (certificate, key) = TestCertificates.Make(gost: false, TsaNotAfter);
-        byte[] Sign(byte[] content)
-        {
-            var cms = new CmsSignedDataGenerator();
-            cms.AddSigner(key, certificate, CmsSignedGenerator.DigestSha256);
-            cms.AddCertificate(certificate);
-            return cms.Generate(new CmsProcessableByteArray(content), true).GetEncoded();
-        }
-        var signed = new CmsSignedData(Sign([1, 2, 3]));
-        var timestamp = new Org.BouncyCastle.Asn1.Cms.AttributeTable(new Asn1EncodableVector(new CmsAttribute(
-            new DerObjectIdentifier("1.2.840.113549.1.9.16.2.48"), new DerSet(Asn1Object.FromByteArray(Sign([4, 5]))))));
-        var signer = SignerInformation.ReplaceUnsignedAttributes(signed.GetSignerInfos().GetSigners().Single(), timestamp);
-        return CmsSignedData.ReplaceSigners(signed, new SignerInformationStore(signer)).GetEncoded();
-    }
-
     private async Task<Guid> SaveAsync(byte[] signature)
     {
         using var scope = updater.Services.CreateScope();
@@ -141,11 +114,11 @@ public class SignUpdaterTests(SignUpdaterFixture updater) : IClassFixture<SignUp
     [Fact]
     public async Task S1S2_SavedContainer_IsEnhanced_AndItsNotificationAndSignatureMessagesQueued()
     {
-        var id = await SaveAsync(Signature());
+        var id = await SaveAsync(ContainerApiTests.Sign([1, 2, 3]));
 
         Assert.Equal(ContainerStatus.Enhanced, await StatusAsync(id, ContainerStatus.Enhanced, ContainerStatus.Error, ContainerStatus.CheckedWithErrors));
         Assert.Equal(1, HistoryCount(id, ContainerStatus.Enhanced));
-        Assert.Equal(TsaNotAfter, (DateTime)Sql(updater.Db, "SELECT update_date FROM document_signatures WHERE document_id = @p0", id)!);
+        Assert.Equal(TestCertificates.LocalTsaNotAfter, (DateTime)Sql(updater.Db, "SELECT update_date FROM document_signatures WHERE document_id = @p0", id)!);
         Assert.True(await Eventually(() => QueuedAsync("archive.notifications.queue", id), x => x));
         Assert.True(await Eventually(() => QueuedAsync("archive.signatures.queue", id), x => x));
     }
@@ -153,15 +126,18 @@ public class SignUpdaterTests(SignUpdaterFixture updater) : IClassFixture<SignUp
     [Fact]
     public async Task S3_ContainerWithNearExpirySignature_IsRenewed()
     {
-        var id = await SaveAsync(Signature());
+        var id = await SaveAsync(ContainerApiTests.Sign([1, 2, 3]));
         await StatusAsync(id, ContainerStatus.Enhanced);
 
         Sql(updater.Db, "UPDATE document_signatures SET update_date = @p1 WHERE document_id = @p0", id, DateTime.Now.AddDays(10));
 
-        Assert.Equal(TsaNotAfter, await Eventually(() => Task.FromResult((DateTime)Sql(updater.Db,
-            "SELECT update_date FROM document_signatures WHERE document_id = @p0", id)!), d => d == TsaNotAfter));
+        Assert.Equal(TestCertificates.LocalTsaNotAfter, await Eventually(() => Task.FromResult((DateTime)Sql(updater.Db,
+            "SELECT update_date FROM document_signatures WHERE document_id = @p0", id)!), d => d == TestCertificates.LocalTsaNotAfter));
         Assert.Equal(ContainerStatus.Enhanced, await StatusAsync(id, ContainerStatus.Enhanced));
         Assert.Equal(2, HistoryCount(id, ContainerStatus.Enhanced));
+        // The renewal added a second archive timestamp beside the first enhancement's.
+        var signer = new CmsSignedData((byte[])Sql(updater.Db, "SELECT sign FROM document_signatures WHERE document_id = @p0", id)!).GetSignerInfos().GetSigners().Single();
+        Assert.Equal(2, signer.UnsignedAttributes.GetAll(new DerObjectIdentifier("1.2.840.113549.1.9.16.2.48")).Count);
     }
 
     // A failure other than a verification error code leaves the container checked with errors, and the source system is told.
