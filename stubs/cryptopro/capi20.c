@@ -1,4 +1,5 @@
-/* Stand-in for CryptoPro CSP's libcapi20: the CryptoAPI entry points the archive calls, done for real over OpenSSL (hashes incl. GOST R 34.11-2012 via gostprov, certificates, CMS messages). */
+/* Stand-in for CryptoPro CSP's libcapi20: the CryptoAPI entry points the archive calls, done for real over OpenSSL (hashes incl. GOST R 34.11-2012 and 34.11-94 via gostprov, certificates, CMS messages). */
+#include <errno.h>
 #include <pthread.h>
 #include <stdio.h>
 #include <time.h>
@@ -10,9 +11,10 @@
 static __thread DWORD last_error;
 static OSSL_LIB_CTX *hash_ctx;
 
-API void SetLastError(DWORD error) { last_error = error; }
+/* The error is also left in errno, where .NET reads it for Marshal.GetLastWin32Error. */
+API void SetLastError(DWORD error) { last_error = error; errno = (int)error; }
 API DWORD GetLastError(void) { return last_error; }
-static BOOL fail(DWORD error) { last_error = error; return 0; }
+static BOOL fail(DWORD error) { SetLastError(error); return 0; }
 
 __attribute__((constructor)) static void load_providers(void)
 {
@@ -402,7 +404,7 @@ API BOOL CryptDestroyKey(void *key) { return 1; }
 API BOOL CryptCreateHash(PROV *prov, DWORD alg, void *key, DWORD flags, HASH **ph)
 {
     const char *name = alg == 0x8004 ? "SHA1" : alg == 0x800C ? "SHA256" : alg == 0x800D ? "SHA384" : alg == 0x800E ? "SHA512"
-        : alg == 0x8021 ? "md_gost12_256" : alg == 0x8022 ? "md_gost12_512" : NULL;
+        : alg == 0x8021 ? "md_gost12_256" : alg == 0x8022 ? "md_gost12_512" : alg == 0x801E ? "md_gost94" : NULL;
     EVP_MD *md = name ? EVP_MD_fetch(hash_ctx, name, NULL) : NULL;
     *ph = NULL;
     if (!md) return fail(NTE_BAD_ALGID);

@@ -36,9 +36,10 @@ public class LicenseManagerTests
     [Fact]
     public void WrongSerial_IsRefused()
     {
-        // A well-formed serial whose checksum does not match: only the (expired) trial could apply.
+        // A well-formed serial whose checksum (GOST R 34.11-94) does not match, refused by the comparison: only the (expired) trial could apply.
         var manager = Manager(DateTime.Now.AddMonths(-4), "AR100-00000-00000-00000-00000");
         Assert.False(manager.CheckLicense());
         Assert.Contains("не действительна", manager.GetLicenseText());
+        Assert.Contains("Неверное имя компании и/или серийный номер.", manager.GetLicenseText());
     }
 }
