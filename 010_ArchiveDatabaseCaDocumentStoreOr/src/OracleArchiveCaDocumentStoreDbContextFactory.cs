@@ -10,7 +10,7 @@ namespace Archive.Database.Ca.DocumentStore.Oracle
     /// Used only by the EF Core design-time tools to build the context when adding or applying
     /// migrations for the Oracle document store.
     /// </summary>
-    public class OracleArchiveCaDocumentStoreDbContextFactory : IDesignTimeDbContextFactory<DocumentStoreDbContext>
+    internal class OracleArchiveCaDocumentStoreDbContextFactory : IDesignTimeDbContextFactory<DocumentStoreDbContext>
     {
         public DocumentStoreDbContext CreateDbContext(string[] args)
         {

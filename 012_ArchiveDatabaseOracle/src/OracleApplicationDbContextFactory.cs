@@ -11,7 +11,7 @@ namespace Archive.Database.Oracle;
 /// Used only by the EF Core design-time tools to build the context for migrations, so the app's own
 /// configuration is not loaded here.
 /// </summary>
-public class OracleApplicationDbContextFactory : IDesignTimeDbContextFactory<ArchiveDbContext>
+internal class OracleApplicationDbContextFactory : IDesignTimeDbContextFactory<ArchiveDbContext>
 {
     public ArchiveDbContext CreateDbContext(string[] args)
     {

@@ -11,7 +11,7 @@ namespace Archive.Database.Ca.DocumentStore.Oracle.Migrations
 {
     [DbContext(typeof(DocumentStoreDbContext))]
     [Migration("20231204125711_InitialCreate")]
-    public class InitialCreate : Migration
+    internal class InitialCreate : Migration
     {
         /// <summary>
         /// Creates both tables; neither has a foreign key, so their order does not matter.

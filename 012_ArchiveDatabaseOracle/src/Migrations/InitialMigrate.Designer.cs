@@ -11,7 +11,7 @@ namespace Archive.Database.Oracle.Migrations
 {
     [DbContext(typeof(ArchiveDbContext))]
     [Migration("20231117135629_InitialMigrate")]
-    public partial class InitialMigrate : Migration
+    internal partial class InitialMigrate : Migration
     {
         /// <inheritdoc />
         protected override void BuildTargetModel(ModelBuilder modelBuilder)

@@ -4,7 +4,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Archive.Database.Oracle.Migrations;
 
-public partial class InitialMigrate : Migration
+internal partial class InitialMigrate : Migration
 {
     /// <summary>
     /// Creates the initial schema of the target model (see the designer file): tables, keys, indexes
