@@ -11,17 +11,15 @@ using Org.BouncyCastle.X509;
 
 namespace Archive.Tests;
 
-// Signer certificates for the tests' CMS signatures: RSA with SHA-256, or GOST R 34.10-2012 with GOST R 34.11-2012.
+// Signer certificates for the tests' CMS signatures: GOST R 34.10-2012 with GOST R 34.11-2012.
 public static class TestCertificates
 {
-    public static (X509Certificate Certificate, AsymmetricKeyParameter Key) Make(bool gost, DateTime notAfter)
+    public static (X509Certificate Certificate, AsymmetricKeyParameter Key) Make(DateTime notAfter)
     {
         var paramSet = RosstandartObjectIdentifiers.id_tc26_gost_3410_12_256_paramSetA;
-        IAsymmetricCipherKeyPairGenerator keys = gost ? new ECKeyPairGenerator("ECGOST3410") : new RsaKeyPairGenerator();
-        keys.Init(gost
-            ? new ECKeyGenerationParameters(new ECGost3410Parameters(new ECNamedDomainParameters(paramSet, ECGost3410NamedCurves.GetByOid(paramSet)),
-                paramSet, RosstandartObjectIdentifiers.id_tc26_gost_3411_12_256, null), new SecureRandom())
-            : new KeyGenerationParameters(new SecureRandom(), 2048));
+        var keys = new ECKeyPairGenerator("ECGOST3410");
+        keys.Init(new ECKeyGenerationParameters(new ECGost3410Parameters(new ECNamedDomainParameters(paramSet, ECGost3410NamedCurves.GetByOid(paramSet)),
+            paramSet, RosstandartObjectIdentifiers.id_tc26_gost_3411_12_256, null), new SecureRandom()));
         var pair = keys.GenerateKeyPair();
         var generator = new X509V3CertificateGenerator();
         generator.SetSerialNumber(BigInteger.ValueOf(4660));
@@ -30,9 +28,7 @@ public static class TestCertificates
         generator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
         generator.SetNotAfter(notAfter);
         generator.SetPublicKey(pair.Public);
-        var certificate = generator.Generate(new Asn1SignatureFactory(
-            gost ? "GOST3411-2012-256WITHECGOST3410-2012-256" : "SHA256WITHRSA", pair.Private));
-        return (certificate, pair.Private);
+        return (generator.Generate(new Asn1SignatureFactory("GOST3411-2012-256WITHECGOST3410-2012-256", pair.Private)), pair.Private);
     }
 
     // The expiry that enhancement reads from the CryptoPro stand-in's timestamps: its local TSA certificate, made by build.sh.

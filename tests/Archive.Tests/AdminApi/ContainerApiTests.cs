@@ -30,7 +30,7 @@ public class ContainerApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
     // A detached GOST R 34.10-2012 CAdES-BES signature (GOST R 34.11-2012 digest, signing-certificate-v2 attribute).
     internal static byte[] Sign(byte[] document)
     {
-        var (certificate, key) = TestCertificates.Make(gost: true, DateTime.UtcNow.AddYears(1));
+        var (certificate, key) = TestCertificates.Make(DateTime.UtcNow.AddYears(1));
         var signingCertificate = new CmsAttribute(PkcsObjectIdentifiers.IdAASigningCertificateV2,
             new DerSet(new SigningCertificateV2(new EssCertIDv2(DigestUtilities.CalculateDigest("SHA-256", certificate.GetEncoded())))));
         var cms = new CmsSignedDataGenerator();
