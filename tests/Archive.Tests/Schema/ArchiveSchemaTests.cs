@@ -1,10 +1,8 @@
-using System.Reflection;
 using Archive.Configuration.Options;
 using Archive.DAL.Base;
 using Archive.DAL.Base.Config;
 using Archive.Tests.Migrator;
 using Microsoft.EntityFrameworkCore;
-using NortaVio.DbMigrator;
 using NortaVio.DbSchema;
 using NortaVio.DbSchema.Comparers;
 using Npgsql;
@@ -37,22 +35,13 @@ public class ArchiveSchemaTests
     }
 
     [Fact]
-    public void Package_DeploysVerifiesUpgradesAsNoOp_AndMatchesArchiveDbContext()
+    public void Package_MatchesArchiveDbContext_AndItsDictionaries()
     {
         var db = "arch_" + Guid.NewGuid().ToString("N");
         var efDb = "archef_" + Guid.NewGuid().ToString("N");
         try
         {
-            var package = new MigrationPackage(Assembly.Load("Archive.Database.PostgreSql"));
-            using (var routine = new PgsqlRoutine(TestSettings.PostgresServer + ";Database=postgres", db))
-            using (var migrator = new NortaVio.DbMigrator.Migrator(routine))
-            {
-                migrator.Deploy(package, DeployMode.CreateNew);
-                using (routine.Connect())
-                    migrator.VerifyDatabaseChecksums();
-                migrator.Deploy(package, DeployMode.UpgradeExisting);
-            }
-            Assert.Equal(1L, Scalar<long>(db, "SELECT count(*) FROM DbVersion"));
+            TestSettings.Deploy(db);
 
             MigratorTests.Exec("postgres", $"CREATE DATABASE \"{efDb}\"");
             var options = new DbContextOptionsBuilder<ArchiveDbContext>();
