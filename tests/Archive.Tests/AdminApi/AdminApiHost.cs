@@ -37,14 +37,15 @@ public class AdminApiHost : IDisposable
     {
     }
 
-    // With a CA catalogue database the CA module (ArchiveCa) is switched on.
-    protected AdminApiHost(string caCatalogueDb)
+    // With a CA catalogue database the CA module (ArchiveCa) is switched on; edit changes the shipped settings.
+    protected AdminApiHost(string caCatalogueDb, Action<JsonNode> edit = null)
     {
         Deploy(Db, "Archive.Database.PostgreSql");
         if (caCatalogueDb != null)
             Deploy(caCatalogueDb, "Archive.Database.Ca.PostgreSql");
         var url = WriteSettings(ContentRoot, TestSettings.PostgresServer + ";Database=" + Db, settings =>
         {
+            edit?.Invoke(settings);
             if (caCatalogueDb == null)
                 return;
             settings["ArchiveCa"]!["UseArchiveCa"] = true;

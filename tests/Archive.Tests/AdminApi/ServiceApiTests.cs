@@ -1,13 +1,14 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text;
+using System.Text.Json.Nodes;
 using Archive.DAL;
 using Microsoft.Extensions.DependencyInjection;
 using RabbitMQ.Client;
 
 namespace Archive.Tests.AdminApi;
 
-// Reports (RabbitMQ), options/OCSP, the CA module switched off, logs (Elasticsearch stand-in) and queue monitoring
+// Reports (RabbitMQ), options/OCSP, the CA module switched off, logs (Elasticsearch and Manticore stand-ins) and queue monitoring
 // (RabbitMQ management API) through the admin API (W9-W13).
 public class ServiceApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
 {
@@ -63,21 +64,41 @@ public class ServiceApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
         Assert.Contains("CaNotAvailable", await response.Content.ReadAsStringAsync());
     }
 
-    [Fact]
-    public async Task W12_Logs_FromElasticsearch()
+    // The admin API as shipped writes its records to Elasticsearch (archive.web-*); switched to Manticore, to the table
+    // named by ManticoreSearch:IndexName. Either way api/logs finds them by a container id it logged.
+    [Theory]
+    [InlineData("Elasticsearch")]
+    [InlineData("ManticoreSearch")]
+    public async Task W12_Logs_OwnRecordsFoundByContainerId(string store)
     {
-        var index = "archive.web-" + Guid.NewGuid().ToString("N");
-        using var elastic = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:9200/") };
-        (await elastic.PostAsJsonAsync($"{index}/_doc", new Dictionary<string, object>
+        var table = "test_logs_" + Guid.NewGuid().ToString("N");
+        using var host = new LogsHost(settings =>
         {
-            ["@timestamp"] = DateTime.UtcNow, ["level"] = "Warning", ["message"] = "disk almost full", ["messageTemplate"] = "disk almost full"
-        })).EnsureSuccessStatusCode();
+            if (store == "Elasticsearch")
+                return;
+            settings["General"]!["LoggingService"] = store;
+            settings["ManticoreSearch"]!["IndexName"] = table;
+            settings["Serilog"]!["Using"]![1] = "Serilog.Sinks.ManticoreSearch";
+            settings["Serilog"]!["WriteTo"]![1] = JsonNode.Parse($$"""{ "Name": "ManticoreSearch", "Args": { "basePath": "http://127.0.0.1:9308", "indexName": "{{table}}" } }""");
+        });
+        var document = Encoding.UTF8.GetBytes("logged");
+        var form = ContainerApiTests.Form("logged", document, ContainerApiTests.Sign(document));
+        form.Add(new StringContent(host.StorageId.ToString()), "StorageId");
+        var id = (Guid)await host.Data(host.Send(host.System, HttpMethod.Post, "api/document/content", form), HttpStatusCode.Created);
 
-        var logs = await api.Data(api.Send(api.Superuser, HttpMethod.Get, $"api/logs?LogIndex={index}&LogLevel=Warning"));
-        Assert.Equal("disk almost full", (string)logs.AsArray().Single()["message"]);
-        using var forbidden = await api.Send(api.System, HttpMethod.Get, "api/logs");
+        // The sinks send their batches every two seconds.
+        var logs = new JsonArray();
+        for (var i = 0; i < 20 && logs.Count == 0; i++)
+        {
+            await Task.Delay(500);
+            logs = (await host.Data(host.Send(host.Superuser, HttpMethod.Get, $"api/logs?LogIndex=archive.web-*&ContainerId={id}"))).AsArray();
+        }
+        Assert.Contains(logs, x => (string)x["messageTemplate"] == "Создан контейнер с идентификатором {@containerId}.");
+        using var forbidden = await host.Send(host.System, HttpMethod.Get, "api/logs");
         Assert.Equal(HttpStatusCode.Forbidden, forbidden.StatusCode);
     }
+
+    private sealed class LogsHost(Action<JsonNode> edit) : AdminApiHost(null, edit);
 
     [Fact]
     public async Task W13_QueueStatus_FromRabbitMqManagement()
