@@ -38,8 +38,8 @@ public class AdminApiHost : IDisposable
     {
     }
 
-    // With a CA catalogue database the CA module (ArchiveCa) is switched on.
-    protected AdminApiHost(string caCatalogueDb)
+    // With a CA catalogue database the CA module (ArchiveCa) is switched on; edit changes the shipped settings.
+    protected AdminApiHost(string caCatalogueDb, Action<JsonNode> edit = null)
     {
         Deploy(Db, "Archive.Database.PostgreSql");
         if (caCatalogueDb != null)
@@ -48,6 +48,7 @@ public class AdminApiHost : IDisposable
         var url = WriteSettings(ContentRoot, TestSettings.PostgresServer + ";Database=" + Db, settings =>
         {
             settings["RabbitMq"]!["VirtualHost"] = Vhost;
+            edit?.Invoke(settings);
             if (caCatalogueDb == null)
                 return;
             settings["ArchiveCa"]!["UseArchiveCa"] = true;
