@@ -90,13 +90,17 @@ public class ServiceApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
         var id = (Guid)await host.Data(host.Send(host.System, HttpMethod.Post, "api/document/content", form), HttpStatusCode.Created);
 
         // The sinks send their batches every two seconds.
+        var query = $"api/logs?LogIndex=archive.web-*&ContainerId={id}";
         var logs = new JsonArray();
         for (var i = 0; i < 20 && logs.Count == 0; i++)
         {
             await Task.Delay(500);
-            logs = (await host.Data(host.Send(host.Superuser, HttpMethod.Get, $"api/logs?LogIndex=archive.web-*&ContainerId={id}"))).AsArray();
+            logs = (await host.Data(host.Send(host.Superuser, HttpMethod.Get, query + "&LogLevel=Information"))).AsArray();
         }
         Assert.Contains(logs, x => (string)x["messageTemplate"] == "Создан контейнер с идентификатором {@containerId}.");
+        // Another level, or a period before it, leaves it out.
+        Assert.Empty((await host.Data(host.Send(host.Superuser, HttpMethod.Get, query + "&LogLevel=Error"))).AsArray());
+        Assert.Empty((await host.Data(host.Send(host.Superuser, HttpMethod.Get, query + "&DateTo=" + DateTime.Now.AddDays(-1).ToString("s")))).AsArray());
         using var forbidden = await host.Send(host.System, HttpMethod.Get, "api/logs");
         Assert.Equal(HttpStatusCode.Forbidden, forbidden.StatusCode);
     }
