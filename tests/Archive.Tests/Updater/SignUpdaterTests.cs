@@ -99,8 +99,9 @@ public class SignUpdaterTests(SignUpdaterFixture updater) : IClassFixture<SignUp
     private Task<ContainerStatus> StatusAsync(Guid id, params ContainerStatus[] until) =>
         Eventually(() => Task.FromResult((ContainerStatus)Convert.ToInt32(Sql(updater.Db, "SELECT status FROM documents WHERE id = @p0", id))), until.Contains);
 
-    private long HistoryCount(Guid id, ContainerStatus status) =>
-        (long)Sql(updater.Db, "SELECT count(*) FROM document_history WHERE document_id = @p0 AND new_status = @p1", id, (int)status)!;
+    // The history row is written after the status, so the count is awaited up to the expected one.
+    private Task<long> HistoryCount(Guid id, ContainerStatus status, long expected) =>
+        Eventually(() => Task.FromResult((long)Sql(updater.Db, "SELECT count(*) FROM document_history WHERE document_id = @p0 AND new_status = @p1", id, (int)status)!), n => n >= expected);
 
     private async Task<bool> QueuedAsync(string queue, Guid id)
     {
@@ -115,7 +116,7 @@ public class SignUpdaterTests(SignUpdaterFixture updater) : IClassFixture<SignUp
         var id = await SaveAsync(ContainerApiTests.Sign([1, 2, 3]));
 
         Assert.Equal(ContainerStatus.Enhanced, await StatusAsync(id, ContainerStatus.Enhanced, ContainerStatus.Error, ContainerStatus.CheckedWithErrors));
-        Assert.Equal(1, HistoryCount(id, ContainerStatus.Enhanced));
+        Assert.Equal(1, await HistoryCount(id, ContainerStatus.Enhanced, 1));
         Assert.Equal(TestCertificates.LocalTsaNotAfter, (DateTime)Sql(updater.Db, "SELECT update_date FROM document_signatures WHERE document_id = @p0", id)!);
         Assert.True(await Eventually(() => QueuedAsync("archive.notifications.queue", id), x => x));
         Assert.True(await Eventually(() => QueuedAsync("archive.signatures.queue", id), x => x));
@@ -132,7 +133,7 @@ public class SignUpdaterTests(SignUpdaterFixture updater) : IClassFixture<SignUp
         Assert.Equal(TestCertificates.LocalTsaNotAfter, await Eventually(() => Task.FromResult((DateTime)Sql(updater.Db,
             "SELECT update_date FROM document_signatures WHERE document_id = @p0", id)!), d => d == TestCertificates.LocalTsaNotAfter));
         Assert.Equal(ContainerStatus.Enhanced, await StatusAsync(id, ContainerStatus.Enhanced));
-        Assert.Equal(2, HistoryCount(id, ContainerStatus.Enhanced));
+        Assert.Equal(2, await HistoryCount(id, ContainerStatus.Enhanced, 2));
         // The renewal added a second archive timestamp beside the first enhancement's.
         var signer = new CmsSignedData((byte[])Sql(updater.Db, "SELECT sign FROM document_signatures WHERE document_id = @p0", id)!).GetSignerInfos().GetSigners().Single();
         Assert.Equal(2, signer.UnsignedAttributes.GetAll(new DerObjectIdentifier("1.2.840.113549.1.9.16.2.48")).Count);
@@ -145,7 +146,7 @@ public class SignUpdaterTests(SignUpdaterFixture updater) : IClassFixture<SignUp
         var id = await SaveAsync([1, 2, 3]);
 
         Assert.Equal(ContainerStatus.CheckedWithErrors, await StatusAsync(id, ContainerStatus.Error, ContainerStatus.CheckedWithErrors, ContainerStatus.Enhanced));
-        Assert.Equal(1, HistoryCount(id, ContainerStatus.CheckedWithErrors));
+        Assert.Equal(1, await HistoryCount(id, ContainerStatus.CheckedWithErrors, 1));
         Assert.True(await Eventually(() => QueuedAsync("archive.notifications.queue", id), x => x));
     }
 }
