@@ -43,6 +43,7 @@ public sealed class ConsumerServiceFixture : IDisposable
     public readonly Dictionary<string, string> Settings;
     public readonly ServiceProvider Services;
     private readonly Process _program;
+    private readonly string _programCopy;
 
     public static readonly HttpClient Management = new() { BaseAddress = new Uri("http://127.0.0.1:15672/api/") };
 
@@ -64,7 +65,7 @@ public sealed class ConsumerServiceFixture : IDisposable
         var install = Process.Start("bash", [Path.Combine(Repo, "stubs", "plugins", "install.sh"), Path.Combine(Root, "plugins")])!;
         install.WaitForExit();
         Assert.Equal(0, install.ExitCode);
-        TestSettings.CopyProgram(Program, ContentRoot);
+        _programCopy = TestSettings.CopyProgram(Program, ContentRoot);
 
         Settings = new()
         {
@@ -91,7 +92,7 @@ public sealed class ConsumerServiceFixture : IDisposable
 
     public Process Start(Dictionary<string, string> settings, out StringBuilder output)
     {
-        var start = new ProcessStartInfo("dotnet", [Path.Combine(ContentRoot, Path.GetFileName(Program)), "-c", ContentRoot]) { RedirectStandardOutput = true, RedirectStandardError = true };
+        var start = new ProcessStartInfo("dotnet", [_programCopy, "-c", ContentRoot]) { RedirectStandardOutput = true, RedirectStandardError = true };
         foreach (var (key, value) in settings)
             start.Environment[key.Replace(":", "__")] = value;
         var process = Process.Start(start)!;

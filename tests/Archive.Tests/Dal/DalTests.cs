@@ -1,17 +1,10 @@
-using System.Reflection;
-using Archive.BE;
 using Archive.BE.Auth;
 using Archive.BE.File;
-using Archive.BE.RequestModels;
-using Archive.DAL;
 using Archive.DAL.DocumentRepository;
 using Archive.DAL.UsersRepository;
 using Archive.Enums.Policys;
-using Archive.Logger.TimeTracer;
 using Archive.Tests.Migrator;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using NortaVio.DbMigrator;
 using static Archive.Enums.DocumentEnums;
 
 namespace Archive.Tests.Dal;
