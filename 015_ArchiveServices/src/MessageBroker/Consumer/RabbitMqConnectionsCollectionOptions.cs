@@ -32,17 +32,6 @@ public partial class RabbitMqConnectionsCollectionOptions
     }
 
     /// <inheritdoc/>
-    public Result<Unit, string> Validate()
-    {
-        foreach (var consumer in Consumers)
-        {
-            var result = consumer.Validate();
-            if (result.IsErr)
-            {
-                return result;
-            }
-        }
-
-        return Result.Ok<Unit, string>(default);
-    }
+    public Result<Unit, string> Validate() =>
+        new RabbitMqConnectionCollectionOptions { Consumers = Consumers }.Validate();
 }
