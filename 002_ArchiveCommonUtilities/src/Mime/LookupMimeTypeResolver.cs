@@ -45,6 +45,8 @@ public class LookupMimeTypeResolver : IMimeTypeResolver
         mimeTypes.Add(new byte[] { 0xFF, 0xD8 }, "image/jpeg");
         mimeTypes.Add(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A }, "image/png");
         mimeTypes.Add(new byte[] { 0x49, 0x20, 0x49 }, "image/tiff");
+        mimeTypes.Add(new byte[] { 0x49, 0x49, 0x2A, 0x00 }, "image/tiff");
+        mimeTypes.Add(new byte[] { 0x4D, 0x4D, 0x00, 0x2A }, "image/tiff");
 
         return mimeTypes;
     }
