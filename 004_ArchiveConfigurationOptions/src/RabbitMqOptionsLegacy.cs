@@ -8,6 +8,7 @@
  */
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using System.Text.Json.Nodes;
 using NortaVio.Archive.Base;
 using System.Security.Cryptography.X509Certificates;
 
@@ -23,7 +24,7 @@ public class RabbitMqOptionsLegacy
     protected override IEnumerable<object> GetEqualityComponents()
     {
         yield return QueueName ?? string.Empty;
-        yield return VirtualHost;
+        yield return VirtualHost ?? string.Empty;
         yield return ApiAddress ?? string.Empty;
         yield return Exchange ?? string.Empty;
         yield return Username ?? string.Empty;
@@ -79,7 +80,37 @@ public class RabbitMqOptionsLegacy
     /// </summary>
     /// <returns> JSON object. </returns>
     public override string ToString() =>
-        JsonSerializer.Serialize(this);
+        MaskSecrets(JsonSerializer.SerializeToNode(this));
+
+    private static string MaskSecrets(JsonNode? node)
+    {
+        if (node is JsonObject root)
+        {
+            MaskFields(root);
+            if (root["Endpoints"] is JsonArray endpoints)
+            {
+                foreach (var ep in endpoints)
+                {
+                    if (ep is JsonObject epObj)
+                    {
+                        MaskFields(epObj);
+                    }
+                }
+            }
+        }
+        return node?.ToJsonString() ?? "null";
+    }
+
+    private static void MaskFields(JsonObject obj)
+    {
+        foreach (var name in new[] { "Password", "SslCertPassphrase" })
+        {
+            if (obj[name] is not null)
+            {
+                obj[name] = "***";
+            }
+        }
+    }
 
     /// <summary>
     /// Gets the key associated with this configuration instance, if any.
@@ -305,6 +336,11 @@ public class RabbitMqOptionsLegacy
             // top-level Port and SSL fields are not examined on this path.
             foreach (var endpoint in Endpoints)
             {
+                if (endpoint == null)
+                {
+                    return CommonErrors.InvalidParameterValueResult(nameof(Endpoints), endpoint,
+                        "endpoint cannot be null");
+                }
                 if (string.IsNullOrWhiteSpace(endpoint.Hostname))
                 {
                     return CommonErrors.InvalidParameterValueResult(nameof(endpoint.Hostname), endpoint.Hostname,
