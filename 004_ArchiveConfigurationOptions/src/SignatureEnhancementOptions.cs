@@ -133,6 +133,7 @@ namespace Archive.Configuration.Options
         protected override IEnumerable<object> GetEqualityComponents()
         {
             yield return TSPAddress ?? string.Empty;
+            yield return CadesType ?? string.Empty;
             yield return CadesUseOcspAuthorizedPolicy;
             yield return NumberOfExistingDocuments;
             yield return NumberOfThreadsForExistingDocuments;
@@ -143,6 +144,7 @@ namespace Archive.Configuration.Options
             yield return NumberOfDaysBeforeExpirationDate;
             yield return NumberOfArchiveExpirationDocuments;
             yield return NumberOfSecondsToWaitExpirationCheck;
+            yield return ErrorDelayMs;
             // Codes are yielded one by one, so their order counts, and a null list adds nothing,
             // just like an empty one.
             if (ErrorCodes != null)
