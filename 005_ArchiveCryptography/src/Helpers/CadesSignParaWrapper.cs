@@ -190,6 +190,7 @@ public class CadesSignParaWrapper : QSMarshalDisposer<CADES_SIGN_PARA>
 
         if (_bufProxyPara != IntPtr.Zero)
         {
+            Marshal.DestroyStructure<CADES_PROXY_PARA>(_bufProxyPara);
             Marshal.FreeHGlobal(_bufProxyPara);
         }
 
