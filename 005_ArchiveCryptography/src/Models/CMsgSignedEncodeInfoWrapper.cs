@@ -24,6 +24,8 @@ public class CMsgSignedEncodeInfoWrapper : QSMarshalDisposer<CMSG_SIGNED_ENCODE_
 
     private HGlobalSafeHandle _rgCertEncoded = HGlobalSafeHandle.InvalidHandle;
 
+    private readonly List<HGlobalSafeHandle> _certBlobs = new List<HGlobalSafeHandle>();
+
     /// <summary>
     /// Метод имплементирует маршалинг структуры
     /// </summary>
@@ -52,7 +54,9 @@ public class CMsgSignedEncodeInfoWrapper : QSMarshalDisposer<CMSG_SIGNED_ENCODE_
                 // encoded bytes and their length.
                 var certContext = Marshal.PtrToStructure<CERT_CONTEXT>(cert.Handle);
                 var ownerdata = NativeMethods.PtrToArray(certContext.pbCertEncoded, certContext.cbCertEncoded);
-                var certBlob = new CRYPTOAPI_BLOB { cbData = (uint)ownerdata.Length, pbData = (nint)new HGlobalSafeHandle(ownerdata.Length) };
+                var blobHandle = new HGlobalSafeHandle(ownerdata.Length);
+                _certBlobs.Add(blobHandle);
+                var certBlob = new CRYPTOAPI_BLOB { cbData = (uint)ownerdata.Length, pbData = (nint)blobHandle };
                 Marshal.Copy(ownerdata, 0, certBlob.pbData, ownerdata.Length);
                 Marshal.StructureToPtr(certBlob, ptr, false);
                 // Advances to the next slot in the blob array; the count written below must match
@@ -72,5 +76,8 @@ public class CMsgSignedEncodeInfoWrapper : QSMarshalDisposer<CMSG_SIGNED_ENCODE_
         base.Dispose(disposing);
         _rgSigners.Dispose();
         _rgCertEncoded.Dispose();
+        foreach (var blob in _certBlobs)
+            blob.Dispose();
+        _certBlobs.Clear();
     }
 }
