@@ -18,6 +18,8 @@ public class CMsgSignerEncodeInfoWrapper : QSMarshalDisposer<CMSG_SIGNER_ENCODE_
     public readonly int cbSize = Marshal.SizeOf(typeof(CMSG_SIGNER_ENCODE_INFO));
     public string hashAlgorithmOid;
     private nint _bufrgAuthAttr = IntPtr.Zero;
+    private nint _hashAlgorithmOidPtr = IntPtr.Zero;
+    private nint _hashEncryptionAlgorithmOidPtr = IntPtr.Zero;
     private SafeCryptProviderHandle hProviderHandle = SafeCryptProviderHandle.InvalidHandle;
     public List<CryptAttributeWrapper> rgAuthAttr = new ();
     private readonly bool noSignature;
@@ -92,8 +94,8 @@ public class CMsgSignerEncodeInfoWrapper : QSMarshalDisposer<CMSG_SIGNER_ENCODE_
             retVal.hCryptProv = hProviderHandle.DangerousGetHandle();
             // This signature algorithm OID is used on the noSignature path, which marks the
             // content as unsigned.
-            retVal.HashEncryptionAlgorithm.pszObjId = Marshal.StringToHGlobalAnsi("1.3.6.1.5.5.7.6.2");
-            retVal.HashAlgorithm.pszObjId = Marshal.StringToHGlobalAnsi(hashAlgorithmOid);
+            retVal.HashEncryptionAlgorithm.pszObjId = _hashEncryptionAlgorithmOidPtr = Marshal.StringToHGlobalAnsi("1.3.6.1.5.5.7.6.2");
+            retVal.HashAlgorithm.pszObjId = _hashAlgorithmOidPtr = Marshal.StringToHGlobalAnsi(hashAlgorithmOid);
             retVal.pCertInfo = certContext.pCertInfo;
             // The context was acquired here, so Dispose must release it.
             freeCsp = true;
@@ -115,14 +117,14 @@ public class CMsgSignerEncodeInfoWrapper : QSMarshalDisposer<CMSG_SIGNER_ENCODE_
                     throw new InvalidOperationException($"CryptAcquireCertificatePrivateKey: [{exc.Message}]. Код: [0x{exc.NativeErrorCode:x8}].");
                 }
                 keySpecification = keySpec;
-                retVal.HashAlgorithm.pszObjId = Marshal.StringToHGlobalAnsi(hashAlgorithmOid);
+                retVal.HashAlgorithm.pszObjId = _hashAlgorithmOidPtr = Marshal.StringToHGlobalAnsi(hashAlgorithmOid);
                 retVal.dwKeySpec = keySpec;
                 retVal.hCryptProv = hProviderHandle.DangerousGetHandle();
                 retVal.pCertInfo = certContext.pCertInfo;
             }
             else
             {
-                retVal.HashAlgorithm.pszObjId = Marshal.StringToHGlobalAnsi(hashAlgorithmOid);
+                retVal.HashAlgorithm.pszObjId = _hashAlgorithmOidPtr = Marshal.StringToHGlobalAnsi(hashAlgorithmOid);
                 retVal.dwKeySpec = keySpecification;
                 retVal.hCryptProv = hProviderHandle.DangerousGetHandle();
                 retVal.pCertInfo = certContext.pCertInfo;
@@ -137,9 +139,9 @@ public class CMsgSignerEncodeInfoWrapper : QSMarshalDisposer<CMSG_SIGNER_ENCODE_
             var ptr = _bufrgAuthAttr;
             foreach (var cryptAttribute in rgAuthAttr)
             {
-                Marshal.StructureToPtr(cryptAttribute, ptr, false);
+                Marshal.StructureToPtr(cryptAttribute.MarshalStructure(), ptr, false);
                 #pragma warning disable SYSLIB0050
-                ptr = IntPtr.Add(ptr, Marshal.SizeOf(cryptAttribute));
+                ptr = IntPtr.Add(ptr, Marshal.SizeOf<CRYPT_ATTRIBUTE>());
                 #pragma warning restore
             }
             retVal.rgAuthAttr = _bufrgAuthAttr;
@@ -155,8 +157,19 @@ public class CMsgSignerEncodeInfoWrapper : QSMarshalDisposer<CMSG_SIGNER_ENCODE_
         }
         if (_bufrgAuthAttr != IntPtr.Zero)
         {
+            for (var i = 0; i < rgAuthAttr.Count; i++)
+                Marshal.DestroyStructure<CRYPT_ATTRIBUTE>(IntPtr.Add(_bufrgAuthAttr, i * Marshal.SizeOf<CRYPT_ATTRIBUTE>()));
             Marshal.FreeHGlobal(_bufrgAuthAttr);
         }
+        if (_hashAlgorithmOidPtr != IntPtr.Zero)
+        {
+            Marshal.FreeHGlobal(_hashAlgorithmOidPtr);
+        }
+        if (_hashEncryptionAlgorithmOidPtr != IntPtr.Zero)
+        {
+            Marshal.FreeHGlobal(_hashEncryptionAlgorithmOidPtr);
+        }
+        signingCert?.Dispose();
         if (rgAuthAttr != null)
         {
             foreach (var cryptAttribute in rgAuthAttr)
