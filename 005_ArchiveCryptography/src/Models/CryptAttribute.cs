@@ -36,11 +36,12 @@ public class CryptAttribute
     }
 
     /// <summary>
-    /// Builds a single-value attribute from one type/value pair; cValue is not set here.
+    /// Builds a single-value attribute from one type/value pair; cValue is set to one.
     /// </summary>
     internal CryptAttribute(CRYPT_ATTRIBUTE_TYPE_VALUE cryptAttribute)
     {
         this.pszObjId = cryptAttribute.pszObjId;
+        this.cValue = 1;
         this.rgValue = new []
         {
             new CryptoApiBlob(cryptAttribute.Value)
@@ -74,7 +75,7 @@ public sealed class CryptAttributeWrapper : NativeStructureWrapper<CRYPT_ATTRIBU
         var retVal = new CRYPT_ATTRIBUTE
         {
             pszObjId = Oid,
-            cValue = (uint)Blobs.Count
+            cValue = (uint)(Blobs?.Count ?? 0)
         };
         // 3. Маршалинг значения BlobValue
         if (Blobs == null || Blobs.Count == 0)
