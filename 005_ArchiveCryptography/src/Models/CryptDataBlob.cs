@@ -37,8 +37,11 @@ public class CryptDataBlob : QSMarshalDisposer<CRYPTOAPI_BLOB>
         {
             return new CRYPTOAPI_BLOB { cbData = 0, pbData = IntPtr.Zero };
         }
-        // Each call allocates native memory; only the most recent allocation is freed by Dispose.
-        this._dataPtr = Marshal.AllocHGlobal(Marshal.SizeOf<byte>()*Data.Length);
+        // Native memory is allocated on the first call and reused by later calls; Dispose frees it.
+        if (this._dataPtr == IntPtr.Zero)
+        {
+            this._dataPtr = Marshal.AllocHGlobal(Marshal.SizeOf<byte>()*Data.Length);
+        }
         Marshal.Copy(Data, 0, _dataPtr, Data.Length);
         return new CRYPTOAPI_BLOB { cbData = (uint)Data.Length, pbData = _dataPtr };
     }
