@@ -43,8 +43,8 @@ public class DssX509CertificateHolder
     public DssX509CertificateHolder(SafeCertContextHandle handle, bool ownsHandle = true)
     {
         this.ownsHandle = ownsHandle;
-        // The certificate is built from the handle's pointer and owned. HasPrivateKey is not read
-        // on this path.
+        // The certificate is built from the handle's pointer and owned. HasPrivateKey is read
+        // from that certificate.
         InitializeFromHandle(handle);
     }
 
@@ -120,6 +120,7 @@ public class DssX509CertificateHolder
         this.handle = handle;
         ownsCertificate = true;
         Certificate = new X509Certificate2(handle.DangerousGetHandle());
+        hasPrivateKey = Certificate.HasPrivateKey;
     }
 
     private void InitializeFromCertificate(X509Certificate2 certificate)
