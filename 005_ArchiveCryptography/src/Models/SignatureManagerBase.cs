@@ -111,7 +111,7 @@ namespace Archive.Cryptography.Models
             { (uint)0xC1090021, "Не задан адрес службы OCSP" },
             { (uint)0xC1090022, "OCSP-ответ просрочен по значению поля \"ProducedAt\" или \"NextUpdate\"" },
             { (uint)0xC1090023, "Значение поля \"ThisUpdate\" OCSP-ответа просрочено" },
-            { (uint)0xC1090014, "Значение поля \"NextUpdate\" OCSP-ответа меньше значения \"ThisUpdate\"" },
+            { (uint)0xC1090024, "Значение поля \"NextUpdate\" OCSP-ответа меньше значения \"ThisUpdate\"" },
             { (uint)0xC1090025, "В OCSP-ответе не найден запрашиваемый статус сертификата" },
             { (uint)0xC1090026, "Сертификат отозван" },
             { (uint)0xC1090027, "Статус сертификат не известен" },
@@ -127,14 +127,14 @@ namespace Archive.Cryptography.Models
             var errClass = (errorCode >> 16) & 0x1FFF;
             switch (errClass)
             {
-                case 528:
+                case 264:
                     string tspErrDesc;
                     if (tspErrCodeDescriptions.TryGetValue((uint)errorCode, out tspErrDesc))
                     {
                         return string.Format(Resources.ErrMsgTSPClientError, tspErrDesc, errorCode);
                     }
                     break;
-                case 529:
+                case 265:
                     string ocspErrDesc;
                     if (ocspErrCodeDescriptions.TryGetValue((uint)errorCode, out ocspErrDesc))
                     {
