@@ -215,7 +215,7 @@ namespace Archive.Cryptography.SignatureEnhance
                 {
                     if (!NativeMethods.CadesMsgGetCertificateValues(
                             hTsp,
-                            (uint)signerId,
+                            0u,
                             out allCertificatesBlobArray))
                     {
                         var error = NativeMethods.GetLastError();
@@ -397,7 +397,7 @@ namespace Archive.Cryptography.SignatureEnhance
             { 0xC3E90021, "Не задан адрес службы OCSP" },
             { 0xC3E90022, "OCSP-ответ просрочен по значению поля \"ProducedAt\" или \"NextUpdate\"" },
             { 0xC3E90023, "Значение поля \"ThisUpdate\" OCSP-ответа просрочено" },
-            { 0xC3E90014, "Значение поля \"NextUpdate\" OCSP-ответа меньше значения \"ThisUpdate\"" },
+            { 0xC3E90024, "Значение поля \"NextUpdate\" OCSP-ответа меньше значения \"ThisUpdate\"" },
             { 0xC3E90025, "В OCSP-ответе не найден запрашиваемый статус сертификата" },
             { 0xC3E90026, "Сертификат отозван" },
             { 0xC3E90027, "Статус сертификат не известен" },
@@ -411,13 +411,13 @@ namespace Archive.Cryptography.SignatureEnhance
             int facilityCode = (errorCode >> 16) & 0x1fff;
             switch (facilityCode)
             {
-                case 528:
+                case 1000:
                     if (TspErrCodeDescriptions.TryGetValue((uint)errorCode, out var error1))
                     {
                         return string.Format(Resources.ErrMsgTSPClientError, error1, errorCode);
                     }
                     break;
-                case 529:
+                case 1001:
                     if (OcspErrCodeDescriptions.TryGetValue((uint)errorCode, out var error2))
                     {
                         return string.Format(Resources.ErrMsgOCSPClientError, error2, errorCode);
