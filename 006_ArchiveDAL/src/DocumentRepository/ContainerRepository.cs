@@ -55,7 +55,7 @@ public class ContainerRepository : IContainerRepository
         ContainerEntity containerEntity = container.ToEntity();
         // The container and its metadata rows are saved in one transaction, so a failure leaves
         // neither of them stored.
-        var tran = await _context.Database.BeginTransactionAsync();
+        await using var tran = await _context.Database.BeginTransactionAsync();
         await _context.Containers.AddAsync(containerEntity);
         // Metadata is added explicitly alongside the container so that its rows are inserted in
         // the same SaveChangesAsync call.
@@ -935,7 +935,7 @@ public class ContainerRepository : IContainerRepository
             d.Id == id &&
             !d.IsDeleted &&
             (ssId == null || d.SourceSystemId == ssId) &&
-            (stIds == null || IsFromAnyStorage(d, stIds)));
+            (stIds == null || stIds.Contains(d.StorageId)));
     }
     
     /// <summary>
@@ -1074,11 +1074,6 @@ public class ContainerRepository : IContainerRepository
         SourceSystem ss)
     {
         return await _context.Containers.FirstAsync(d => d.Id == documentId && !d.IsDeleted);
-    }
-
-    private bool IsFromAnyStorage(ContainerEntity doc, List<int> stIds)
-    {
-        return stIds.Contains(doc.StorageId);
     }
 
     /// <summary>
