@@ -34,6 +34,8 @@ static class OracleStoredProcedures
 
         Guid []result;
         
+        try
+        {
         using (var command = new OracleCommand("GET_UPDATED_STATUS_DOCS", connection))
         {
             command.CommandType = CommandType.StoredProcedure;
@@ -78,7 +80,7 @@ static class OracleStoredProcedures
             };
             command.Parameters.Add(amountParameter);     
             
-            // Connection.Close is not reached if this throws, leaving the connection open.
+            // Connection.Close still runs in the finally block if this throws.
             command.ExecuteNonQuery();
             
             // The driver builds a ContainerIds through the mapped factory; a missing or
@@ -86,7 +88,11 @@ static class OracleStoredProcedures
             result = (command.Parameters["RETURN_VALUE"].Value as ContainerIds)?.Value;
         }
         
-        connection.Close();
+        }
+        finally
+        {
+            connection.Close();
+        }
         
         return result.ToList() ;
     }
@@ -99,6 +105,8 @@ static class OracleStoredProcedures
     {
         OracleConnection connection = context.Database.GetDbConnection() as OracleConnection;
         connection.Open();
+        try
+        {
         // Quoted identifiers are case-sensitive in Oracle, so the table and column must have been
         // created in lower case.
         using (var command = new OracleCommand(
@@ -129,7 +137,11 @@ static class OracleStoredProcedures
             command.ExecuteNonQuery();    
         }
         
-        connection.Close();
+        }
+        finally
+        {
+            connection.Close();
+        }
     }
 
     /// <summary>
@@ -143,6 +155,8 @@ static class OracleStoredProcedures
         
         Guid []result;
         
+        try
+        {
         using (var command = new OracleCommand("MARK_CONTAINERS", connection))
         {
             command.CommandType = CommandType.StoredProcedure;
@@ -209,7 +223,11 @@ static class OracleStoredProcedures
             result = (command.Parameters["RETURN_VALUE"].Value as ContainerIds)?.Value;
         }
         
-        connection.Close();
+        }
+        finally
+        {
+            connection.Close();
+        }
         
         return result.ToList();
     }
