@@ -269,7 +269,7 @@ public partial class DalBaseLogger<TLogger>(ILogger<TLogger> logger) : BaseLogge
     /// <inheritdoc/>
     [LoggerMessage(
         EventId = (int)EventIds.ErrorEntityNotFound,
-        Level = LogLevel.Debug,
+        Level = LogLevel.Error,
         Message = "Entity that must be present not found by search key {SearchKey} with search value {SearchValue}.")]
     public partial void ErrorEntityNotFound(
         string searchKey,
