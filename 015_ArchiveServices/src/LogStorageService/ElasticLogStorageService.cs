@@ -58,6 +58,13 @@ public class ElasticLogStorageService : ILogStorageService
                 .Sort(b => b.Descending("@timestamp"))
                 .Size(filters.Amount));
 
+        if (!result.IsValid)
+        {
+            throw new InvalidOperationException(
+                $"Log search failed: {result.ServerError?.Error?.Reason ?? result.OriginalException?.Message}",
+                result.OriginalException);
+        }
+
         return result.Documents.ToList();
     }
 
