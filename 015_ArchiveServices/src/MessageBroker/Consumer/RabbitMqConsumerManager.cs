@@ -94,6 +94,7 @@ internal class RabbitMqConsumerManager : IConsumerManager
                         if (!x.SslConfiguration.Parameters.HasValue)
                         {
                             _logger.LogError("SSL usage requested, but SSL parameters not specified.");
+                            DisposeConnections();
                             // Throws from inside the Select lambda, so it fires when ToList runs
                             // and aborts manager construction.
                             throw new InvalidOperationException("SSL usage requested, but SSL parameters not specified.");
@@ -123,9 +124,26 @@ internal class RabbitMqConsumerManager : IConsumerManager
 
             // The client tries the endpoints in the given order; a failure here throws from the
             // constructor and no later consumers are created.
-            var connection = connectionFactory.CreateConnection(endpoints);
+            IConnection connection;
+            try
+            {
+                connection = connectionFactory.CreateConnection(endpoints);
+            }
+            catch
+            {
+                DisposeConnections();
+                throw;
+            }
             var consumer = new RabbitMqConsumer(configuration, connection);
             _consumers.Add(consumer);
+        }
+    }
+
+    private void DisposeConnections()
+    {
+        foreach (var consumer in _consumers)
+        {
+            consumer.Connection.Dispose();
         }
     }
 
