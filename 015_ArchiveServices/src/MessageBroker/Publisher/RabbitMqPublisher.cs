@@ -17,6 +17,7 @@ internal class RabbitMqPublisher : IPublisher, IDisposable
     private readonly RabbitMqPublisherConfiguration _configuration;
     private readonly Dictionary<string, IConnection> _connections;
     private readonly Dictionary<string, IModel> _models;
+    private readonly object _sync = new();
 
     /// <summary>
     /// Initializes a new instance of the <see cref="RabbitMqPublisher"/> class.
@@ -44,23 +45,26 @@ internal class RabbitMqPublisher : IPublisher, IDisposable
     /// <inheritdoc/>
     public Exception? Publish(IQueueMessage message)
     {
-        var (model, getModelErr) = GetModel(message);
-
-        if (getModelErr != null)
+        lock (_sync)
         {
-            return getModelErr;
+            var (model, getModelErr) = GetModel(message);
+
+            if (getModelErr != null)
+            {
+                return getModelErr;
+            }
+
+            var modelErr = CheckModel(model!);
+
+            if (modelErr != null)
+            {
+                return modelErr;
+            }
+
+            var publishErr = InternalPublish(message, null, model!);
+
+            return publishErr;
         }
-
-        var modelErr = CheckModel(model!);
-
-        if (modelErr != null)
-        {
-            return modelErr;
-        }
-
-        var publishErr = InternalPublish(message, null, model!);
-
-        return publishErr;
     }
 
     /// <inheritdoc/>
@@ -87,9 +91,21 @@ internal class RabbitMqPublisher : IPublisher, IDisposable
     {
         var exchangeName = message.GetExchange();
 
-        if (!_models.TryGetValue(exchangeName, out var model))
+        if (_models.TryGetValue(exchangeName, out var model) && model.IsClosed)
         {
-            if (!_connections.TryGetValue(exchangeName, out var connection))
+            _models.Remove(exchangeName);
+            model.Dispose();
+        }
+
+        if (!_models.TryGetValue(exchangeName, out model))
+        {
+            if (_connections.TryGetValue(exchangeName, out var connection) && !connection.IsOpen)
+            {
+                _connections.Remove(exchangeName);
+                connection.Dispose();
+            }
+
+            if (!_connections.TryGetValue(exchangeName, out connection))
             {
                 var connectionFactory = new ConnectionFactory
                 {
