@@ -15,9 +15,11 @@ public class ConnectionInfo : IDisposable
 
         // The channel is closed before the connection it runs on, since it cannot outlive that
         // connection.
-        Model.Close();
+        if (Model.IsOpen)
+            Model.Close();
         Model.Dispose();
-        Connection.Close();
+        if (Connection.IsOpen)
+            Connection.Close();
         Connection.Dispose();
     }
 }
