@@ -20,6 +20,7 @@ public class RabbitMqService : IQueueService
     private readonly RabbitMqServiceLogger _logger;
 
     private NortaVio.Archive.Base.Option<ConnectionInfo> _connectionInfo;
+    private readonly object _syncRoot = new();
 
     /// <summary>
     /// Delayed-message exchanges route like a direct exchange once the delay has passed. This one
@@ -41,6 +42,7 @@ public class RabbitMqService : IQueueService
         // With no connection open, nothing happens here, and the next send connects lazily.
         _optionsManager.RegisterCallback((_) =>
         {
+            lock (_syncRoot)
             if (_connectionInfo.HasValue)
             {
                 _logger.DebugGenericMessage("Begin disposing RabbitMqService.");
@@ -74,6 +76,7 @@ public class RabbitMqService : IQueueService
     /// </summary>
     public void Send(IQueueMessage message)
     {
+        lock (_syncRoot)
         using (_logger.BeginFunctionScope(nameof(GetConnection)))
         {
             _logger.DebugFunctionBegin(nameof(GetConnection));
@@ -128,12 +131,14 @@ public class RabbitMqService : IQueueService
     }
 
     /// <summary>
-    /// Creates a single connection and channel, caches them and reuses them for every later call.
+    /// Creates a single connection and channel, caches them and reuses them while the channel is open.
     /// </summary>
     private ConnectionInfo GetConnectionInfo()
     {
-        if (_connectionInfo.HasValue)
+        if (_connectionInfo.HasValue && _connectionInfo.Value.Model.IsOpen)
             return _connectionInfo.Value;
+        if (_connectionInfo.HasValue)
+            _connectionInfo.Value.Dispose();
         var connection = GetConnection();
         var model = connection.CreateModel();
         var connectionInfo = new ConnectionInfo
@@ -144,7 +149,7 @@ public class RabbitMqService : IQueueService
 
     private IModel GetModel()
     {
-        if (_connectionInfo.HasValue)
+        if (_connectionInfo.HasValue && _connectionInfo.Value.Model.IsOpen)
             return _connectionInfo.Value.Model;
         else
             return GetConnectionInfo().Model;
@@ -166,21 +171,24 @@ public class RabbitMqService : IQueueService
         var routingKey = message.GetRoutingKey();
         ReadOnlyMemory<byte> messageBytes = message.GetContentBytes();
 
-        var model = GetModel();
-
-        var properties = model.CreateBasicProperties();
-        // The delayed-message exchange reads this header in milliseconds. For example, 5000 holds
-        // the message for five seconds before routing it.
-        properties.Headers = new Dictionary<string, object>
+        lock (_syncRoot)
         {
-            { "x-delay", delayMs }
-        };
-        properties.Persistent = true;
+            var model = GetModel();
 
-        model.BasicPublish(exchange: exchange,
-                            routingKey: routingKey,
-                            basicProperties: properties,
-                            body: messageBytes);
+            var properties = model.CreateBasicProperties();
+            // The delayed-message exchange reads this header in milliseconds. For example, 5000 holds
+            // the message for five seconds before routing it.
+            properties.Headers = new Dictionary<string, object>
+            {
+                { "x-delay", delayMs }
+            };
+            properties.Persistent = true;
+
+            model.BasicPublish(exchange: exchange,
+                                routingKey: routingKey,
+                                basicProperties: properties,
+                                body: messageBytes);
+        }
     }
 
     /// <summary>
