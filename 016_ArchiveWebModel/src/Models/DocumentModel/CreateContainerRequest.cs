@@ -1,6 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using static Archive.Enums.DocumentEnums;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.ModelBinding;
 
 namespace Archive.Web.Model.Models.DocumentModel;
 
@@ -13,6 +14,7 @@ public abstract class CreateContainerRequest : IValidatableObject
     /// Идентификатор хранилища.
     /// </summary>        
     [Required(AllowEmptyStrings = false, ErrorMessage = "Отсутствует идентификатор хранилища.")]
+    [BindRequired]
     public int StorageId { get; set; }
 
     /// <summary>
