@@ -19,10 +19,18 @@ public class DictionaryBinder<TKey, TValue> : IModelBinder where TKey : notnull
         {
             if (bindingContext.HttpContext.Request.Form.TryGetValue(bindingContext.FieldName, out var dictionaryAsString))
             {
-                // Throws JsonException on malformed JSON; the literal "null" yields a null
+                // Malformed JSON is reported as a model state error; the literal "null" yields a null
                 // dictionary.
-                var dictionary = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(dictionaryAsString!);
-                bindingContext.Result = ModelBindingResult.Success(dictionary);
+                try
+                {
+                    var dictionary = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(dictionaryAsString!);
+                    bindingContext.Result = ModelBindingResult.Success(dictionary);
+                }
+                catch (System.Text.Json.JsonException ex)
+                {
+                    bindingContext.ModelState.TryAddModelError(bindingContext.ModelName, ex.Message);
+                    bindingContext.Result = ModelBindingResult.Failed();
+                }
             }
             else
             {
