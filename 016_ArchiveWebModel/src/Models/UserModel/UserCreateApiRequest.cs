@@ -57,9 +57,8 @@ public class UserCreateApiRequest : IValidatableObject
             yield return new ValidationResult("Некорректный идентификатор ресурса.");
         }
 
-        // At least one credential is required. Whitespace counts as absent here, but
-        // GetCertificateInfoChoice tests only for null, so a whitespace Certificate passes neither
-        // check alone.
+        // At least one credential is required. Whitespace counts as absent here, and
+        // GetCertificateInfoChoice likewise treats a whitespace Certificate as absent.
         if (string.IsNullOrWhiteSpace(Certificate) && string.IsNullOrWhiteSpace(Thumbprint))
         {
             yield return new ValidationResult("Отсутствуют аутентификационные данные информационной системы.");
@@ -73,7 +72,7 @@ public class UserCreateApiRequest : IValidatableObject
     public UserCertificateInfoChoice GetCertificateInfoChoice()
     {
         // Same precedence as the other requests: Certificate first, then Thumbprint, then None.
-        if (Certificate != null)
+        if (!string.IsNullOrWhiteSpace(Certificate))
         {
             return UserCertificateInfoChoice.Certificate;
         }
