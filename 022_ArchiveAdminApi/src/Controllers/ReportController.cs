@@ -142,10 +142,10 @@ public class ReportController : BaseApiController
 			var result = new ReportDataResponseApi {
 				Storages = data.Storages.Select(storage => new StorageDataResponseApi {
 					StorageId = storage.StorageId,
-					StorageName = storages.First(y => y.Id == storage.StorageId).Name,
+					StorageName = storages.Where(y => y.Id == storage.StorageId).Select(y => y.Name).FirstOrDefault(),
 					Users = storage.Users.Select(user => new UserDataResponseApi {
 						UserId = user.UserId,
-						UserName = users.First(y => y.Id == user.UserId).Name,
+						UserName = users.Where(y => y.Id == user.UserId).Select(y => y.Name).FirstOrDefault(),
 						Data = new DataResponseApi {
 							Archived = user.Data.Archived,
 							Error = user.Data.Error,
