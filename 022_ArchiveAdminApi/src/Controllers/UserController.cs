@@ -483,6 +483,8 @@ public class UserController : BaseUserController
 
         // Если отпечаток был изменен и новый отпечаток уже существует в системе.
         if (string.IsNullOrWhiteSpace(request.Thumbprint) is false &&
+            string.Equals(request.Thumbprint, (await _users.GetSourceSystemOrDefaultAsync(id))?.Certificate?.Thumbprint,
+                StringComparison.OrdinalIgnoreCase) is false &&
             await _formValidationBl.ExistsThumbprint(request.Thumbprint))
             return BadRequest(HandlerResult<object>.Failure("SourceSystemThumbprintAlreadyExists",
                 "Отпечаток уже зарегистрирован в ValdeTra Архив."));
@@ -556,7 +558,8 @@ public class UserController : BaseUserController
 
         // Если пользователь не является суперпользователем и он пытается удалить
         // администратора ИС из одного из своих хранилищ.
-        if (CurrentUser.IsSuperUser is false && await _formValidationBl.IsAdminSourceSystem(id, stIds))
+        if (CurrentUser.IsSuperUser is false && (stIds.Inside(CurrentUser.Manageable) is false ||
+                await _formValidationBl.IsAdminSourceSystem(id, stIds)))
         {
             _legacyLogger.LogError("Попытка несанкционированного удаления информационной системы с идентификатором {@ssId}. Идентификатор пользователя: {@userId}.", id, CurrentUser.SourceSystem?.Id);
             return Forbid();
