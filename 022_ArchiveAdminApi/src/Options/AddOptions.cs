@@ -38,7 +38,7 @@ public class AddOptions
     /// </summary>
     public static void Act(AddOptions options)
     {
-        if (!Enum.TryParse(options.OptEntityType, ignoreCase: true, out EntityType entityType))
+        if (!Enum.TryParse(options.OptEntityType, ignoreCase: true, out EntityType entityType) || !Enum.IsDefined(entityType))
         {
             Console.Error.WriteLine("Неизвестный тип добавляемого объекта. Доступные типы: superuser.");
             Environment.ExitCode = 1;
@@ -110,7 +110,7 @@ public class AddOptions
 
         builder.Services.AddDal(builder.Configuration, CertificateRepositoryType.Admin);
 
-        var host = builder.Build();
+        using var host = builder.Build();
 
         using var scope = host.Services.CreateScope();
         // The time is taken once, before the writes, and becomes the notification's Created value.
