@@ -38,7 +38,7 @@ public class EditOptions
     /// </summary>
     public static void Act(EditOptions options)
     {
-        if (!Enum.TryParse(options.OptEntityType, ignoreCase: true, out EntityType entityType))
+        if (!Enum.TryParse(options.OptEntityType, ignoreCase: true, out EntityType entityType) || !Enum.IsDefined(entityType))
         {
             Console.Error.WriteLine("Неизвестный тип добавляемого объекта. Доступные типы: superuser.");
             Environment.ExitCode = 1;
@@ -98,7 +98,7 @@ public class EditOptions
 
         builder.Services.AddDal(builder.Configuration, CertificateRepositoryType.Admin);
 
-        var host = builder.Build();
+        using var host = builder.Build();
 
         using var scope = host.Services.CreateScope();
         var usersRepository = scope.ServiceProvider.GetRequiredService<IUserRepository>();
