@@ -29,7 +29,7 @@ public class ListOptions
     /// </summary>
     public static void Act(ListOptions options)
     {
-        if (!Enum.TryParse(options.OptEntityType, ignoreCase: true, out EntityType entityType))
+        if (!Enum.TryParse(options.OptEntityType, ignoreCase: true, out EntityType entityType) || !Enum.IsDefined(entityType))
         {
             Console.Error.WriteLine("Неизвестный тип добавляемого объекта. Доступные типы: superuser.");
             Environment.ExitCode = 1;
@@ -72,7 +72,7 @@ public class ListOptions
 
         builder.Services.AddDal(builder.Configuration, CertificateRepositoryType.Admin);
 
-        var host = builder.Build();
+        using var host = builder.Build();
 
         using var scope = host.Services.CreateScope();
         var usersRepository = scope.ServiceProvider.GetRequiredService<IUserRepository>();
