@@ -32,7 +32,7 @@ public class RemoveOptions
     /// </summary>
     public static void Act(RemoveOptions options)
     {
-        if (!Enum.TryParse(options.OptEntityType, ignoreCase: true, out EntityType entityType))
+        if (!Enum.TryParse(options.OptEntityType, ignoreCase: true, out EntityType entityType) || !Enum.IsDefined(entityType))
         {
             Console.Error.WriteLine("Неизвестный тип добавляемого объекта. Доступные типы: superuser.");
             Environment.ExitCode = 1;
@@ -92,7 +92,7 @@ public class RemoveOptions
 
         builder.Services.AddDal(builder.Configuration, CertificateRepositoryType.Admin);
 
-        var host = builder.Build();
+        using var host = builder.Build();
 
         using var scope = host.Services.CreateScope();
         var usersRepository = scope.ServiceProvider.GetRequiredService<IUserRepository>();
