@@ -138,6 +138,10 @@ public class Startup(Microsoft.Extensions.Configuration.IConfiguration configura
         {
             ForwardedHeaders = Microsoft.AspNetCore.HttpOverrides.ForwardedHeaders.All
         });
+        if (!env.IsDevelopment())
+        {
+            app.UseHsts();
+        }
         app.UseRouting();
         // Certificate forwarding must come before authentication, so the certificate handler sees
         // the certificate taken from the header.
