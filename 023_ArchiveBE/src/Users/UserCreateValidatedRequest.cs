@@ -42,7 +42,7 @@ public class UserCreateValidatedRequest {
     /// thumbprint counts as present here because only null is checked.
     /// </summary>
     public UserCertificateInfoChoice GetCertificateInfoChoice() {
-        if (Certificate is not null) return UserCertificateInfoChoice.Certificate;
+        if (Certificate is { Length: > 0 }) return UserCertificateInfoChoice.Certificate;
 
         return Thumbprint is not null
             ? UserCertificateInfoChoice.Thumbprint
