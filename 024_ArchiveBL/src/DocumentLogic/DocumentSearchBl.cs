@@ -98,7 +98,23 @@ public class DocumentSearchBl : IDocumentSearchBl
 
         var documentManager = _documentManagerFactory.CreateDocumentManager(documentContext);
 
-        return await documentManager.GetDocumentContentAsync(containerId.ToString());
+        Stream? content;
+        try
+        {
+            content = await documentManager.GetDocumentContentAsync(containerId.ToString());
+        }
+        catch
+        {
+            await documentContext.DisposeAsync();
+            throw;
+        }
+
+        if (content is null)
+        {
+            await documentContext.DisposeAsync();
+        }
+
+        return content;
     }
 
     /// <summary>
