@@ -265,12 +265,13 @@ public class SignatureEnhancementManager : ISignatureEnhancementManager
                                 for (int i = 0; i < numOfSigners; i++)
                                 {
                                     _logger.DebugIssuerCnExtractBegin();
-                                    // ??= extracts the issuer CN only while it is still null. Once
-                                    // set, whether it came from storage or from signer 0, every
-                                    // later signer index reuses that same value for matching
-                                    // services.
-                                    signature.SignerCertificateIssuerCn ??= ExtractIssuerCn(signature.Raw, i);
-                                    _logger.DebugIssuerCnExtractEnd(signature.SignerCertificateIssuerCn);
+                                    // For signer 0, ??= extracts the issuer CN only while it is
+                                    // still null, so a stored value is reused. Every later signer
+                                    // index extracts its own issuer CN for matching services.
+                                    string issuerCn = i == 0
+                                        ? signature.SignerCertificateIssuerCn ??= ExtractIssuerCn(signature.Raw, i)
+                                        : ExtractIssuerCn(signature.Raw, i);
+                                    _logger.DebugIssuerCnExtractEnd(issuerCn);
 
                                     _logger.DebugAdditionalOcspServicesMatchBegin();
                                     AdditionalServices[]? ocspServices = [];
@@ -284,14 +285,14 @@ public class SignatureEnhancementManager : ISignatureEnhancementManager
                                         // order P2, P5, P1.
                                         ocspServices = (
                                             from e in allAdditionalServices
-                                            where e.IssuerCn == signature.SignerCertificateIssuerCn && e.UserId == creatorId
+                                            where e.IssuerCn == issuerCn && e.UserId == creatorId
                                             select new AdditionalServices
                                             {
                                                 OcspUrl = e.OcspUrl.ToString(),
                                                 TspUrl = Option.ToNullable(e.TspUrl, y => y.ToString())
                                             }).Concat(
                                             from e in allAdditionalServices
-                                            where e.IssuerCn == signature.SignerCertificateIssuerCn && e.UserId == null
+                                            where e.IssuerCn == issuerCn && e.UserId == null
                                             select new AdditionalServices
                                             {
                                                 OcspUrl = e.OcspUrl.ToString(),
