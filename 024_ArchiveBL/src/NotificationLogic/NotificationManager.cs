@@ -13,6 +13,11 @@ namespace Archive.BL.NotificationLogic;
 public class NotificationManager<TMessage> : INotificationManager<TMessage>
 {
     /// <summary>
+    ///     The HTTP client shared by all manager instances.
+    /// </summary>
+    private static readonly HttpClient SharedHttpClient = new HttpClient();
+
+    /// <summary>
     ///     The HTTP client.
     /// </summary>
     protected readonly HttpClient HttpClient;
@@ -37,9 +42,9 @@ public class NotificationManager<TMessage> : INotificationManager<TMessage>
         UserRepository = userRepository;
         _logger = logger;
 
-        // One client per manager instance; with Scoped registration a new client is created for
-        // each scope.
-        HttpClient = new HttpClient();
+        // All manager instances share one client, so Scoped registration does not create a new
+        // client for each scope.
+        HttpClient = SharedHttpClient;
     }
 
     /// <inheritdoc />
@@ -97,7 +102,7 @@ public class NotificationManager<TMessage> : INotificationManager<TMessage>
         try
         {
             using JsonContent httpContent = CreateHttpContent(notification.Message);
-            HttpResponseMessage response = await HttpClient.PostAsync(notificationAddress, httpContent);
+            using HttpResponseMessage response = await HttpClient.PostAsync(notificationAddress, httpContent);
             // Any non-2xx status throws HttpRequestException and is treated as Failed, which leads
             // to a retry.
             response.EnsureSuccessStatusCode();
