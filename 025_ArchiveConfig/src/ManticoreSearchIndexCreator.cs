@@ -14,7 +14,7 @@ internal static class ManticoreSearchIndexCreator
     /// </summary>
     public static Result CreateIndex(string indexName, string serviceAddress)
     {
-        var httpClient = new HttpClient();
+        using var httpClient = new HttpClient();
         var config = new ManticoreSearch.Client.Configuration { BasePath = serviceAddress };
         var api = new UtilsApi(httpClient, config);
         // Letters, digits and underscores only, not starting with a digit; an empty or null name
