@@ -303,7 +303,8 @@ internal class MigrateOptions
     /// </summary>
     private static Result<TargetType> StringToTargetType(string targetTypeRaw)
     {
-        if (!Enum.TryParse(targetTypeRaw?.Trim(), true, out TargetType targetType))
+        if (!Enum.TryParse(targetTypeRaw?.Trim(), true, out TargetType targetType)
+            || targetType is not (Models.TargetType.Catalogue or Models.TargetType.Storage))
         {
             return Result.Failure<TargetType>("Неизвестный тип создаваемой базы данных для Архив УЦ. Возможные значения: catalogue, storage.");
         }
