@@ -61,7 +61,7 @@ public class LoggingFilterFactoryAttribute : Attribute, IFilterFactory
 			var args = context.ActionArguments.Values;
 			// A caller without SourceSystem is logged as the superuser with id 0; principal is
 			// null when the user is not an ArchivePrincipal.
-			_logger.LogInformation(TemplateRequestInfo, Id.ToString(), EventType.GetDescription(), RequestStateBegin, principal.SourceSystem?.Name ?? "Суперпользователь", principal.SourceSystem?.Id ?? 0);
+			_logger.LogInformation(TemplateRequestInfo, Id.ToString(), EventType.GetDescription(), RequestStateBegin, principal?.SourceSystem?.Name ?? "Суперпользователь", principal?.SourceSystem?.Id ?? 0);
 			_logger.LogInformation(TemplateArgumentsInfo, Id.ToString(), JsonSerializer.Serialize(args));
 
 			base.OnActionExecuting(context);
@@ -73,7 +73,7 @@ public class LoggingFilterFactoryAttribute : Attribute, IFilterFactory
 		public override void OnResultExecuted(ResultExecutedContext context)
 		{
 			var principal = GetCurrentUser(context);
-			_logger.LogInformation(TemplateRequestInfo, Id.ToString(), EventType.GetDescription(), RequestStateEnd, principal.SourceSystem?.Name ?? "Суперпользователь", principal.SourceSystem?.Id ?? 0);
+			_logger.LogInformation(TemplateRequestInfo, Id.ToString(), EventType.GetDescription(), RequestStateEnd, principal?.SourceSystem?.Name ?? "Суперпользователь", principal?.SourceSystem?.Id ?? 0);
 
 			base.OnResultExecuted(context);
 		}
