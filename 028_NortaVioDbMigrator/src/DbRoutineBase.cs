@@ -324,6 +324,7 @@ namespace NortaVio.DbMigrator
                 DbCommand command = CreateCommand(statement);
                 // Only the last statement's reader is returned, and an empty batch yields null.
                 // The caller owns the returned reader and must dispose it.
+                reader?.Dispose();
                 reader = command.ExecuteReader();
             }
             return reader;
@@ -348,6 +349,7 @@ namespace NortaVio.DbMigrator
                 DbCommand command = CreateCommand(statement);
                 // Each command's reader is awaited in turn, and as in the synchronous version only
                 // the last reader is returned.
+                reader?.Dispose();
                 reader = await command.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false);
             }
             return reader;
