@@ -80,7 +80,15 @@ namespace NortaVio.DbMigrator
             // opening are also observed.
             connection.InfoMessage += ConnectionInfoMessage;
             connection.StateChange += OnConnectionStateChange;
-            connection.Open();
+            try
+            {
+                connection.Open();
+            }
+            catch
+            {
+                Disconnect();
+                throw;
+            }
 
             // Disposing the returned object is the path by which this connection is closed.
             return new ConnectObject(this);
@@ -102,9 +110,17 @@ namespace NortaVio.DbMigrator
             connection = new SqlConnection(ConnectionString);
             connection.InfoMessage += ConnectionInfoMessage;
             connection.StateChange += OnConnectionStateChange;
-            // The connection field is already set before the await, so if opening fails or is
-            // cancelled the field stays non-null and a later Connect is refused.
-            await connection.OpenAsync(cancellationToken).ConfigureAwait(false);
+            // The connection field is already set before the await; if opening fails or is
+            // cancelled the connection is released and the field cleared so a later Connect can retry.
+            try
+            {
+                await connection.OpenAsync(cancellationToken).ConfigureAwait(false);
+            }
+            catch
+            {
+                Disconnect();
+                throw;
+            }
 
             return new ConnectObject(this);
         }
