@@ -127,7 +127,15 @@ namespace NortaVio.DbMigrator
             connection = new SqlConnection(ConnectionString);
             connection.InfoMessage += ConnectionInfoMessage;
             connection.StateChange += OnConnectionStateChange;
-            connection.Open();
+            try
+            {
+                connection.Open();
+            }
+            catch
+            {
+                Disconnect();
+                throw;
+            }
 
             // The returned object is the caller's handle on this connection. Disconnect, which it
             // presumably calls, requires that this instance owns the connection.
@@ -159,9 +167,17 @@ namespace NortaVio.DbMigrator
             connection = new SqlConnection(ConnectionString);
             connection.InfoMessage += ConnectionInfoMessage;
             connection.StateChange += OnConnectionStateChange;
-            // If opening fails or is cancelled, the field still holds the unopened connection with
-            // its handlers attached. Any later Connect then throws "already created".
-            await connection.OpenAsync(cancellationToken).ConfigureAwait(false);
+            // If opening fails or is cancelled, the unopened connection is released and the field
+            // is reset, so a later Connect can try again.
+            try
+            {
+                await connection.OpenAsync(cancellationToken).ConfigureAwait(false);
+            }
+            catch
+            {
+                Disconnect();
+                throw;
+            }
 
             return new ConnectObject(this);
         }
