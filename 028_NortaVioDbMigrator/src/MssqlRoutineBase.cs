@@ -340,7 +340,13 @@ namespace NortaVio.DbMigrator
             }
 
             // The cast assumes the Version column is smallint. On an empty table MAX returns
-            // DBNull, and the unboxing cast throws InvalidCastException.
+            // DBNull, which is reported as an incompatible database.
+            if (val == null || val is DBNull)
+            {
+                throw new DatabaseIncompatibleException("Не удалось прочитать версию базы данных, "
+                    + "запрос вернул пустой результат.");
+            }
+
             return (short)val;
         }
 
@@ -359,6 +365,12 @@ namespace NortaVio.DbMigrator
             catch (SqlException ex) when (ex.Class == 16 && ex.State == 1)
             {
                 throw new DatabaseIncompatibleException(ex.Message, ex);
+            }
+
+            if (val == null || val is DBNull)
+            {
+                throw new DatabaseIncompatibleException("Не удалось прочитать версию базы данных, "
+                    + "запрос вернул пустой результат.");
             }
 
             return (short)val;
