@@ -90,7 +90,15 @@ namespace NortaVio.DbMigrator
             // Server notices are forwarded to tracing as Verbose messages.
             connection.Notice += ConnectionNotice;
             connection.StateChange += OnConnectionStateChange;
-            connection.Open();
+            try
+            {
+                connection.Open();
+            }
+            catch
+            {
+                Disconnect();
+                throw;
+            }
             return new ConnectObject(this);
         }
 
@@ -102,7 +110,15 @@ namespace NortaVio.DbMigrator
             connection = new NpgsqlConnection(connectionString);
             connection.Notice += ConnectionNotice;
             connection.StateChange += OnConnectionStateChange;
-            await connection.OpenAsync(cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+            try
+            {
+                await connection.OpenAsync(cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+            }
+            catch
+            {
+                Disconnect();
+                throw;
+            }
             return new ConnectObject(this);
         }
 
