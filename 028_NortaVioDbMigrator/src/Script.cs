@@ -68,7 +68,7 @@ namespace NortaVio.DbMigrator
                 {
                     // Изменение БД
                     case ScriptPrefix:
-                        switch (parts[1])
+                        switch (parts[1].ToLowerInvariant())
                         {
                             // Предшествующий рефакторингу
                             case PreSuffix:
@@ -177,14 +177,14 @@ namespace NortaVio.DbMigrator
 
         /// <summary>
         /// Replaces $(DatabaseName) case-insensitively with the raw name; the name is not quoted or
-        /// escaped, and a '$' in it is read as a replacement token.
+        /// escaped, and is inserted literally.
         /// </summary>
         public string GetScriptTextWithParams(IContext ctx)
         {
             var text = GetScriptText();
             var dblName = ctx.DatabaseName;
             var regExpText = @"\$\(DatabaseName\)";
-            text = Regex.Replace(text, regExpText, dblName, RegexOptions.IgnoreCase);
+            text = Regex.Replace(text, regExpText, _ => dblName, RegexOptions.IgnoreCase);
             return text;
         }
 
@@ -193,7 +193,7 @@ namespace NortaVio.DbMigrator
             var text = await GetScriptTextAsync().ConfigureAwait(continueOnCapturedContext: false);
             var dblName = ctx.DatabaseName;
             var regExpText = @"\$\(DatabaseName\)";
-            text = Regex.Replace(text, regExpText, dblName, RegexOptions.IgnoreCase);
+            text = Regex.Replace(text, regExpText, _ => dblName, RegexOptions.IgnoreCase);
             return text;
         }
 
