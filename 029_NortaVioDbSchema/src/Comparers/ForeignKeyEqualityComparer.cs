@@ -49,8 +49,10 @@ namespace NortaVio.DbSchema.Comparers
             if ((x == null) || (y == null))
                 return false;
 
-            // TableSchema is not compared, so the same table name referenced in different schemas
-            // counts as equal.
+            // TableSchema is compared unless schema names are ignored by the comparison mode.
+            if (!Mode.HasFlag(ComparisonMode.IgnoreSchemaName)
+                && !ObjectNameComparer.Equals(x.TableSchema, y.TableSchema))
+                return false;
             if (!ObjectNameComparer.Equals(x.TableName, y.TableName))
                 return false;
             if (!ObjectNameComparer.Equals(x.UniqueConstraintName, y.UniqueConstraintName))
