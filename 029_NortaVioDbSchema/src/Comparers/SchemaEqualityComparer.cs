@@ -54,9 +54,15 @@ namespace NortaVio.DbSchema.Comparers
                 return false;
             }
 
-            // ToDictionary throws if two tables in x have names that are equal under the comparer,
-            // for example "T" and "t" in case-insensitive mode.
-            var xTables = x.Tables.ToDictionary(i => i.TableName ?? String.Empty, ObjectNameComparer);
+            if (x.Tables.Count() != y.Tables.Count())
+            {
+                MessageWriter.AppendLine("Количество таблиц в схемах различно.");
+                return false;
+            }
+
+            // Tables in x whose names are equal under the comparer, for example "T" and "t" in
+            // case-insensitive mode, are grouped and the first of each group is used.
+            var xTables = x.Tables.GroupBy(i => i.TableName ?? String.Empty, ObjectNameComparer).ToDictionary(g => g.Key, g => g.First(), ObjectNameComparer);
             var tableComparer = new TableEqualityComparer(Mode, MessageWriter);
             foreach (var yTable in y.Tables)
             {
@@ -81,8 +87,10 @@ namespace NortaVio.DbSchema.Comparers
             if (obj == null)
                 throw new ArgumentNullException(nameof(obj));
 
-            // Only the schema name is hashed, even when IgnoreSchemaName makes differently named
-            // schemas equal.
+            // Only the schema name is hashed; with IgnoreSchemaName differently named schemas can be
+            // equal, so a constant is returned.
+            if (Mode.HasFlag(ComparisonMode.IgnoreSchemaName))
+                return 0;
             return ObjectNameComparer.GetHashCode(obj.SchemaName ?? String.Empty);
         }
     }
