@@ -238,9 +238,9 @@ namespace NortaVio.DbSchema
         {
             // referential_constraints is joined to the table_constraints row of the referenced
             // unique constraint, which yields the referenced table. The catalog and schema filters
-            // apply to that referenced side (t), while constraint_name selects the foreign key
-            // itself.
-            const String commandText = "SELECT t.table_schema, t.table_name, r.unique_constraint_name, r.update_rule, r.delete_rule FROM information_schema.table_constraints as t INNER JOIN information_schema.referential_constraints as r ON t.constraint_catalog = r.unique_constraint_catalog AND t.constraint_schema = r.unique_constraint_schema AND t.constraint_name = r.unique_constraint_name WHERE t.table_catalog =  @catalogName AND t.table_schema =  @schemaName AND r.constraint_name = @constraintName";
+            // apply to the foreign key side (r), together with constraint_name, so the referenced
+            // table may live in another schema.
+            const String commandText = "SELECT t.table_schema, t.table_name, r.unique_constraint_name, r.update_rule, r.delete_rule FROM information_schema.table_constraints as t INNER JOIN information_schema.referential_constraints as r ON t.constraint_catalog = r.unique_constraint_catalog AND t.constraint_schema = r.unique_constraint_schema AND t.constraint_name = r.unique_constraint_name WHERE r.constraint_catalog =  @catalogName AND r.constraint_schema =  @schemaName AND r.constraint_name = @constraintName";
             var commandParameters = new
             {
                 catalogName,
