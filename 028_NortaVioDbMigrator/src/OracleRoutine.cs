@@ -57,7 +57,15 @@ namespace NortaVio.DbMigrator.Oracle
             connection = new OracleConnection(connectionString);
             connection.InfoMessage += ConnectionInfoMessage;
             connection.StateChange += OnConnectionStateChange;
-            connection.Open();
+            try
+            {
+                connection.Open();
+            }
+            catch
+            {
+                Disconnect();
+                throw;
+            }
             return new ConnectObject(this);
         }
 
@@ -69,7 +77,15 @@ namespace NortaVio.DbMigrator.Oracle
             connection = new OracleConnection(connectionString);
             connection.InfoMessage += ConnectionInfoMessage;
             connection.StateChange += OnConnectionStateChange;
-            await connection.OpenAsync(cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+            try
+            {
+                await connection.OpenAsync(cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+            }
+            catch
+            {
+                Disconnect();
+                throw;
+            }
             return new ConnectObject(this);
         }
 
