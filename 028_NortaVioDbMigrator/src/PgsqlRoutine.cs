@@ -283,8 +283,10 @@ namespace NortaVio.DbMigrator
                 throw new DatabaseIncompatibleException(ex.Message, ex);
             }
 
-            // The cast assumes Version is a smallint column; an empty table yields DBNull and the
-            // cast throws InvalidCastException.
+            // The cast assumes Version is a smallint column; an empty table yields DBNull, which is
+            // reported as an incompatible database.
+            if (scalar is DBNull)
+                throw new DatabaseIncompatibleException("Не удалось прочитать версию базы данных, запрос вернул пустой результат.");
             return (short)scalar;
         }
 
@@ -303,6 +305,8 @@ namespace NortaVio.DbMigrator
                 throw new DatabaseIncompatibleException(ex.Message, ex);
             }
 
+            if (scalar is DBNull)
+                throw new DatabaseIncompatibleException("Не удалось прочитать версию базы данных, запрос вернул пустой результат.");
             return (short)scalar;
         }
 
