@@ -203,7 +203,10 @@ namespace NortaVio.DbMigrator.Oracle
             ThrowIfDisposed();
             try
             {
-                return Convert.ToInt32(CreateCommand("SELECT MAX(Version) FROM DbVersion").ExecuteScalar(), CultureInfo.InvariantCulture);
+                var scalar = CreateCommand("SELECT MAX(Version) FROM DbVersion").ExecuteScalar();
+                if (scalar is DBNull)
+                    throw new DatabaseIncompatibleException("Не удалось прочитать версию базы данных, запрос вернул пустой результат.");
+                return Convert.ToInt32(scalar, CultureInfo.InvariantCulture);
             }
             catch (OracleException ex) when (ex.Number == 942)
             {
@@ -218,6 +221,8 @@ namespace NortaVio.DbMigrator.Oracle
             {
                 var scalar = await CreateCommand("SELECT MAX(Version) FROM DbVersion").ExecuteScalarAsync(cancellationToken)
                     .ConfigureAwait(continueOnCapturedContext: false);
+                if (scalar is DBNull)
+                    throw new DatabaseIncompatibleException("Не удалось прочитать версию базы данных, запрос вернул пустой результат.");
                 return Convert.ToInt32(scalar, CultureInfo.InvariantCulture);
             }
             catch (OracleException ex) when (ex.Number == 942)
