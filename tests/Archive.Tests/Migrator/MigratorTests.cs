@@ -59,6 +59,31 @@ public class MigratorTests
     }
 
     [Fact]
+    public void Deploy_CreateNewOverExisting_NameWithDollars()
+    {
+        var db = "mig_$$" + Guid.NewGuid().ToString("N");
+        try
+        {
+            using var routine = new PgsqlRoutine(TestSettings.PostgresServer + ";Database=postgres", db);
+            using var migrator = new NortaVio.DbMigrator.Migrator(routine);
+            migrator.Deploy(Package, DeployMode.CreateNew);
+            migrator.Deploy(Package, DeployMode.CreateNew); // drops the database of that very name first
+        }
+        finally
+        {
+            DropDatabase(db);
+        }
+    }
+
+    [Fact]
+    public void Connect_AfterFailedLogin_CanBeRetried()
+    {
+        using var routine = new PgsqlRoutine(TestSettings.PostgresServer + ";Password=wrong;Database=postgres", "postgres");
+        Assert.Throws<PostgresException>(() => routine.Connect());
+        Assert.Throws<PostgresException>(() => routine.Connect());
+    }
+
+    [Fact]
     public void InspectorIntegrity_LastBaselineEqualsUpgradedBaseline()
     {
         var db = "mig_" + Guid.NewGuid().ToString("N");
