@@ -35,4 +35,25 @@ public class DbSchemaTests
             MigratorTests.DropDatabase(db);
         }
     }
+
+    [Fact]
+    public void Fetch_ForeignKeyToAnotherSchema()
+    {
+        var db = "schema_" + Guid.NewGuid().ToString("N");
+        MigratorTests.Exec("postgres", $"CREATE DATABASE \"{db}\"");
+        try
+        {
+            MigratorTests.Exec(db, "CREATE SCHEMA s0; CREATE TABLE s0.parent (id integer PRIMARY KEY);"
+                + "CREATE SCHEMA s1; CREATE TABLE s1.child (id integer PRIMARY KEY, parent_id integer REFERENCES s0.parent (id))");
+
+            using var connection = new NpgsqlConnection(TestSettings.PostgresServer + ";Database=" + db);
+            connection.Open();
+            var unique = new Fetcher().Fetch(connection, "s1").Tables.Single().ForeignKeys.Single().Unique;
+            Assert.Equal(("s0", "parent"), (unique.TableSchema, unique.TableName));
+        }
+        finally
+        {
+            MigratorTests.DropDatabase(db);
+        }
+    }
 }
