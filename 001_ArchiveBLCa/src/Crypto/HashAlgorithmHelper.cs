@@ -26,12 +26,12 @@ public static class HashAlgorithmHelper
         switch (algorithm)
         {
             case HashAlgorithmType.Gost3410_2012_256:
-                const uint hashOid = (int) NativeConstants.CALG_GR3411_2012_256;
-                const uint provType = (int) NativeConstants.PROV_GOST_2012_256;
+                const uint hashOid = NativeConstants.CALG_GR3411_2012_256;
+                const uint provType = NativeConstants.PROV_GOST_2012_256;
                 return (hashOid, provType);
             case HashAlgorithmType.Sha256:
-                const uint shaOid = (int) NativeConstants.CALG_SHA_256;
-                const uint shaProv = (int) NativeConstants.PROV_RSA_AES_Enhanced;
+                const uint shaOid = NativeConstants.CALG_SHA_256;
+                const uint shaProv = NativeConstants.PROV_RSA_AES_Enhanced;
                 return (shaOid, shaProv);
             default:
                 throw new ArgumentException($"Неподдерживаемый тип хэш алгоритма [{algorithm}]", nameof(algorithm));
