@@ -318,7 +318,7 @@ public class RabbitMqOptionsLegacy
                 {
                     // Any CryptographicException raised while loading is reported against the
                     // passphrase.
-                    return CommonErrors.InvalidParameterValueResult(nameof(SslCertPassphrase), SslCertPassphrase,
+                    return CommonErrors.InvalidParameterValueResult(nameof(SslCertPassphrase), "***",
                         "invalid password for PFX");
                 }
 
@@ -379,7 +379,7 @@ public class RabbitMqOptionsLegacy
                     catch (System.Security.Cryptography.CryptographicException)
                     {
                         return CommonErrors.InvalidParameterValueResult(nameof(SslCertPassphrase),
-                            endpoint.SslCertPassphrase,
+                            "***",
                             "invalid password for PFX");
                     }
 
