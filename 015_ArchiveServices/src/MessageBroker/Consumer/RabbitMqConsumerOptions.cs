@@ -225,7 +225,7 @@ public class RabbitMqConsumerOptions : ValueObject, IValidatableOptions
                 }
                 catch (CryptographicException)
                 {
-                    return InvalidParameterValueResult(nameof(SslCertPassphrase), SslCertPassphrase,
+                    return InvalidParameterValueResult(nameof(SslCertPassphrase), "***",
                         "invalid password for PFX");
                 }
 
@@ -275,7 +275,7 @@ public class RabbitMqConsumerOptions : ValueObject, IValidatableOptions
                     }
                     catch (CryptographicException)
                     {
-                        return InvalidParameterValueResult(nameof(SslCertPassphrase), endpoint.SslCertPassphrase,
+                        return InvalidParameterValueResult(nameof(SslCertPassphrase), "***",
                             "invalid password for PFX");
                     }
 
