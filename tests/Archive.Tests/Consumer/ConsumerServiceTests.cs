@@ -22,6 +22,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using NortaVio.DbMigrator;
 using Npgsql;
+using RabbitMQ.Client;
 using static Archive.Enums.DocumentEnums;
 
 namespace Archive.Tests.Consumer;
@@ -265,6 +266,26 @@ public class ConsumerServiceTests(ConsumerServiceFixture service) : IClassFixtur
         var externalPath = await ConsumerServiceFixture.Eventually(() => Task.FromResult(ConsumerServiceFixture.Sql(service.StoreDb,
             "SELECT external_path FROM document_infos WHERE id = @p0", id.ToString())), x => x is not null);
         Assert.Equal(new byte[] { 4, 5 }, File.ReadAllBytes(Path.Combine(service.Root, "plugins", "storage", (string)externalPath!)));
+    }
+
+    private sealed class TestMessage(string exchange) : Archive.Services.MessageBroker.Common.IQueueMessage
+    {
+        public string GetQueue() => exchange + ".queue";
+        public string GetExchange() => exchange;
+    }
+
+    // A declaration the broker refuses closes the cached channel; the next send opens a new one.
+    [Fact]
+    public void Send_AfterTheBrokerClosedTheChannel_PublishesOnANewOne()
+    {
+        using var connection = new ConnectionFactory { HostName = "127.0.0.1", VirtualHost = service.Vhost }.CreateConnection();
+        using var channel = connection.CreateModel();
+        channel.ExchangeDeclare("test.fanout.exchange", "fanout");
+        try { Send(new TestMessage("test.fanout.exchange")); } catch { }
+        Thread.Sleep(1000);
+
+        Send(new TestMessage("test.reopened.exchange"));
+        Assert.NotNull(ConsumerServiceFixture.Eventually(() => Task.FromResult(channel.BasicGet("test.reopened.exchange.queue", true)), x => x != null).Result);
     }
 
     [Fact]
