@@ -1,6 +1,7 @@
 using Archive.Configuration.Options;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using NortaVio.Archive.Configuration.Management;
 
 namespace Archive.Tests.Foundation;
@@ -41,5 +42,36 @@ public class OptionsManagerTests
         {
             Directory.Delete(dir, true);
         }
+    }
+
+    private sealed class CapturedLog : ILoggerProvider, ILogger
+    {
+        public readonly List<string> Lines = [];
+        public ILogger CreateLogger(string categoryName) => this;
+        public void Dispose() { }
+        public IDisposable BeginScope<TState>(TState state) where TState : notnull => null;
+        public bool IsEnabled(LogLevel logLevel) => true;
+        public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception exception, Func<TState, Exception, string> formatter)
+        {
+            lock (Lines) Lines.Add(formatter(state, exception));
+        }
+    }
+
+    // Invalid broker options are logged with their settings, but without the broker password.
+    [Fact]
+    public void InvalidRabbitMqOptions_AreLoggedWithoutThePassword()
+    {
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+        {
+            ["RabbitMq:Password"] = "broker-secret",
+            ["RabbitMq:ApiAddress"] = "",
+        }).Build();
+        var log = new CapturedLog();
+        using var provider = new ServiceCollection().AddLogging(x => x.AddProvider(log))
+            .AddOptionsManager<RabbitMqOptionsLegacy>(configuration).BuildServiceProvider();
+
+        Assert.Throws<InvalidOperationException>(() => provider.GetRequiredService<IOptionsManager<RabbitMqOptionsLegacy>>().Get());
+        Assert.Contains(log.Lines, x => x.Contains("Invalid options passed for options RabbitMq"));
+        Assert.DoesNotContain(log.Lines, x => x.Contains("broker-secret"));
     }
 }
