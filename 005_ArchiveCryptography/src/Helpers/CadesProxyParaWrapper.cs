@@ -55,6 +55,7 @@ public class CadesProxyParaWrapper : QSMarshalDisposer<CADES_PROXY_PARA>
     {
         if (_bufProxyAuthPara != IntPtr.Zero)
         {
+            Marshal.DestroyStructure<CADES_AUTH_PARA>(_bufProxyAuthPara);
             Marshal.FreeCoTaskMem(_bufProxyAuthPara);
         }
 
