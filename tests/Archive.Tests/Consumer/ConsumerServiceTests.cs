@@ -178,14 +178,14 @@ public class ConsumerServiceTests(ConsumerServiceFixture service) : IClassFixtur
     }
 
     [Fact]
-    public async Task C1_Start_ConnectsEveryConsumer_AndInitialisesTheSanPlugin()
+    public async Task Start_ConnectsEveryConsumer_AndInitialisesTheSanPlugin()
     {
         Assert.True(await service.AllQueuesConsumed());
         Assert.True(Directory.Exists(Path.Combine(service.Root, "plugins", "san")));
     }
 
     [Fact]
-    public async Task C2_Document_IsSavedIntoTheActiveCaDocumentDatabase()
+    public async Task Document_IsSavedIntoTheActiveCaDocumentDatabase()
     {
         var id = Guid.NewGuid();
         Send(new SaveDocumentRequestQueueMessage(new SaveDocumentRequest(id, [7, 8, 9])));
@@ -198,7 +198,7 @@ public class ConsumerServiceTests(ConsumerServiceFixture service) : IClassFixtur
     }
 
     [Fact]
-    public async Task C3_Notification_IsPostedToTheSourceSystem_AndResentAfterAFailure()
+    public async Task Notification_IsPostedToTheSourceSystem_AndResentAfterAFailure()
     {
         var port = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
         port.Start();
@@ -223,7 +223,7 @@ public class ConsumerServiceTests(ConsumerServiceFixture service) : IClassFixtur
     }
 
     [Fact]
-    public async Task C4_Signature_ReachesTheSanConnectorPlugin()
+    public async Task Signature_ReachesTheSanConnectorPlugin()
     {
         var id = Guid.NewGuid();
         Send(new ContainerQueueMessage(id, [new Archive.BE.Signature.Signature { Raw = [1, 2, 3] }], ContainerStatus.Enhanced));
@@ -235,7 +235,7 @@ public class ConsumerServiceTests(ConsumerServiceFixture service) : IClassFixtur
     }
 
     [Fact]
-    public async Task C5_ReportRequest_GetsItsDataComputed()
+    public async Task ReportRequest_GetsItsDataComputed()
     {
         var (storage, _, _) = await AddContainerAsync();
         var request = new ReportRequest { Id = Guid.NewGuid(), StorageIds = [storage], Created = DateTimeOffset.UtcNow, Status = ReportStatus.InProgress, AlignedFinalDate = DateTimeOffset.UtcNow.AddDays(1) };
@@ -258,7 +258,7 @@ public class ConsumerServiceTests(ConsumerServiceFixture service) : IClassFixtur
     }
 
     [Fact]
-    public async Task C6_DocumentNamingAPlugin_IsKeptByTheStoragePlugin_LoadedFromPluginConfig()
+    public async Task DocumentNamingAPlugin_IsKeptByTheStoragePlugin_LoadedFromPluginConfig()
     {
         var id = Guid.NewGuid();
         Send(new SaveDocumentRequestQueueMessage(new SaveDocumentRequest(id, [4, 5], " Folder ")));

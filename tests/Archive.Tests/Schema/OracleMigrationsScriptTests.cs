@@ -8,7 +8,7 @@ using NortaVio.DbMigrator.Oracle;
 namespace Archive.Tests.Schema;
 
 /// <summary>
-/// L4: what `dotnet ef migrations script` does for each Oracle migrations project: find the
+/// What `dotnet ef migrations script` does for each Oracle migrations project: find the
 /// project's design-time factory, build the context with it and script all its migrations.
 /// </summary>
 public class OracleMigrationsScriptTests

@@ -123,7 +123,7 @@ public class SignUpdaterTests(SignUpdaterFixture updater) : IClassFixture<SignUp
     }
 
     [Fact]
-    public async Task S3_ContainerWithNearExpirySignature_IsRenewed()
+    public async Task ContainerWithNearExpirySignature_IsRenewed()
     {
         var id = await SaveAsync(ContainerApiTests.Sign([1, 2, 3]));
         await StatusAsync(id, ContainerStatus.Enhanced);
