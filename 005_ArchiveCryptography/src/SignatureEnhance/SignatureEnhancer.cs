@@ -148,7 +148,7 @@ namespace Archive.Cryptography.SignatureEnhance
 
                 uint numberOfCertsInTsp = 0;
                 uint dwLen = 4;
-                if (!NativeMethods.CryptMsgGetParam(hTsp, (uint)NativeConstants.CMSG_CERT_COUNT_PARAM, 0, ref numberOfCertsInTsp, ref dwLen))
+                if (!NativeMethods.CryptMsgGetParam(hTsp, NativeConstants.CMSG_CERT_COUNT_PARAM, 0, ref numberOfCertsInTsp, ref dwLen))
                 {
                     int error = NativeMethods.GetLastError();
                     throw new InvalidOperationException($"CryptMsgGetParam(CMSG_CERT_COUNT_PARAM) error: 0x{error:x}");
@@ -156,14 +156,14 @@ namespace Archive.Cryptography.SignatureEnhance
 
                 // Получим CERT_ID сертификата подписи штампа
                 dwLen = 0;
-                if (!NativeMethods.CryptMsgGetParam(hTsp, (uint)NativeConstants.CMSG_SIGNER_CERT_ID_PARAM, 0, (byte[]?)null, ref dwLen))
+                if (!NativeMethods.CryptMsgGetParam(hTsp, NativeConstants.CMSG_SIGNER_CERT_ID_PARAM, 0, (byte[]?)null, ref dwLen))
                 {
                     int errorCode = NativeMethods.GetLastError();
                     throw new InvalidOperationException($"CryptMsgGetParam(CMSG_SIGNER_CERT_ID_PARAM, null) error: 0x{errorCode:x}");
                 }
 
                 using HGlobalSafeHandle pCertId = new((int)dwLen);
-                if (!NativeMethods.CryptMsgGetParam(hTsp, (uint)NativeConstants.CMSG_SIGNER_CERT_ID_PARAM, 0, (nint)pCertId, ref dwLen))
+                if (!NativeMethods.CryptMsgGetParam(hTsp, NativeConstants.CMSG_SIGNER_CERT_ID_PARAM, 0, (nint)pCertId, ref dwLen))
                 {
                     int error = NativeMethods.GetLastError();
                     throw new InvalidOperationException($"CryptMsgGetParam(CMSG_SIGNER_CERT_ID_PARAM) error: 0x{error:x}");
@@ -175,14 +175,14 @@ namespace Archive.Cryptography.SignatureEnhance
                 for (uint cert_idx = 0; cert_idx < numberOfCertsInTsp; cert_idx++)
                 {
                     // Получим сертификат из штампа
-                    if (!NativeMethods.CryptMsgGetParam(hTsp, (uint)NativeConstants.CMSG_CERT_PARAM, cert_idx, (byte[]?)null, ref dwLen))
+                    if (!NativeMethods.CryptMsgGetParam(hTsp, NativeConstants.CMSG_CERT_PARAM, cert_idx, (byte[]?)null, ref dwLen))
                     {
                         var error = NativeMethods.GetLastError();
                         throw new InvalidOperationException($"CryptMsgGetParam(CMSG_CERT_PARAM, null) error: 0x{error:x}");
                     }
 
                     var certBuffer = new byte[dwLen];
-                    if (!NativeMethods.CryptMsgGetParam(hTsp, (uint)NativeConstants.CMSG_CERT_PARAM, cert_idx, certBuffer, ref dwLen))
+                    if (!NativeMethods.CryptMsgGetParam(hTsp, NativeConstants.CMSG_CERT_PARAM, cert_idx, certBuffer, ref dwLen))
                     {
                         var error = NativeMethods.GetLastError();
                         throw new InvalidOperationException($"CryptMsgGetParam(CMSG_CERT_PARAM) error: 0x{error:x}");
@@ -364,7 +364,7 @@ namespace Archive.Cryptography.SignatureEnhance
 
         private static byte[] GetCmsgEncodedMessage(SafeCryptMsgHandle safeCryptMsgHandle)
         {
-            PkcsUtils.GetParam(safeCryptMsgHandle, (uint)NativeConstants.CMSG_ENCODED_MESSAGE, 0, out var newSignatureRaw);
+            PkcsUtils.GetParam(safeCryptMsgHandle, NativeConstants.CMSG_ENCODED_MESSAGE, 0, out var newSignatureRaw);
             return newSignatureRaw;
         }
 
@@ -412,24 +412,24 @@ namespace Archive.Cryptography.SignatureEnhance
             switch (facilityCode)
             {
                 case 1000:
-                    if (TspErrCodeDescriptions.TryGetValue((uint)errorCode, out var error1))
+                    if (TspErrCodeDescriptions.TryGetValue((uint)errorCode, out var tspErrDesc))
                     {
-                        return string.Format(Resources.ErrMsgTSPClientError, error1, errorCode);
+                        return string.Format(Resources.ErrMsgTSPClientError, tspErrDesc, errorCode);
                     }
                     break;
                 case 1001:
-                    if (OcspErrCodeDescriptions.TryGetValue((uint)errorCode, out var error2))
+                    if (OcspErrCodeDescriptions.TryGetValue((uint)errorCode, out var ocspErrDesc))
                     {
-                        return string.Format(Resources.ErrMsgOCSPClientError, error2, errorCode);
+                        return string.Format(Resources.ErrMsgOCSPClientError, ocspErrDesc, errorCode);
                     }
                     break;
                 case 7:
-                    if (CommonUtil.GetSystemMessage(errorCode & 0xffff, "winhttp.dll", out var error3))
-                        return string.Format(Resources.ErrMsgWinHTTP, error3, errorCode);
+                    if (CommonUtil.GetSystemMessage(errorCode & 0xffff, "winhttp.dll", out var winHttpErrDesc))
+                        return string.Format(Resources.ErrMsgWinHTTP, winHttpErrDesc, errorCode);
                     break;
                 default:
-                    var post3 = ErrorFormatting.GetMessage(errorCode);
-                    return string.Format(Resources.ErrMsgCAdESError, post3, errorCode);
+                    var cadesErrDesc = ErrorFormatting.GetMessage(errorCode);
+                    return string.Format(Resources.ErrMsgCAdESError, cadesErrDesc, errorCode);
             }
 
             Win32Exception win32Exception = new(errorCode);
