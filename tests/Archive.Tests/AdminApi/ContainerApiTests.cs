@@ -124,6 +124,20 @@ public class ContainerApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
     }
 
     [Fact]
+    public async Task MalformedMetadata_IsRefused()
+    {
+        var document = Encoding.UTF8.GetBytes("bad metadata");
+        var form = new MultipartFormDataContent
+        {
+            { new StringContent(api.StorageId.ToString()), "StorageId" }, { new StringContent("1"), "SaveType" },
+            { new StringContent(DateTime.Now.AddYears(5).ToString("O")), "ArchiveDate" },
+            { new StringContent("bad metadata"), "ContainerName" }, { new StringContent("{\"contract\":"), "Metadata" },
+            { new ByteArrayContent(document), "Content", "contract.txt" }, { new ByteArrayContent(Sign(document)), "Signs", "contract.sig" }
+        };
+        await api.Data(api.Send(api.System, HttpMethod.Post, "api/document/content", form), HttpStatusCode.BadRequest);
+    }
+
+    [Fact]
     public async Task W7_DeleteOneSignature()
     {
         var id = await Create("two signatures", Encoding.UTF8.GetBytes("twice signed"), signatures: 2);
