@@ -80,6 +80,14 @@ public class UserApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
     }
 
     [Fact]
+    public async Task SourceSystem_UpdatedWithItsOwnCertificate()
+    {
+        await api.Data(api.Send(api.System, HttpMethod.Put, $"api/user/sourcesystem/{api.SystemId}",
+            new { certificate = Convert.ToBase64String(api.System.RawData) }), HttpStatusCode.NoContent);
+        Assert.Equal("system", (string)(await api.Data(api.Send(api.System, HttpMethod.Get, "api/user/current")))["sourceSystem"]["name"]);
+    }
+
+    [Fact]
     public async Task W5_W15_CommandLineSuperuser_ListedWithNotification_EditedAndRemoved()
     {
         var dir = Directory.CreateTempSubdirectory("adminapi-cli").FullName;
