@@ -24,11 +24,11 @@ public sealed class CaAdminApiHost : AdminApiHost
     }
 }
 
-// W11: CA document databases list/add/update, and a document saved to the CA store (as the CA consumer does) read back.
+// CA document databases list/add/update, and a document saved to the CA store (as the CA consumer does) read back.
 public class CaApiTests(CaAdminApiHost api) : IClassFixture<CaAdminApiHost>
 {
     [Fact]
-    public async Task W11_CaDatabases_AndDocumentContentAndZip()
+    public async Task CaDatabases_AndDocumentContentAndZip()
     {
         var store = TestSettings.PostgresServer + ";Database=" + api.StoreDb;
         var dbId = (int)await api.Data(api.Send(api.Superuser, HttpMethod.Post, "api/ca/databases/active?connectionString=" + Uri.EscapeDataString(store)));

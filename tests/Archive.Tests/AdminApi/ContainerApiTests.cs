@@ -23,7 +23,7 @@ using CmsAttribute = Org.BouncyCastle.Asn1.Cms.Attribute;
 
 namespace Archive.Tests.AdminApi;
 
-// Containers, signatures and search by hash through the admin API (W6-W8); signatures are CAdES-BES made here,
+// Containers, signatures and search by hash through the admin API; signatures are CAdES-BES made here,
 // checked by the CryptoPro stand-in (stubs/cryptopro, LD_LIBRARY_PATH).
 public class ContainerApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
 {
@@ -70,7 +70,7 @@ public class ContainerApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
     }
 
     [Fact]
-    public async Task W6_Containers_CreateFindReadEditRetryDelete()
+    public async Task Containers_CreateFindReadEditRetryDelete()
     {
         var id = await Create("contract-" + Guid.NewGuid(), Encoding.UTF8.GetBytes("Договор № 17"));
         var found = await api.Data(api.Send(api.System, HttpMethod.Post, "api/document/search",
@@ -100,7 +100,7 @@ public class ContainerApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
     }
 
     [Fact]
-    public async Task W6_ContainerFromHash()
+    public async Task ContainerFromHash()
     {
         var document = Encoding.UTF8.GetBytes("hash only");
         var form = new MultipartFormDataContent
@@ -138,7 +138,7 @@ public class ContainerApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
     }
 
     [Fact]
-    public async Task W7_DeleteOneSignature()
+    public async Task DeleteOneSignature()
     {
         var id = await Create("two signatures", Encoding.UTF8.GetBytes("twice signed"), signatures: 2);
         var signatureId = (await SignatureFiles(id))[0].Replace("signature-", "").Replace(".sig", "");
@@ -147,7 +147,7 @@ public class ContainerApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
     }
 
     [Fact]
-    public async Task W8_SearchByHashAndByFile()
+    public async Task SearchByHashAndByFile()
     {
         var document = Encoding.UTF8.GetBytes("find me " + Guid.NewGuid());
         var id = await Create("findable", document);

@@ -9,16 +9,16 @@ using RabbitMQ.Client;
 namespace Archive.Tests.AdminApi;
 
 // Reports (RabbitMQ), options/OCSP, the CA module switched off, logs (Elasticsearch and Manticore stand-ins) and queue monitoring
-// (RabbitMQ management API) through the admin API (W9-W13).
+// (RabbitMQ management API) through the admin API.
 public class ServiceApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
 {
     [Fact]
-    public async Task W9_Reports_CreateQueuedCalculatedListedDataCsvDestroyed()
+    public async Task Reports_CreateQueuedCalculatedListedDataCsvDestroyed()
     {
         var id = (string)await api.Data(api.Send(api.System, HttpMethod.Post, "api/reports/create",
             new { storageIds = new[] { api.StorageId }, finalDate = DateTimeOffset.UtcNow.ToUnixTimeSeconds() }), HttpStatusCode.Created);
 
-        // The queued request is taken off archive.reports.requests.queue and calculated as the report consumer (C5) does.
+        // The queued request is taken off archive.reports.requests.queue and calculated as the report consumer does.
         using (var connection = new ConnectionFactory { HostName = "127.0.0.1", VirtualHost = api.Vhost }.CreateConnection())
         using (var channel = connection.CreateModel())
         {
@@ -40,7 +40,7 @@ public class ServiceApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
     }
 
     [Fact]
-    public async Task W10_Options_ModulesVersionPlugins_OcspAddUpdateDelete()
+    public async Task Options_ModulesVersionPlugins_OcspAddUpdateDelete()
     {
         Assert.False((bool)(await api.Data(api.Send(api.System, HttpMethod.Get, "api/options/modules")))["archiveCa"]);
         await api.Data(api.Send(api.System, HttpMethod.Get, "api/options/version"));
@@ -60,7 +60,7 @@ public class ServiceApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
     }
 
     [Fact]
-    public async Task W11_CaModuleOff_AnswersNotAvailable()
+    public async Task CaModuleOff_AnswersNotAvailable()
     {
         using var response = await api.Send(api.Superuser, HttpMethod.Get, "api/ca/databases");
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
@@ -72,7 +72,7 @@ public class ServiceApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
     [Theory]
     [InlineData("Elasticsearch")]
     [InlineData("ManticoreSearch")]
-    public async Task W12_Logs_OwnRecordsFoundByContainerId(string store)
+    public async Task Logs_OwnRecordsFoundByContainerId(string store)
     {
         var table = "test_logs_" + Guid.NewGuid().ToString("N");
         using var host = new LogsHost(settings =>
@@ -108,7 +108,7 @@ public class ServiceApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
     private sealed class LogsHost(Action<JsonNode> edit) : AdminApiHost(null, edit);
 
     [Fact]
-    public async Task W13_QueueStatus_FromRabbitMqManagement()
+    public async Task QueueStatus_FromRabbitMqManagement()
     {
         using (var connection = new ConnectionFactory { HostName = "127.0.0.1", VirtualHost = api.Vhost }.CreateConnection())
         using (var channel = connection.CreateModel())

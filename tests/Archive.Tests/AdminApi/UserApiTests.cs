@@ -6,11 +6,11 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Archive.Tests.AdminApi;
 
-// Start, authentication, users/storages/source systems, superusers and the command-line verbs of the admin API (W1-W5, W14, W15).
+// Start, authentication, users/storages/source systems, superusers and the command-line verbs of the admin API.
 public class UserApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
 {
     [Fact]
-    public async Task W1_Run_StartsWithShippedSettings_SwaggerAnswers()
+    public async Task Run_StartsWithShippedSettings_SwaggerAnswers()
     {
         var dir = Directory.CreateTempSubdirectory("adminapi-run").FullName;
         var url = AdminApiHost.WriteSettings(dir, TestSettings.PostgresServer + ";Database=" + api.Db);
@@ -36,7 +36,7 @@ public class UserApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
     }
 
     [Fact]
-    public async Task W2_KnownCertificatesAdmitted_UnknownOrNoneGets401()
+    public async Task KnownCertificatesAdmitted_UnknownOrNoneGets401()
     {
         var me = await api.Data(api.Send(api.System, HttpMethod.Get, "api/user/current"));
         Assert.Equal("system", (string)me["sourceSystem"]["name"]);
@@ -48,7 +48,7 @@ public class UserApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
     }
 
     [Fact]
-    public async Task W3_Storages_CreateListGetRenameDelete()
+    public async Task Storages_CreateListGetRenameDelete()
     {
         var id = (int)await api.Data(api.Send(api.Superuser, HttpMethod.Post, "api/user/storage", new { name = "second" }), HttpStatusCode.Created);
         await api.Data(api.Send(api.Superuser, HttpMethod.Put, $"api/user/storage/{id}", new { name = "renamed" }), HttpStatusCode.NoContent);
@@ -61,7 +61,7 @@ public class UserApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
     }
 
     [Fact]
-    public async Task W4_SourceSystems_CreateWithCertificateGetUpdateDelete()
+    public async Task SourceSystems_CreateWithCertificateGetUpdateDelete()
     {
         var cert = AdminApiHost.NewCertificate("CN=partner");
         var id = (int)await api.Data(api.Send(api.System, HttpMethod.Post, "api/user/sourcesystem", new
@@ -88,7 +88,7 @@ public class UserApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
     }
 
     [Fact]
-    public async Task W5_W15_CommandLineSuperuser_ListedWithNotification_EditedAndRemoved()
+    public async Task CommandLineSuperuser_ListedWithNotification_EditedAndRemoved()
     {
         var dir = Directory.CreateTempSubdirectory("adminapi-cli").FullName;
         AdminApiHost.WriteSettings(dir, TestSettings.PostgresServer + ";Database=" + api.Db);
@@ -132,7 +132,7 @@ public class UserApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
     }
 
     [Fact]
-    public async Task W14_Dictionaries()
+    public async Task Dictionaries()
     {
         foreach (var name in new[] { "policys", "statuses", "savetypes", "logindexes", "dbavailabilitys", "signeddocuments" })
             Assert.NotEmpty((await api.Data(api.Send(api.System, HttpMethod.Get, "api/dictionary/" + name))).AsArray());
