@@ -552,6 +552,17 @@ namespace NortaVio.DbMigrator
         /// </summary>
         protected abstract void Disconnect();
 
+        /// <summary>
+        /// Returns the MAX(Version) that ReadDatabaseVersion read. An empty DbVersion table yields
+        /// DBNull, which is reported as an incompatible database.
+        /// </summary>
+        protected static object VersionOrIncompatible(object version)
+        {
+            if (version == null || version is DBNull)
+                throw new DatabaseIncompatibleException("Не удалось прочитать версию базы данных, запрос вернул пустой результат.");
+            return version;
+        }
+
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected void ThrowIfDisposed()
         {

@@ -341,13 +341,7 @@ namespace NortaVio.DbMigrator
 
             // The cast assumes the Version column is smallint. On an empty table MAX returns
             // DBNull, which is reported as an incompatible database.
-            if (val == null || val is DBNull)
-            {
-                throw new DatabaseIncompatibleException("Не удалось прочитать версию базы данных, "
-                    + "запрос вернул пустой результат.");
-            }
-
-            return (short)val;
+            return (short)VersionOrIncompatible(val);
         }
 
         public override async Task<int> ReadDatabaseVersionAsync(CancellationToken cancellationToken)
@@ -367,13 +361,7 @@ namespace NortaVio.DbMigrator
                 throw new DatabaseIncompatibleException(ex.Message, ex);
             }
 
-            if (val == null || val is DBNull)
-            {
-                throw new DatabaseIncompatibleException("Не удалось прочитать версию базы данных, "
-                    + "запрос вернул пустой результат.");
-            }
-
-            return (short)val;
+            return (short)VersionOrIncompatible(val);
         }
 
         public override void WriteDatabaseVersion(int version, string scriptName, IDbChecksums checksums)

@@ -285,9 +285,7 @@ namespace NortaVio.DbMigrator
 
             // The cast assumes Version is a smallint column; an empty table yields DBNull, which is
             // reported as an incompatible database.
-            if (scalar is DBNull)
-                throw new DatabaseIncompatibleException("Не удалось прочитать версию базы данных, запрос вернул пустой результат.");
-            return (short)scalar;
+            return (short)VersionOrIncompatible(scalar);
         }
 
         public override async Task<int> ReadDatabaseVersionAsync(CancellationToken cancellationToken)
@@ -305,9 +303,7 @@ namespace NortaVio.DbMigrator
                 throw new DatabaseIncompatibleException(ex.Message, ex);
             }
 
-            if (scalar is DBNull)
-                throw new DatabaseIncompatibleException("Не удалось прочитать версию базы данных, запрос вернул пустой результат.");
-            return (short)scalar;
+            return (short)VersionOrIncompatible(scalar);
         }
 
         /// <summary>

@@ -204,9 +204,7 @@ namespace NortaVio.DbMigrator.Oracle
             try
             {
                 var scalar = CreateCommand("SELECT MAX(Version) FROM DbVersion").ExecuteScalar();
-                if (scalar is DBNull)
-                    throw new DatabaseIncompatibleException("Не удалось прочитать версию базы данных, запрос вернул пустой результат.");
-                return Convert.ToInt32(scalar, CultureInfo.InvariantCulture);
+                return Convert.ToInt32(VersionOrIncompatible(scalar), CultureInfo.InvariantCulture);
             }
             catch (OracleException ex) when (ex.Number == 942)
             {
@@ -221,9 +219,7 @@ namespace NortaVio.DbMigrator.Oracle
             {
                 var scalar = await CreateCommand("SELECT MAX(Version) FROM DbVersion").ExecuteScalarAsync(cancellationToken)
                     .ConfigureAwait(continueOnCapturedContext: false);
-                if (scalar is DBNull)
-                    throw new DatabaseIncompatibleException("Не удалось прочитать версию базы данных, запрос вернул пустой результат.");
-                return Convert.ToInt32(scalar, CultureInfo.InvariantCulture);
+                return Convert.ToInt32(VersionOrIncompatible(scalar), CultureInfo.InvariantCulture);
             }
             catch (OracleException ex) when (ex.Number == 942)
             {
