@@ -8,7 +8,6 @@
  */
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using System.Text.Json.Nodes;
 using NortaVio.Archive.Base;
 using System.Security.Cryptography.X509Certificates;
 
@@ -80,37 +79,7 @@ public class RabbitMqOptionsLegacy
     /// </summary>
     /// <returns> JSON object. </returns>
     public override string ToString() =>
-        MaskSecrets(JsonSerializer.SerializeToNode(this));
-
-    private static string MaskSecrets(JsonNode? node)
-    {
-        if (node is JsonObject root)
-        {
-            MaskFields(root);
-            if (root["Endpoints"] is JsonArray endpoints)
-            {
-                foreach (var ep in endpoints)
-                {
-                    if (ep is JsonObject epObj)
-                    {
-                        MaskFields(epObj);
-                    }
-                }
-            }
-        }
-        return node?.ToJsonString() ?? "null";
-    }
-
-    private static void MaskFields(JsonObject obj)
-    {
-        foreach (var name in new[] { "Password", "SslCertPassphrase" })
-        {
-            if (obj[name] is not null)
-            {
-                obj[name] = "***";
-            }
-        }
-    }
+        RabbitMqSecrets.ToMaskedJson(this);
 
     /// <summary>
     /// Gets the key associated with this configuration instance, if any.

@@ -4,7 +4,6 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
-using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 using Archive.Configuration.Options;
 using NortaVio.Archive.Base;
@@ -121,30 +120,7 @@ public class RabbitMqConsumerOptions : ValueObject, IValidatableOptions
     public string Type { get; set; } = default!;
 
     // ReSharper disable once JsonSerializerIsFinalClass
-    public override string ToString()
-    {
-        JsonObject node = JsonSerializer.SerializeToNode(this)!.AsObject();
-        MaskValue(node, "Password");
-        MaskValue(node, "SslCertPassphrase");
-        if (node["Endpoints"] is JsonArray endpoints)
-        {
-            foreach (JsonNode? endpoint in endpoints)
-            {
-                MaskValue(endpoint as JsonObject, "SslCertPassphrase");
-            }
-        }
-
-        return node.ToJsonString(PrettyPrintJsonSerializerOptions);
-    }
-
-    /// <summary>Заменяет непустое значение свойства маской.</summary>
-    private static void MaskValue(JsonObject? obj, string propertyName)
-    {
-        if (obj != null && obj[propertyName] != null)
-        {
-            obj[propertyName] = "***";
-        }
-    }
+    public override string ToString() => RabbitMqSecrets.ToMaskedJson(this, PrettyPrintJsonSerializerOptions);
 
     /// <inheritdoc />
     public Result<Unit, string> Validate()
