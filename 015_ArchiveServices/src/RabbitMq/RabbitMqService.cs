@@ -147,13 +147,7 @@ public class RabbitMqService : IQueueService
         return connectionInfo;
     }
 
-    private IModel GetModel()
-    {
-        if (_connectionInfo.HasValue && _connectionInfo.Value.Model.IsOpen)
-            return _connectionInfo.Value.Model;
-        else
-            return GetConnectionInfo().Model;
-    }
+    private IModel GetModel() => GetConnectionInfo().Model;
 
     public Task SendDelayedAsync(IQueueMessage message, long delayMs)
     {
