@@ -188,6 +188,12 @@ namespace Archive.AdminApi.Controllers
             if (!RequireArchiveCa(out var ar))
                 return ar;
 
+            if (!RequireSuperuser(out ar))
+            {
+                _logger.LogError("Попытка несанкционированного доступа к подсистеме Архив УЦ. Идентификатор пользователя: {@userId}.", CurrentUser.SourceSystem?.Id);
+                return ar;
+            }
+
             var validationResult = await _databaseApiRequestValidator.ValidateUpdateAsync(request);
             if (!validationResult.IsValid)
                 return validationResult.FailResult!;

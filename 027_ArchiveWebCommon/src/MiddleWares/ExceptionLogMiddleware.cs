@@ -51,8 +51,8 @@ public class ExceptionLogMiddleware
             var errorId = Guid.NewGuid();
             _logger.LogError(e, "Идентификатор информационной систмы: {@UserId}, Идентификатор ошибки: {@ErrorId}.", user?.SourceSystem?.Id ?? 0, errorId);
             context.Response.Clear();
-            // The exception message is sent to the client as the error description.
-            HandlerResult<object> result = HandlerResult<string>.Failure(errorCode: "UnknownError", errorDescription: e.Message);
+            // The exception itself goes only to the log; the client gets a fixed description.
+            HandlerResult<object> result = HandlerResult<string>.Failure(errorCode: "UnknownError", errorDescription: "Внутренняя ошибка сервера.");
             context.Response.StatusCode = 500;
             var options = new JsonSerializerOptions
             {

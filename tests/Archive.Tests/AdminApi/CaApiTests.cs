@@ -1,6 +1,7 @@
 using System.IO.Compression;
 using System.Net;
 using System.Text;
+using System.Text.Json.Nodes;
 using Archive.BE.RequestModels;
 using Archive.BL.Ca.Documents;
 using Archive.Tests.Migrator;
@@ -34,6 +35,13 @@ public class CaApiTests(CaAdminApiHost api) : IClassFixture<CaAdminApiHost>
         var dbId = (int)await api.Data(api.Send(api.Superuser, HttpMethod.Post, "api/ca/databases/active?connectionString=" + Uri.EscapeDataString(store)));
         await api.Data(api.Send(api.Superuser, HttpMethod.Put, "api/ca/databases", new { id = dbId, connectionString = store }), HttpStatusCode.NoContent);
         Assert.Contains((await api.Data(api.Send(api.Superuser, HttpMethod.Get, "api/ca/databases"))).AsArray(), x => (int)x["id"] == dbId);
+        // Only a superuser changes a database link; an error that nothing handles is answered without its own text.
+        await api.Data(api.Send(api.System, HttpMethod.Put, "api/ca/databases", new { id = dbId, connectionString = store }), HttpStatusCode.Forbidden);
+        using (var failed = await api.Send(api.Superuser, HttpMethod.Post, "api/ca/databases/active?connectionString=" + Uri.EscapeDataString("Host=127.0.0.1;Bogus=1")))
+        {
+            Assert.Equal(HttpStatusCode.InternalServerError, failed.StatusCode);
+            Assert.Equal("Внутренняя ошибка сервера.", (string)JsonNode.Parse(await failed.Content.ReadAsStringAsync())["errorDescription"]);
+        }
 
         var document = Encoding.UTF8.GetBytes("kept by the CA");
         var form = ContainerApiTests.Form("ca document", document, ContainerApiTests.Sign(document));
