@@ -123,46 +123,49 @@ internal class AdditionalOcspServiceManager : IAdditionalOcspServiceManager
 
     public async Task UpdateAsync(AdditionalOcspServiceListUpdateValidatedRequest request)
     {
-        // Requests and loaded entities are both ordered by Id, so index i pairs each request with
-        // its entity.
         request.SortRequestsById();
 
         var ids = request.GetIds();
 
         var additionalOcspServicesUnordered = await _additionalOcspServiceRepository.GetByIdsAsync(ids);
 
-        // If some ids are not found, the list is shorter than the requests and the pairing by
-        // index shifts.
         List<AdditionalService> additionalOcspServices =
             additionalOcspServicesUnordered
                 .OrderBy(x => x.Id)
                 .ToList();
 
-        // The loop runs over the loaded entities, so requests beyond their count are not applied.
-        for (int i = 0; i < additionalOcspServices.Count; i++)
+        // Each request is applied, in order, to the entity with its id; an id that is no longer
+        // stored is skipped.
+        for (int i = 0; i < request.Requests.Count; i++)
         {
+            var additionalOcspService = additionalOcspServices.Find(x => x.Id == request.Requests[i].Id);
+            if (additionalOcspService == null)
+            {
+                continue;
+            }
+
             if (request.Requests[i].OcspUrl != null)
             {
-                additionalOcspServices[i].SetOcspUrl(request.Requests[i].OcspUrl);
+                additionalOcspService.SetOcspUrl(request.Requests[i].OcspUrl);
             }
 
             if (request.Requests[i].TspUrl != null)
             {
-                additionalOcspServices[i].SetTspUrl(request.Requests[i].TspUrl);
+                additionalOcspService.SetTspUrl(request.Requests[i].TspUrl);
             }
             else if (request.Requests[i].Flags.HasFlag(AdditionalOcspServiceUpdateValidatedRequest.UpdateFlags.DeleteTspUrlIfEmpty))
             {
-                additionalOcspServices[i].SetTspUrl(null);
+                additionalOcspService.SetTspUrl(null);
             }
 
             if (request.Requests[i].IssuerCn != null)
             {
-                additionalOcspServices[i].SetIssuerCertificateCn(request.Requests[i].IssuerCn);
+                additionalOcspService.SetIssuerCertificateCn(request.Requests[i].IssuerCn);
             }
 
             if (request.Requests[i].Priority.HasValue)
             {
-                additionalOcspServices[i].SetPriority(request.Requests[i].Priority!.Value);
+                additionalOcspService.SetPriority(request.Requests[i].Priority!.Value);
             }
         }
 

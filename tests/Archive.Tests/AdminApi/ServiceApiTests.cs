@@ -55,6 +55,15 @@ public class ServiceApiTests(AdminApiHost api) : IClassFixture<AdminApiHost>
         var all = (await api.Data(api.Send(api.Superuser, HttpMethod.Get, "api/options/ocsp"))).ToJsonString();
         Assert.Contains("http://127.0.0.1:8778/ocsp", all);
         Assert.DoesNotContain("8777/tsp", all);
+        // Every update in a bulk request goes to the entry with its id, two of them to the same entry as well.
+        var other = (string)await api.Data(api.Send(api.Superuser, HttpMethod.Post, "api/options/ocsp",
+            new { issuerCn = "Other CA", ocspUrl = "http://127.0.0.1:8779/ocsp", priority = 1 }), HttpStatusCode.Created);
+        await api.Data(api.Send(api.Superuser, HttpMethod.Put, "api/options/ocsp/bulk",
+            new[] { new { id, priority = 7 }, new { id, priority = 8 }, new { id = other, priority = 9 }, new { id = other, priority = 10 } }), HttpStatusCode.NoContent);
+        var services = (await api.Data(api.Send(api.Superuser, HttpMethod.Get, "api/options/ocsp"))).AsArray()
+            .SelectMany(u => u["issuers"].AsArray()).SelectMany(i => i["services"].AsArray()).ToList();
+        Assert.Equal([8, 10], new[] { id, other }.Select(x => (int)services.Single(s => (string)s["id"] == x)["priority"]));
+        await api.Data(api.Send(api.Superuser, HttpMethod.Delete, $"api/options/ocsp/id/{other}"), HttpStatusCode.NoContent);
         await api.Data(api.Send(api.Superuser, HttpMethod.Delete, $"api/options/ocsp/id/{id}"), HttpStatusCode.NoContent);
         Assert.DoesNotContain("8778", (await api.Data(api.Send(api.Superuser, HttpMethod.Get, "api/options/ocsp"))).ToJsonString());
     }
