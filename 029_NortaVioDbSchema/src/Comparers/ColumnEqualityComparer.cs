@@ -45,11 +45,18 @@ namespace NortaVio.DbSchema.Comparers
                 return false;
             }
 
-            // Nullability is compared ignoring case in every mode. DataType, lengths, precision
-            // and scale are not compared at all.
+            // Nullability and the data type are compared ignoring case in every mode.
             if (!String.Equals(x.IsNullable, y.IsNullable, StringComparison.OrdinalIgnoreCase))
             {
                 MessageWriter.AppendLine($"Для колонки {x.ColumnName} различается признак IS_NULLABLE.");
+                return false;
+            }
+
+            if (!String.Equals(x.DataType, y.DataType, StringComparison.OrdinalIgnoreCase)
+                || x.CharacterMaximumLength != y.CharacterMaximumLength || x.NumericPrecision != y.NumericPrecision
+                || x.NumericScale != y.NumericScale || x.DatetimePrecision != y.DatetimePrecision)
+            {
+                MessageWriter.AppendLine($"Для колонки {x.ColumnName} различается тип данных.");
                 return false;
             }
 

@@ -29,6 +29,11 @@ public class DbSchemaTests
             var comparer = new SchemaEqualityComparer(ComparisonMode.IgnoreSchemaName);
             Assert.False(comparer.Equals(fetcher.Fetch(connection, "s2"), s1));
             Assert.Contains("child_pk", comparer.Message);
+
+            MigratorTests.Exec(db, "ALTER TABLE s2.child ADD CONSTRAINT child_pk PRIMARY KEY (id), ALTER COLUMN note TYPE varchar(20)");
+            comparer = new SchemaEqualityComparer(ComparisonMode.IgnoreSchemaName);
+            Assert.False(comparer.Equals(fetcher.Fetch(connection, "s2"), s1));
+            Assert.Contains("note", comparer.Message);
         }
         finally
         {
