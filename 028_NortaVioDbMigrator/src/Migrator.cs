@@ -627,12 +627,13 @@ namespace NortaVio.DbMigrator
             // Switches to the target before the baseline runs, whether the database was just
             // created or already existed.
             this.dbRoutine.ChangeDatabase(this.dbRoutine.DatabaseName);
-            // Runs before the transaction and outside the try below, so a failing baseline leads
-            // neither to the rollback nor to the drop in the catch.
-            baseline.Execute(this.dbRoutine);
 
             try
             {
+                // Runs before the transaction, so a failing baseline has nothing to roll back, but
+                // a database created above is still dropped in the catch.
+                baseline.Execute(this.dbRoutine);
+
                 // A baseline with a negative version records the package version instead: a
                 // baseline at -1 in a package at version 12 is stored as version 12.
                 int version = baseline.Version >= 0 ? baseline.Version : package.Version;
@@ -661,13 +662,18 @@ namespace NortaVio.DbMigrator
                 try
                 {
                     // The rollback and the drop share one try, so if the rollback throws a
-                    // DbException the drop is skipped and the error is only logged. The drop runs
-                    // for BeginUseEmpty too, which removes the database that existed before this
-                    // call; DeployVersion has already backed it up.
-                    this.dbRoutine.RollBackTransaction();
+                    // DbException the drop is skipped and the error is only logged. Only a database
+                    // created by this call is dropped; with BeginUseEmpty the existing one stays.
+                    if (this.dbRoutine.IsTransactionIncomplete)
+                    {
+                        this.dbRoutine.RollBackTransaction();
+                    }
 
                     // Удаляем созданную базу, чтобы в будущем была возможность создать базу с тем же именем.
-                    this.dbRoutine.DropTargetDatabase();
+                    if (createNewDatabase)
+                    {
+                        this.dbRoutine.DropTargetDatabase();
+                    }
 
                     this.Trace.TraceInformation("Изменения отменены.");
                     this.Trace.Flush();
@@ -709,10 +715,11 @@ namespace NortaVio.DbMigrator
             }
 
             await this.dbRoutine.ChangeDatabaseAsync(this.dbRoutine.DatabaseName, cancellationToken).ConfigureAwait(false);
-            await baseline.ExecuteAsync(this.dbRoutine, cancellationToken).ConfigureAwait(false);
 
             try
             {
+                await baseline.ExecuteAsync(this.dbRoutine, cancellationToken).ConfigureAwait(false);
+
                 int version = baseline.Version >= 0 ? baseline.Version : package.Version;
 
                 this.dbRoutine.BeginTransaction();
@@ -739,10 +746,16 @@ namespace NortaVio.DbMigrator
                     cancellationToken = CancellationToken.None;
 
                     // Synchronous, like the other transaction calls in the async methods.
-                    this.dbRoutine.RollBackTransaction();
+                    if (this.dbRoutine.IsTransactionIncomplete)
+                    {
+                        this.dbRoutine.RollBackTransaction();
+                    }
 
                     // Удаляем созданную базу, чтобы в будущем была возможность создать базу с тем же именем.
-                    await this.dbRoutine.DropTargetDatabaseAsync(cancellationToken).ConfigureAwait(false);
+                    if (createNewDatabase)
+                    {
+                        await this.dbRoutine.DropTargetDatabaseAsync(cancellationToken).ConfigureAwait(false);
+                    }
 
                     this.Trace.TraceInformation("Изменения отменены.");
                     this.Trace.Flush();

@@ -76,6 +76,35 @@ public class MigratorTests
     }
 
     [Fact]
+    public void Deploy_CreateNew_FailingBaseline_LeavesNoDatabase()
+    {
+        var db = "mig_" + Guid.NewGuid().ToString("N");
+        try
+        {
+            using var routine = new TableTakenRoutine(TestSettings.PostgresServer + ";Database=postgres", db);
+            using var migrator = new NortaVio.DbMigrator.Migrator(routine);
+            Assert.ThrowsAny<PostgresException>(() => migrator.Deploy(Package, DeployMode.CreateNew));
+
+            using (routine.Connect())
+                Assert.False(routine.IsTargetDatabaseExists());
+        }
+        finally
+        {
+            DropDatabase(db);
+        }
+    }
+
+    // Creates the database with the baseline's first table already in it, so that the baseline fails.
+    private sealed class TableTakenRoutine(string connectionString, string database) : PgsqlRoutine(connectionString, database)
+    {
+        public override void CreateTargetDatabase()
+        {
+            base.CreateTargetDatabase();
+            Exec(DatabaseName, "CREATE TABLE parent (id integer)");
+        }
+    }
+
+    [Fact]
     public void Connect_AfterFailedLogin_CanBeRetried()
     {
         using var routine = new PgsqlRoutine(TestSettings.PostgresServer + ";Password=wrong;Database=postgres", "postgres");
