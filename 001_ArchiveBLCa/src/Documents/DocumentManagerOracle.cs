@@ -5,6 +5,7 @@ using Archive.DAL.DocumentStore.Adapter;
 using Archive.DAL.DocumentStore.Entities;
 using Archive.DAL.DocumentStore.Store;
 using NortaVio.Archive.Plugins.Configuration;
+using NortaVio.Archive.Plugins.Design.Interfaces;
 using NortaVio.Archive.Plugins.Design.Models;
 using NortaVio.Archive.Plugins.Interfaces;
 using System.Transactions;
@@ -39,6 +40,20 @@ public class DocumentManagerOracle : DocumentManager
     {
         _logger.LogDebug("Begin deleting document content. Container identifier: {@containerId}.", containerId.ToString());
 
+        // Content kept by a storage plugin is deleted through that plugin before the row.
+        var documentInfo = await _documentInfoRepository.GetAsync(containerId);
+        if (!string.IsNullOrWhiteSpace(documentInfo?.PluginName))
+        {
+            var result = GetStoragePlugin(documentInfo.PluginName).Delete(documentInfo.ExternalPath!);
+            if (result.IsFailure)
+            {
+                var error = $"Unable to delete document \"{documentInfo.ExternalPath}\" via plugin " +
+                    $"\"{documentInfo.PluginName}\". Error message: {result.Error}.";
+                _logger.LogError(error);
+                throw new InvalidOperationException(error);
+            }
+        }
+
         await _documentInfoRepository.DeleteAsync(containerId);
 
         _logger.LogDebug("Successfully deleted document content. Container identifier: {@containerId}.", containerId.ToString());
@@ -49,7 +64,36 @@ public class DocumentManagerOracle : DocumentManager
     {
         _logger.LogDebug("Begin downloading document content. Container identifier: {@containerId}.", containerId.ToString());
 
+        // A row that names a storage plugin holds no content: the plugin serves it.
+        var documentInfo = await _documentInfoRepository.GetAsync(containerId);
+        if (!string.IsNullOrWhiteSpace(documentInfo?.PluginName))
+        {
+            var result = GetStoragePlugin(documentInfo.PluginName).Get(documentInfo.ExternalPath!);
+            if (result.IsFailure)
+            {
+                var error = $"Unable to get document \"{documentInfo.ExternalPath}\" from plugin " +
+                    $"\"{documentInfo.PluginName}\". Error message: {result.Error}.";
+                _logger.LogError(error);
+                throw new InvalidOperationException(error);
+            }
+
+            return new MemoryStream(result.Value.Raw);
+        }
+
         return await _documentContentStreamAdapter.Read(containerId);
+    }
+
+    private IDocumentStoragePlugin GetStoragePlugin(string pluginName)
+    {
+        var plugin = _documentStoragePluginProvider.GetPluginOrDefault(pluginName);
+        if (plugin == null)
+        {
+            var error = $"Unable to load plugin \"{pluginName}\".";
+            _logger.LogError(error);
+            throw new InvalidOperationException(error);
+        }
+
+        return plugin;
     }
 
     /// <inheritdoc/>
