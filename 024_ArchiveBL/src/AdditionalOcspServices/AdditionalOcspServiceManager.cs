@@ -123,16 +123,10 @@ internal class AdditionalOcspServiceManager : IAdditionalOcspServiceManager
 
     public async Task UpdateAsync(AdditionalOcspServiceListUpdateValidatedRequest request)
     {
-        request.SortRequestsById();
-
         var ids = request.GetIds();
 
-        var additionalOcspServicesUnordered = await _additionalOcspServiceRepository.GetByIdsAsync(ids);
-
         List<AdditionalService> additionalOcspServices =
-            additionalOcspServicesUnordered
-                .OrderBy(x => x.Id)
-                .ToList();
+            (await _additionalOcspServiceRepository.GetByIdsAsync(ids)).ToList();
 
         // Each request is applied, in order, to the entity with its id; an id that is no longer
         // stored is skipped.
